@@ -1,0 +1,9 @@
+using UnityEngine;
+
+/// <summary>
+/// Adds nothing to BaseInventory.
+/// </summary>
+public class HotbarInventory : BaseInventory
+{
+    
+}

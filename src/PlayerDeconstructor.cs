@@ -1,0 +1,66 @@
+using TMPro;
+using UnityEngine;
+
+/// <summary>
+/// Tool that highlights a structure, plus every structure attached to its spline anchors, and
+/// destroys them all on left click.
+/// </summary>
+public class PlayerDeconstructor : HotbarTool
+{
+    public override void UseTool(PlayerManager player, Transform pointer)
+    {
+        RaycastHit hit;
+        // The ray starts at the camera rather than the pointer, so the target is whatever sits
+        // under the crosshair.
+        Physics.Raycast(player.cameraController.transform.position, player.cameraController.transform.forward, out hit, Mathf.Infinity, player.deconstructionMask);
+
+        if (hit.collider)
+        {
+            // A structure is added only once, so hovering the same building on later frames does
+            // not grow the list.
+            if (hit.collider.GetComponentInParent<Structure>() && !player.deconstructingBuildings.Contains(hit.collider.GetComponentInParent<Structure>()))
+            {
+                player.deconstructingBuildings.Add(hit.collider.GetComponentInParent<Structure>());
+            }
+
+            // Index 0 is the first structure ever added to the list. If the ray hits a collider
+            // that has no Structure and the list is still empty, this line throws.
+            foreach (SplineAnchor spl in player.deconstructingBuildings[0].GetComponentsInChildren<SplineAnchor>())
+            {
+                if (spl.attachment != null && !player.deconstructingBuildings.Contains(spl.attachment.building))
+                {
+                    player.deconstructingBuildings.Add(spl.attachment.building);
+                }
+            }
+
+            // Spline buildings pass their prefab along with the material, and other structures
+            // recolour with the material alone.
+            foreach (Structure str in player.deconstructingBuildings)
+            {
+                if (str.GetComponent<SplineBuilding>())
+                {
+                    Debug.Log("gurunyuh");
+                    GlobalVariables.ChangeMaterialsInModel(str.transform, GlobalVariables.Instance.invalidHologramMaterial, str.structurePrefab);
+                }
+                else
+                {
+                    Debug.Log("gurunyuh2");
+                    GlobalVariables.ChangeMaterialsInModel(str.transform, GlobalVariables.Instance.invalidHologramMaterial);
+                }
+            }
+
+            if (Input.GetMouseButtonDown(0) && !player.inputsLocked)
+            {
+                foreach (Structure str in player.deconstructingBuildings)
+                {
+                    Component com = str;
+                    // The last damage source is set before Destroy so the health stat can credit
+                    // the player when it is torn down.
+                    com.GetComponent<BaseHealthStat>().lastDamageSource = (player.gameObject);
+                    Destroy(com.gameObject);
+
+                }
+            }
+        }
+    }
+}
