@@ -185,6 +185,8 @@ public class GlobalVariables : MonoBehaviour
     [SerializeField] public float itemSplineCenteringSpeed;
 
     [SerializeField] public float maximumGravityInZeroG;
+    [SerializeField] public float baseRigidbodyDrag;
+    [SerializeField] public float baseRigidbodyAngularDrag;
 
     [SerializeField] public GravityHolderManager gravityManager;
 
@@ -422,10 +424,10 @@ public class GlobalVariables : MonoBehaviour
                         }
                         else
                         {
-                            SplineJunction junction = otherNode.GetComponentInParent<SplineJunction>();
-                            if (junction != null)
+                            SplineJunction otherJunction = otherNode.GetComponentInParent<SplineJunction>();
+                            if (otherJunction != null)
                             {
-                                Vector4 otherCounter = junction.CountConnectionTypes(Vector4.zero, null);
+                                Vector4 otherCounter = otherJunction.CountConnectionTypes(Vector4.zero, null);
                                 // The x and y parts of the counters are compared as two opposed
                                 // connection counts; a pair is set only when one side has just one
                                 // kind and the other side has none of that kind.
@@ -491,11 +493,11 @@ public class GlobalVariables : MonoBehaviour
                         }
                         Vector4 thisCounter = thisWeb.CountConnectionTypes(Vector4.zero, null);
 
-                        SplineJunction junction = otherNode.GetComponentInParent<SplineJunction>();
-                        if (junction != null)
+                        SplineJunction otherJunction = otherNode.GetComponentInParent<SplineJunction>();
+                        if (otherJunction != null)
                         {
 
-                            Vector4 otherCounter = junction.CountConnectionTypes(Vector4.zero, null);
+                            Vector4 otherCounter = otherJunction.CountConnectionTypes(Vector4.zero, null);
 
                             if (otherCounter.x > 0 && thisCounter.x == 0)
                             {

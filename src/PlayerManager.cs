@@ -673,7 +673,7 @@ public class PlayerManager : BaseEntity
                 structuralInventoryUI_player.UpdateVisuals();
                 structuralInventoryUI_other.UpdateVisuals();
             }
-            structuralInventoryUI_other.recipeSelectionArrow.ToggleState(false);
+            structuralInventoryUI_other.recipeSelectionArrow.ToggleState(false, false);
         }
 
         //quick move between two active structure UIs

@@ -212,7 +212,7 @@ public class PlayerMiner : HotbarTool
                         // divided by the chunk size.
                         Vector3Int targetPos = new Vector3Int((int)miningChunk.transform.localPosition.x, (int)miningChunk.transform.localPosition.y, (int)miningChunk.transform.localPosition.z);
 
-                        WorldTerrainManager.worldInstance.CreateChunk(t * WorldTerrainManager.worldInstance.ChunkSize_InBlocks + targetPos, (t + targetPos / WorldTerrainManager.worldInstance.ChunkSize_InBlocks));
+                        WorldTerrainManager.worldInstance.CreateChunk(t * WorldTerrainManager.worldInstance.ChunkSize_InBlocks + targetPos, (t + targetPos / WorldTerrainManager.worldInstance.ChunkSize_InBlocks), null, null);
                     }
                 }
             }

@@ -70,13 +70,13 @@ public class RecipeSelectionUI : MonoBehaviour
         if (currentRecipe != null)
         {
             //ingredients
-            ingredientDisplay.GetComponent<IngredientPreviewUI>().UpdateVisuals(currentRecipe.ingredients);
+            ingredientDisplay.GetComponent<IngredientPreviewUI>().UpdateVisuals(currentRecipe.ingredients, recipeMenu.player.GetComponent<PlayerInventory>());
             ingredientBackground.GetComponent<RectTransform>().sizeDelta = ingredientDisplay.GetComponent<IngredientPreviewUI>().CalculateSize();
             ingredientBackground.GetComponent<RectTransform>().anchoredPosition = ingredientDisplay.GetComponent<IngredientPreviewUI>().CalculatePosition();
             if (ingredientBackground.sizeDelta.y > maxSizes.z)
             { maxSizes.z = ingredientBackground.sizeDelta.y; }
             //products
-            productDisplay.GetComponent<IngredientPreviewUI>().UpdateVisuals(currentRecipe.products);
+            productDisplay.GetComponent<IngredientPreviewUI>().UpdateVisuals(currentRecipe.products, recipeMenu.player.GetComponent<PlayerInventory>());
             productBackground.GetComponent<RectTransform>().sizeDelta = productDisplay.GetComponent<IngredientPreviewUI>().CalculateSize();
             productBackground.GetComponent<RectTransform>().anchoredPosition = productDisplay.GetComponent<IngredientPreviewUI>().CalculatePosition();
             if (productBackground.sizeDelta.y > maxSizes.y)

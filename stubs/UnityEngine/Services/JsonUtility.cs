@@ -1,0 +1,117 @@
+// Stand-in for the engine's JsonUtility (UnityEngine): JSON over the public and [SerializeField] instance fields the engine serializes.
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using System.Text.Json;
+using System.Text.Json.Serialization;
+using System.Text.Json.Serialization.Metadata;
+
+namespace UnityEngine
+{
+    public static class JsonUtility
+    {
+        private static readonly JsonSerializerOptions compact = Options(false);
+        private static readonly JsonSerializerOptions pretty = Options(true);
+
+        public static string ToJson(object obj)
+        {
+            return ToJson(obj, false);
+        }
+
+        public static string ToJson(object obj, bool prettyPrint)
+        {
+            if (obj == null)
+            {
+                return "";
+            }
+            return JsonSerializer.Serialize(obj, obj.GetType(), prettyPrint ? pretty : compact);
+        }
+
+        public static T FromJson<T>(string json)
+        {
+            if (string.IsNullOrEmpty(json))
+            {
+                return default(T);
+            }
+            return JsonSerializer.Deserialize<T>(json, compact);
+        }
+
+        private static JsonSerializerOptions Options(bool indented)
+        {
+            DefaultJsonTypeInfoResolver resolver = new DefaultJsonTypeInfoResolver();
+            resolver.Modifiers.Add(KeepSerializedFields);
+            return new JsonSerializerOptions
+            {
+                WriteIndented = indented,
+                IndentSize = 4,
+                IncludeFields = true,
+                NumberHandling = JsonNumberHandling.AllowNamedFloatingPointLiterals,
+                TypeInfoResolver = resolver
+            };
+        }
+
+        // Replaces the default members of each object type by the fields the engine would serialize, base class first.
+        private static void KeepSerializedFields(JsonTypeInfo typeInfo)
+        {
+            if (typeInfo.Kind != JsonTypeInfoKind.Object)
+            {
+                return;
+            }
+            typeInfo.Properties.Clear();
+            List<Type> chain = new List<Type>();
+            for (Type t = typeInfo.Type; t != null && t != typeof(object) && t != typeof(ValueType); t = t.BaseType)
+            {
+                chain.Insert(0, t);
+            }
+            foreach (Type t in chain)
+            {
+                foreach (FieldInfo field in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    if ((field.Attributes & FieldAttributes.NotSerialized) != 0 || field.IsInitOnly || field.Name.Contains('<'))
+                    {
+                        continue;
+                    }
+                    if (!(field.IsPublic || field.IsDefined(typeof(SerializeField), false)) || !Serializable(field.FieldType))
+                    {
+                        continue;
+                    }
+                    FieldInfo captured = field;
+                    JsonPropertyInfo property = typeInfo.CreateJsonPropertyInfo(field.FieldType, field.Name);
+                    property.Get = target => captured.GetValue(target);
+                    property.Set = (target, value) => captured.SetValue(target, value);
+                    typeInfo.Properties.Add(property);
+                }
+            }
+        }
+
+        private static bool Serializable(Type type)
+        {
+            if (type.IsArray)
+            {
+                return type.GetArrayRank() == 1 && SerializableElement(type.GetElementType());
+            }
+            if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>))
+            {
+                return SerializableElement(type.GetGenericArguments()[0]);
+            }
+            return SerializableElement(type);
+        }
+
+        private static bool SerializableElement(Type type)
+        {
+            if (type.IsPrimitive || type.IsEnum || type == typeof(string))
+            {
+                return true;
+            }
+            if (typeof(Object).IsAssignableFrom(type) || type.IsArray || type.IsGenericType || type.IsAbstract || type.IsInterface)
+            {
+                return false;
+            }
+            if (type.IsValueType && type.Assembly == typeof(Object).Assembly)
+            {
+                return true;
+            }
+            return type.Assembly != typeof(object).Assembly && type.IsDefined(typeof(SerializableAttribute), false);
+        }
+    }
+}

@@ -1,0 +1,54 @@
+// Stand-in for TextMeshPro's text components (TMPro): the text, its size, and the line count laid out by ForceMeshUpdate.
+using UnityEngine.UI;
+
+namespace TMPro
+{
+    public abstract class TMP_Text : MaskableGraphic
+    {
+        private string shown = "";
+        private float size = 36f;
+        [System.NonSerialized] private TMP_TextInfo info;
+
+        public virtual string text
+        {
+            get { return shown; }
+            set { shown = value ?? ""; }
+        }
+
+        public float fontSize
+        {
+            get { return size; }
+            set { size = value; }
+        }
+
+        public TMP_TextInfo textInfo
+        {
+            get
+            {
+                if (info == null)
+                {
+                    info = new TMP_TextInfo();
+                }
+                return info;
+            }
+        }
+
+        public void ForceMeshUpdate()
+        {
+            textInfo.lineCount = shown.Length == 0 ? 0 : shown.Split('\n').Length;
+        }
+    }
+
+    public class TextMeshProUGUI : TMP_Text
+    {
+    }
+
+    public class TextMeshPro : TMP_Text
+    {
+    }
+
+    public class TMP_TextInfo
+    {
+        public int lineCount;
+    }
+}

@@ -1,0 +1,127 @@
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+using Corner = PlanetTerrainGenerator.Corner;
+
+public class PlanetTests
+{
+    [Fact]
+    public void PlanetSceneBuildsChunksOnTheSphere()
+    {
+        TestScene.Load("planet");
+        EngineHost.Step();
+        PlanetTerrainGenerator planet = TestScene.Find<PlanetTerrainGenerator>();
+        PlanetChunk[] chunks = Object.FindObjectsOfType<PlanetChunk>();
+        Assert.NotEmpty(chunks);
+        float radius = planet.planetRadius / 2;
+        int triangles = 0;
+        foreach (PlanetChunk chunk in chunks)
+        {
+            Mesh mesh = chunk.GetComponent<MeshCollider>().sharedMesh;
+            Vector3[] vertices = mesh.vertices;
+            foreach (int index in mesh.triangles)
+            {
+                float distance = Vector3.Distance(chunk.transform.TransformPoint(vertices[index]), planet.transform.position);
+                Assert.InRange(distance, radius - planet.planetResolution, radius + planet.planetResolution);
+            }
+            triangles += mesh.triangles.Length / 3;
+            foreach (KeyValuePair<Vector3, Corner> corner in chunk.localCorners)
+            {
+                if (Vector3.Distance(corner.Key + chunk.transform.position, planet.transform.position) < radius - 0.01f)
+                {
+                    Assert.True(corner.Value.inTerrain);
+                }
+            }
+        }
+        Assert.True(triangles > 100);
+        Assert.Equal(planet.mineralTypes.Count, chunks[0].GetComponent<MeshFilter>().sharedMesh.subMeshCount);
+    }
+
+    [Fact]
+    public void PlanetRadiusPrefChangesThePlanet()
+    {
+        TestScene.Load("planet", ("PlanetRadius", 40));
+        EngineHost.Step();
+        Assert.Equal(40, TestScene.Find<PlanetTerrainGenerator>().planetRadius);
+        float farthest = Object.FindObjectsOfType<PlanetChunk>().Max(chunk => chunk.transform.localPosition.magnitude);
+        Assert.True(farthest > 16);
+    }
+
+    [Fact]
+    public void CookiesDecideTerrainByShape()
+    {
+        PlanetTerrainGenerator.RadialCookie radial = new PlanetTerrainGenerator.RadialCookie { origin = Vector3.zero, radius = 100 };
+        Assert.True(radial.CollisionPredicate(new Vector3(0, 49, 0)));
+        Assert.False(radial.CollisionPredicate(new Vector3(0, 51, 0)));
+        Assert.True(radial.DetectChangesForChunk(new Vector3(50, 0, 0), 8));
+        Assert.False(radial.DetectChangesForChunk(new Vector3(100, 0, 0), 8));
+
+        GameObject planetObject = new GameObject("planet");
+        PlanetTerrainGenerator planet = planetObject.AddComponent<PlanetTerrainGenerator>();
+        Dictionary<Vector3, PlanetTerrainGenerator.HypotheticalChunkData> possible = new Dictionary<Vector3, PlanetTerrainGenerator.HypotheticalChunkData>();
+        Assert.False(radial.DetectChangesForChunk(new Vector3(8, 0, 0), 8, planet, possible));
+        Assert.True(possible[new Vector3(-8, 0, 0)].inTerrain);
+
+        PlanetTerrainGenerator.PerlinCookie below = new PlanetTerrainGenerator.PerlinCookie { cutOff = 0.4f, perlinScale = 0.15f };
+        PlanetTerrainGenerator.PerlinCookie above = new PlanetTerrainGenerator.PerlinCookie { cutOff = 0.4f, perlinScale = 0.15f, greaterThan = true };
+        for (int i = 0; i < 20; i++)
+        {
+            Vector3 point = new Vector3(i * 1.3f, i * 0.7f, -i);
+            Assert.Equal(GlobalVariables.FindPerlin(point, 0.15f) < 0.4f, below.CollisionPredicate(point));
+            Assert.Equal(GlobalVariables.FindPerlin(point, 0.15f) > 0.4f, above.CollisionPredicate(point));
+        }
+    }
+
+    [Fact]
+    public void OneBlockIsMeshedByMarchingCubes()
+    {
+        Dictionary<Vector3, Corner> corners = new Dictionary<Vector3, Corner>();
+        foreach (Vector3[] edge in PlanetTerrainGenerator.Block.edgeIndices)
+        {
+            foreach (Vector3 end in edge)
+            {
+                corners[end * 2] = new Corner { positionInPlanet = end * 2, inTerrain = true };
+            }
+        }
+        PlanetTerrainGenerator.BlockStateDataPackage solid = new PlanetTerrainGenerator.BlockStateDataPackage();
+        PlanetTerrainGenerator.Block.FindTerrainStateForData(corners, 2, solid);
+        Assert.Empty(solid.vertices);
+
+        corners[new Vector3(-1, -1, -1)].inTerrain = false;
+        PlanetTerrainGenerator.BlockStateDataPackage tip = new PlanetTerrainGenerator.BlockStateDataPackage();
+        PlanetTerrainGenerator.Block.FindTerrainStateForData(corners, 2, tip);
+        Assert.Equal(new[] { 0, 1, 2 }, tip.triangles);
+        Assert.Equal(
+            new[] { new Vector3(-1, -1, 0), new Vector3(-1, 0, -1), new Vector3(0, -1, -1) }.OrderBy(v => v.ToString()),
+            tip.vertices.OrderBy(v => v.ToString()));
+    }
+
+    [Fact]
+    public void CookieSplitsBlocksDownToItsResolution()
+    {
+        TestScene.Load("planet");
+        PlanetTerrainGenerator planet = TestScene.Find<PlanetTerrainGenerator>();
+        planet.GenerateChunk(new Vector3(100, 0, 0), true);
+        PlanetChunk chunk = planet.instantiatedChunks[new Vector3(100, 0, 0)];
+        Assert.Single(chunk.instantiatedBlocks);
+        Vector3 corner = new Vector3(-4, -4, -4);
+        PlanetTerrainGenerator.RadialCookie cookie = new PlanetTerrainGenerator.RadialCookie { resolutionSize = 2 };
+        Dictionary<Vector3, Corner> added = new Dictionary<Vector3, Corner>();
+        chunk.MatchResolutionByCookie(corner, cookie, added);
+        Assert.Equal(8, chunk.instantiatedBlocks.Count);
+        Assert.All(chunk.instantiatedBlocks.Values, block => Assert.Equal(4, block.size));
+        Assert.Equal(27 - 8, added.Count);
+        foreach (KeyValuePair<Vector3, Corner> pair in added)
+        {
+            chunk.localCorners.Add(pair.Key, pair.Value);
+        }
+
+        chunk.MatchResolutionByCookie(corner, cookie, new Dictionary<Vector3, Corner>());
+        Assert.Equal(15, chunk.instantiatedBlocks.Count);
+        Assert.Equal(2, chunk.instantiatedBlocks.Values.Min(block => block.size));
+        cookie.resolutionSize = 0;
+        chunk.MatchResolutionByCookie(corner, cookie, new Dictionary<Vector3, Corner>());
+        Assert.Equal(15, chunk.instantiatedBlocks.Count);
+    }
+}
