@@ -17,8 +17,70 @@ public class Chunk : MonoBehaviour
 	public List<List<List<Chunk>>> nearbyChunks = new List<List<List<Chunk>>>();
 
 	public void SetupChunk() {
-      
+        int size = WorldTerrainManager.worldInstance.ChunkSize_InBlocks;
+        Vector3Int origin = Vector3Int.RoundToInt(transform.localPosition);
+        for (int x = 0; x <= size; x++) {
+            internalCorners.Add(new List<List<OldWorldCorner>>());
+            for (int y = 0; y <= size; y++) {
+                internalCorners[x].Add(new List<OldWorldCorner>());
+                for (int z = 0; z <= size; z++) {
+                    Chunk chunk = FindSharingChunk(new Vector3Int(x, y, z), Vector3Int.zero, out Vector3Int direction);
+                    if (chunk != null) {
+                        GetExistingCorner2(new Vector3Int(x, y, z), direction, chunk, internalCorners[x][y]);
+                    } else {
+                        CreateCorner(origin + new Vector3Int(x, y, z), internalCorners[x][y]);
+                    }
+                }
+            }
+        }
 
+        for (int x = 0; x <= size; x++) {
+            for (int y = 0; y <= size; y++) {
+                for (int z = 0; z <= size; z++) {
+                    foreach (Vector3Int step in new[] { Vector3Int.right, Vector3Int.up, Vector3Int.forward }) {
+                        Vector3Int end = new Vector3Int(x, y, z) + step;
+                        if (Mathf.Max(end.x, end.y, end.z) > size) { continue; }
+                        Chunk chunk = FindSharingChunk(new Vector3Int(x, y, z), step, out Vector3Int direction);
+                        if (chunk != null) {
+                            GetExistingEdge2(internalCorners[x][y][z], internalCorners[end.x][end.y][end.z], direction, chunk, internalEdges);
+                        } else {
+                            CreateEdge(internalCorners[x][y][z], internalCorners[end.x][end.y][end.z], internalEdges);
+                        }
+                    }
+                }
+            }
+        }
+
+        for (int x = 0; x < size; x++) {
+            internalBlocks.Add(new List<List<OldWorldBlock>>());
+            for (int y = 0; y < size; y++) {
+                internalBlocks[x].Add(new List<OldWorldBlock>());
+                for (int z = 0; z < size; z++) {
+                    CreateBlock(new Vector3Int(x, y, z), internalBlocks[x][y]);
+                }
+            }
+        }
+    }
+
+    Chunk FindSharingChunk(Vector3Int position, Vector3Int step, out Vector3Int direction) {
+        // Any existing chunk (face, edge or corner neighbour) that also holds the corner at position,
+        // or the edge from it along step, already owns that object.
+        int size = WorldTerrainManager.worldInstance.ChunkSize_InBlocks;
+        for (int i = -1; i < 2; i++) {
+            for (int j = -1; j < 2; j++) {
+                for (int k = -1; k < 2; k++) {
+                    direction = new Vector3Int(i, j, k);
+                    Vector3Int start = position - direction * size;
+                    Vector3Int end = start + step;
+                    Chunk chunk = Mathf.Min(start.x, start.y, start.z) >= 0 && Mathf.Max(end.x, end.y, end.z) <= size ? CheckForNearbyChunk(direction) : null;
+                    if (chunk != null) {
+                        return (chunk);
+                    }
+                }
+            }
+        }
+        direction = Vector3Int.zero;
+        return (null);
     }
 
     public Chunk CheckForNearbyChunk(Vector3Int direction) {

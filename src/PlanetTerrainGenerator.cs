@@ -741,7 +741,7 @@ public class PlanetTerrainGenerator : MonoBehaviour
                 if (PlayerPrefs.HasKey("AngularVelocityX") && PlayerPrefs.HasKey("AngularVelocityY") && PlayerPrefs.HasKey("AngularVelocityZ"))
                     GetComponent<OrbitalGravity>().initialAngularVelocity = new Vector3(PlayerPrefs.GetFloat("AngularVelocityX"), PlayerPrefs.GetFloat("AngularVelocityY"), PlayerPrefs.GetFloat("AngularVelocityZ"));
                 if (PlayerPrefs.HasKey("OrbitalVelocityX") && PlayerPrefs.HasKey("OrbitalVelocityY") && PlayerPrefs.HasKey("OrbitalVelocityZ"))
-                    GetComponent<OrbitalGravity>().initialAngularVelocity = new Vector3(PlayerPrefs.GetFloat("OrbitalVelocityX"), PlayerPrefs.GetFloat("OrbitalVelocityY"), PlayerPrefs.GetFloat("OrbitalVelocityZ"));
+                    GetComponent<OrbitalGravity>().initialOrbitalVelocity = new Vector3(PlayerPrefs.GetFloat("OrbitalVelocityX"), PlayerPrefs.GetFloat("OrbitalVelocityY"), PlayerPrefs.GetFloat("OrbitalVelocityZ"));
 
                 if (PlayerPrefs.HasKey("PerlinScale"))
                     perlinScale = PlayerPrefs.GetFloat("PerlinScale");

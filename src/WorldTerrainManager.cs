@@ -81,9 +81,22 @@ public class WorldTerrainManager : MonoBehaviour
     /// </summary>
     public string date = "";
 
+    private void Awake()
+    {
+        worldInstance = this;
+    }
+
     private void Start()
     {
         Debug.Log("Time since start: " + Time.realtimeSinceStartup);
+        if (generateWorld)
+        {
+            foreach (HypotheticalChunkData chunkData in hypotheticalChunkDataCollection)
+            {
+                CreateChunk(chunkData.positionInWorld * ChunkSize_InBlocks, chunkData.positionInWorld, null, null);
+            }
+            GlobalTerrainChanged();
+        }
     }
 
     private void Update()

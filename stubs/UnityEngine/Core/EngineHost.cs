@@ -3,6 +3,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 
 namespace UnityEngine
@@ -247,8 +248,8 @@ namespace UnityEngine
 
         internal static void LogException(Exception e)
         {
-            string[] lines = e.ToString().Split('\n');
-            Debug.LogError(string.Join("\n", lines, 0, Math.Min(lines.Length, 6)));
+            string[] frames = (e.StackTrace ?? "").Split('\n');
+            Debug.LogError(e.GetType().Name + ": " + e.Message + "\n" + string.Join("\n", Array.FindAll(frames, frame => !frame.Contains(" System.")).Take(3)));
         }
 
         private static MethodInfo Find(Type type, string name, int parameters)

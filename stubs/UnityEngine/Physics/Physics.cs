@@ -9,7 +9,7 @@ namespace UnityEngine
     {
         private const float ContactSkin = 0.01f;
         private const int MaxSubsteps = 32;
-        private const int ResolveIterations = 4;
+        private const int MaxPushes = 8;
 
         private static HashSet<ContactKey> s_Contacts = new HashSet<ContactKey>();
         private static readonly List<Piece> s_QueryPieces = new List<Piece>();
@@ -255,13 +255,14 @@ namespace UnityEngine
             for (int i = 0; i < entries.Count; i++)
             {
                 Entry entry = entries[i];
-                if (ReferenceEquals(entry.body, body) || !PhysicsGeometry.AabbOverlap(entry.min, entry.max, min, max))
+                if (ReferenceEquals(entry.body, body) || !PhysicsGeometry.AabbOverlap(entry.min, entry.max, min, max) || IsUnder(entry.collider.transform, t))
                 {
                     continue;
                 }
                 entry.collider.CollectPieces(min, max, i, others);
             }
 
+            Vector3 incoming = velocity;
             Vector3 offset = Vector3.zero;
             Vector3 lastOffset = Vector3.zero;
             if (others.Count == 0)
@@ -304,7 +305,6 @@ namespace UnityEngine
                         continue;
                     }
                     PhysicsGeometry.Separation(moved, other, ownPiece.Center + lastOffset, velocity, out float separation, out Vector3 _);
-                    if (body.name == "brick") Console.WriteLine("DBG " + entries[other.owner].collider.name + " tri " + other.index + " sep " + separation.ToString("F5") + " pos " + (start + offset).ToString("F4") + " v " + velocity.ToString("F4"));
                     if (separation > ContactSkin)
                     {
                         continue;
@@ -319,11 +319,24 @@ namespace UnityEngine
                         enter.body = body;
                         enter.own = ownEntry.collider;
                         enter.other = otherEntry.collider;
-                        enter.relativeVelocity = velocity - otherVelocity;
+                        enter.relativeVelocity = incoming - otherVelocity;
                         enters.Add(enter);
                     }
                 }
             }
+        }
+
+        // Colliders below the body in the hierarchy move with it, even under a Rigidbody of their own, so they cannot push it.
+        private static bool IsUnder(Transform transform, Transform root)
+        {
+            for (Transform t = transform; t != null; t = t.parent)
+            {
+                if (ReferenceEquals(t, root))
+                {
+                    return true;
+                }
+            }
+            return false;
         }
 
         // Stops the move where a piece's center would first cross another piece, so thin bodies do not pass through.
@@ -365,38 +378,41 @@ namespace UnityEngine
             }
         }
 
-        // Pushes the body's pieces out of the other pieces, removing the velocity that points into them.
+        // Pushes the body's pieces out of the other pieces, deepest overlap first, removing the
+        // velocity that points into them.
         private static void Resolve(List<Piece> own, List<Piece> others, Vector3 previousOffset, ref Vector3 offset, ref Vector3 velocity)
         {
-            for (int iteration = 0; iteration < ResolveIterations; iteration++)
+            for (int push = 0; push < MaxPushes; push++)
             {
-                bool pushed = false;
+                float deepest = 0f;
+                Vector3 deepestNormal = Vector3.zero;
                 foreach (Piece ownPiece in own)
                 {
                     Vector3 previousCenter = ownPiece.Center + previousOffset;
+                    Piece moved = ownPiece.Translated(offset);
                     foreach (Piece other in others)
                     {
-                        Piece moved = ownPiece.Translated(offset);
                         if (!PhysicsGeometry.AabbOverlap(moved.min, moved.max, other.min, other.max))
                         {
                             continue;
                         }
                         PhysicsGeometry.Separation(moved, other, previousCenter, velocity, out float separation, out Vector3 normal);
-                        if (separation < 0f)
+                        if (separation < deepest)
                         {
-                            offset += normal * -separation;
-                            float into = Vector3.Dot(velocity, normal);
-                            if (into < 0f)
-                            {
-                                velocity -= normal * into;
-                            }
-                            pushed = true;
+                            deepest = separation;
+                            deepestNormal = normal;
                         }
                     }
                 }
-                if (!pushed)
+                if (deepest >= 0f)
                 {
                     break;
+                }
+                offset += deepestNormal * -deepest;
+                float into = Vector3.Dot(velocity, deepestNormal);
+                if (into < 0f)
+                {
+                    velocity -= deepestNormal * into;
                 }
             }
         }

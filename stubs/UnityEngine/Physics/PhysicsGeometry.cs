@@ -799,18 +799,22 @@ namespace UnityEngine
             }
         }
 
-        // SAT test of a box against a triangle; when they overlap the box is pushed along the
-        // triangle's normal, on the side it came from.
+        // SAT test of a box against a triangle. When they overlap, the box takes the shortest push
+        // that separates them on one of the axes, among pushes within 60 degrees of the triangle's
+        // normal on the side the box came from (so it is not caught on the edges between triangles).
         private static void BoxTriangle(in Piece box, in Piece tri, Vector3 prevCenter, Vector3 velocity, out float separation, out Vector3 normal)
         {
-            if (!OrientedTriangleNormal(tri, prevCenter, velocity, out normal))
+            if (!OrientedTriangleNormal(tri, prevCenter, velocity, out Vector3 face))
             {
+                normal = Vector3.up;
                 separation = float.PositiveInfinity;
                 return;
             }
             Vector3[] boxAxes = { box.ax0, box.ax1, box.ax2 };
             Vector3[] edges = { tri.p1 - tri.p0, tri.p2 - tri.p1, tri.p0 - tri.p2 };
             float maxGap = float.NegativeInfinity;
+            float bestPush = float.PositiveInfinity;
+            Vector3 bestDirection = face;
             for (int i = 0; i < 13; i++)
             {
                 Vector3 axis;
@@ -820,7 +824,7 @@ namespace UnityEngine
                 }
                 else if (i == 3)
                 {
-                    axis = normal;
+                    axis = face;
                 }
                 else
                 {
@@ -844,18 +848,34 @@ namespace UnityEngine
                 {
                     maxGap = gap;
                 }
+                float facing = Vector3.Dot(axis, face);
+                float bias = i == 3 ? 0f : 1e-5f;
+                if (facing >= 0.5f && triMax - (c - r) + bias < bestPush)
+                {
+                    bestPush = triMax - (c - r) + bias;
+                    bestDirection = axis;
+                }
+                if (-facing >= 0.5f && (c + r) - triMin + bias < bestPush)
+                {
+                    bestPush = (c + r) - triMin + bias;
+                    bestDirection = -axis;
+                }
             }
+            normal = bestDirection;
             if (maxGap > 0f)
             {
                 separation = maxGap;
                 return;
             }
-            float plane = Vector3.Dot(tri.p0, normal);
-            separation = (Vector3.Dot(box.p0, normal) - BoxRadiusAlong(box, normal)) - plane;
-            if (separation > 0f)
+            float push = Vector3.Dot(tri.p0, face) - (Vector3.Dot(box.p0, face) - BoxRadiusAlong(box, face));
+            if (bestDirection != face)
             {
-                separation = 0f;
+                float c = Vector3.Dot(box.p0, bestDirection);
+                float r = BoxRadiusAlong(box, bestDirection);
+                float triMax = Math.Max(Vector3.Dot(tri.p0, bestDirection), Math.Max(Vector3.Dot(tri.p1, bestDirection), Vector3.Dot(tri.p2, bestDirection)));
+                push = triMax - (c - r);
             }
+            separation = -Math.Max(0f, push);
         }
     }
 }

@@ -13,8 +13,8 @@ namespace UnityEngine
 
     public class Rigidbody : Component
     {
-        [SerializeField] private Vector3 m_Velocity = Vector3.zero;
-        [SerializeField] private Vector3 m_AngularVelocity = Vector3.zero;
+        [NonSerialized] private Vector3 m_Velocity = Vector3.zero;
+        [NonSerialized] private Vector3 m_AngularVelocity = Vector3.zero;
         [SerializeField] private bool m_IsKinematic;
         [SerializeField] private bool m_UseGravity = true;
         [SerializeField] private float m_Drag;

@@ -1,0 +1,131 @@
+using System;
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+public class VoxelTests
+{
+    private static void Press(string key)
+    {
+        Input.SetKey(key, true);
+        EngineHost.Step();
+        Input.SetKey(key, false);
+        EngineHost.Step();
+    }
+
+    private static WorldTerrainManager LoadWorld()
+    {
+        TestScene.Load("voxels");
+        return WorldTerrainManager.worldInstance;
+    }
+
+    [Fact]
+    public void VoxelWorldBuildsClicksSavesAndMarksStates()
+    {
+        WorldTerrainManager world = LoadWorld();
+        EngineHost.Step();
+        Assert.NotEmpty(world.internalChunks[1][1][1].meshCollider.sharedMesh.triangles);
+
+        Input.mousePosition = new Vector3(Screen.width / 2, Screen.height / 2, 0);
+        Physics.Raycast(Camera.main.ScreenPointToRay(Input.mousePosition), out RaycastHit hit, 100);
+        BlockCorner marker = hit.transform.GetComponent<BlockCorner>();
+        bool state = marker.affectedCorner.inTerrain;
+        Color colour = marker.GetComponent<MeshRenderer>().material.GetColor("_Color");
+        Press("mouse 0");
+        Assert.Equal(!state, marker.affectedCorner.inTerrain);
+        Assert.NotEqual(colour, marker.GetComponent<MeshRenderer>().material.GetColor("_Color"));
+        Press("mouse 1");
+        Assert.Equal(!state, marker.affectedCorner.inTerrain);
+
+        TextWriter console = Console.Out;
+        StringWriter log = new StringWriter();
+        Console.SetOut(log);
+        Press("f6");
+        Press("f5");
+        Press("f6");
+        Console.SetOut(console);
+        Assert.Contains("Terrain save file not found", log.ToString());
+        Assert.Contains("Loaded terrain data from", log.ToString());
+        Assert.True(File.Exists(Application.persistentDataPath + "/terrainSave.wfp"));
+
+        Press("space");
+        for (int x = 0; x < 52; x++)
+        {
+            Chunk chunk = world.internalChunks[x][0][0];
+            Assert.NotNull(chunk.meshCollider.sharedMesh);
+            for (int block = 0; block < 5 && x * 5 + block < 256; block++)
+            {
+                Assert.Equal(x * 5 + block, chunk.internalBlocks[block][0][0].terrainState);
+            }
+        }
+    }
+
+    [Fact]
+    public void SetupChunkTakesSharedCornersAndEdgesFromNeighbours()
+    {
+        WorldTerrainManager world = LoadWorld();
+        Chunk first = world.CreateChunk(new Vector3Int(0, 0, 0), new Vector3Int(0, 0, 0), null, null);
+        Chunk diagonal = world.CreateChunk(new Vector3Int(5, 5, 0), new Vector3Int(1, 1, 0), null, null);
+        Chunk face = world.CreateChunk(new Vector3Int(5, 0, 0), new Vector3Int(1, 0, 0), null, null);
+        for (int y = 0; y < 6; y++)
+        {
+            for (int z = 0; z < 6; z++)
+            {
+                Assert.Same(first.internalCorners[5][y][z], face.internalCorners[0][y][z]);
+                if (y < 5)
+                {
+                    Assert.Same(first.internalEdges[first.FindEdgeIndexFromCoord(new Vector3(5, y, z), Vector3Int.up)], face.internalEdges[face.FindEdgeIndexFromCoord(new Vector3(0, y, z), Vector3Int.up)]);
+                }
+            }
+            Assert.Same(first.internalCorners[5][5][y], diagonal.internalCorners[0][0][y]);
+        }
+    }
+
+    [Fact]
+    public void FindEdgeIndexFromCoordFindsEachEdgeWhereSetupChunkPutIt()
+    {
+        WorldTerrainManager world = LoadWorld();
+        Chunk chunk = world.CreateChunk(new Vector3Int(5, 0, 0), new Vector3Int(1, 0, 0), null, null);
+        for (int i = 0; i < chunk.internalEdges.Count; i++)
+        {
+            OldWorldEdge edge = chunk.internalEdges[i];
+            Assert.Equal(i, chunk.FindEdgeIndexFromCoord(edge.startCorner.positionInWorld - new Vector3Int(5, 0, 0), edge.endCorner.positionInWorld - edge.startCorner.positionInWorld));
+        }
+        OldWorldBlock block = chunk.internalBlocks[4][4][4];
+        int[,] ends = { { 0, 1 }, { 1, 2 }, { 3, 2 }, { 0, 3 }, { 4, 5 }, { 5, 6 }, { 7, 6 }, { 4, 7 }, { 0, 4 }, { 1, 5 }, { 2, 6 }, { 3, 7 } };
+        for (int i = 0; i < 12; i++)
+        {
+            Assert.Same(block.corners[ends[i, 0]], chunk.internalEdges[block.edgeIndices[i]].startCorner);
+            Assert.Same(block.corners[ends[i, 1]], chunk.internalEdges[block.edgeIndices[i]].endCorner);
+        }
+    }
+
+    [Fact]
+    public void BlockStateHasABitForEachCornerOutOfTerrain()
+    {
+        WorldTerrainManager world = LoadWorld();
+        Chunk chunk = world.CreateChunk(new Vector3Int(5, 0, 0), new Vector3Int(1, 0, 0), null, null);
+        chunk.ChangeEveryCornerState(true, false);
+        OldWorldBlock block = chunk.internalBlocks[0][0][0];
+        for (int i = 0; i < 8; i++)
+        {
+            block.corners[i].inTerrain = false;
+            block.CalculateTrianglesFromBlock();
+            Assert.Equal(1 << i, block.terrainState);
+            block.corners[i].inTerrain = true;
+        }
+        block.corners[0].inTerrain = false;
+        Assert.Equal(new[] { block.edgeIndices[0], block.edgeIndices[8], block.edgeIndices[3] }, block.CalculateTrianglesFromBlock().smoothTriangles);
+    }
+
+    [Fact]
+    public void EdgePercentagesRoundToTheGridAndProjectUnclamped()
+    {
+        Assert.Equal(0.25f, Chunk.RoundEdgePercentage(0.3f, 0.25f));
+        Assert.Equal(0.5f, Chunk.RoundEdgePercentage(0.4f, 0.25f));
+        Assert.Equal(0.25f, Chunk.RoundEdgePercentage(0.375f, 0.25f));
+        Assert.Equal(1f, Chunk.RoundEdgePercentage(1f, 0.25f));
+        Assert.Equal(0.25f, Chunk.InverseLerp(Vector3.zero, new Vector3(4, 0, 0), new Vector3(1, 3, -2)));
+        Assert.Equal(-0.5f, Chunk.InverseLerp(new Vector3(0, 2, 0), new Vector3(0, 4, 0), new Vector3(9, 1, 0)));
+    }
+}
