@@ -131,5 +131,7 @@ public class CraftingManager : MonoBehaviour
         // the dump inventory's UI.
         ingredientInventory.DumpSlots(1);
         productInventory.DumpSlots();
+        mechanicalSlotMovement.avaliableJobs.Clear();
+        mechanicalSlotMovement.currentJob = null;
     }
 }

@@ -735,7 +735,7 @@ public class GlobalVariables : MonoBehaviour
         if (passItem.stackSize <= 1)
         {
             GameObject droppedItem = Instantiate(passItem.rawItemData.itemPrefab.gameObject);
-            droppedItem.GetComponent<RealItemObject>().internalSlot.item = passItem;
+            droppedItem.GetComponent<RealItemObject>().internalSlot.item = DuplicateItemData(passItem);
             droppedItem.transform.position = transform.position + 0.5f * transform.forward;
             droppedItem.GetComponent<Rigidbody>().AddForce(Instance.itemDropSpeed * transform.forward);
         }

@@ -184,11 +184,11 @@ public class GravityHolderManager : MonoBehaviour
                         {
                             var spline = item.GetComponentInParent<SplineBuilding>().itemSpline.splineCurve;
                             float distanceSpline = spline.GetNearestPointTF(spline.ToLocalPosition(body.transform.position));
-                            Vector3 closestPointOnSpline = spline.Interpolate(distanceSpline, Space.Self);
+                            Vector3 closestPointOnSpline = spline.Interpolate(distanceSpline, Space.World);
                             float shortestDistanceToSpline = Vector3.Distance(body.transform.position, closestPointOnSpline);
 
                             RaycastHit[] results =
-                                Physics.RaycastAll(closestPointOnSpline, spline.GetOrientationUpFast(distanceSpline, Space.Self).normalized, Mathf.Infinity,
+                                Physics.RaycastAll(closestPointOnSpline, spline.GetOrientationUpFast(distanceSpline, Space.World).normalized, Mathf.Infinity,
                                     (int)GlobalVariables.Instance.everythingMask);
                             if (results.Length != 0 && shortestDistanceToSpline < shortestDistance)
                             {
@@ -197,7 +197,7 @@ public class GravityHolderManager : MonoBehaviour
                                 {
                                     shortestDistance = shortestDistanceToSpline;
                                     closestPoint = closestPointOnSpline;
-                                    closestDir = spline.GetOrientationUpFast(distanceSpline, Space.Self).normalized;
+                                    closestDir = spline.GetOrientationUpFast(distanceSpline, Space.World).normalized;
                                 }
                             }
                         }

@@ -33,8 +33,8 @@ public class InventoryItem
     }
 
     /// <summary>
-    /// Weapon and tool data swap in the matching subclass. Only stackSize carries over to the new
-    /// object, and inventorySlot must already be set.
+    /// Weapon and tool data swap in the matching subclass, which takes over the stack size and item
+    /// data and is started in turn. inventorySlot must already be set.
     /// </summary>
     public virtual void ManualStart()
     {
@@ -43,14 +43,16 @@ public class InventoryItem
         {
             if (!(this is InventoryWeapon))
             {
-                inventorySlot.item = new InventoryWeapon { stackSize = stackSize };
+                inventorySlot.item = new InventoryWeapon { stackSize = stackSize, rawItemData = rawItemData };
+                inventorySlot.item.ManualStart();
             }
         }
         else if (rawItemData as RawToolData != null)
         {
             if (!(this is InventoryTool))
             {
-                inventorySlot.item = new InventoryTool { stackSize = stackSize };
+                inventorySlot.item = new InventoryTool { stackSize = stackSize, rawItemData = rawItemData };
+                inventorySlot.item.ManualStart();
             }
         }
     }

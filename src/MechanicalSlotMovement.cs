@@ -70,7 +70,7 @@ public class MechanicalSlotMovement : MonoBehaviour
 
         foreach (MechanicalSlotJob job in avaliableJobs)
         {
-            if (job.operation == 1 && mechanicalSlot.item.rawItemData == null)
+            if (job.operation == 1 && mechanicalSlot.item.rawItemData == null && (currentJob == null || currentJob.priority <= 2))
             {
                 bool needingRestock = false;
                 if (job.targetSlot.item.rawItemData == null) needingRestock = true;

@@ -41,6 +41,7 @@ public class PlayerBuilder : HotbarTool
     {
         // The prefab's components select the mode. A prefab with neither Building nor
         // SplineBuilding does nothing.
+        if(constructionPrefab.GetComponent<Building>()) TrySettingGridOrigin(pointer, player);
         if(constructionPrefab.GetComponent<Building>()) TryBuilding(constructionPrefab, player, pointer, true); 
         if(constructionPrefab.GetComponent<SplineBuilding>()) TryBuildingSpline(player, pointer);
     }
@@ -340,7 +341,7 @@ public class PlayerBuilder : HotbarTool
                 // ends on an existing port.
                 if(!foundEndport) //copies pole ingredients only if pole has been made for real
                 {
-                    requiredSplineIngredients.AddRange(polePrefab.GetComponent<Structure>().buildingIngredients);
+                    requiredSplineIngredients.AddRange(polePrefab.GetComponent<Structure>().buildingIngredients.Select(item => GlobalVariables.DuplicateItemData(item)));
                 }
 
                 for(int i = 0; i < constructionPrefab.GetComponent<Structure>().buildingIngredients.Count; i++) //adds ingredients of spline

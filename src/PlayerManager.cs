@@ -123,6 +123,8 @@ public class PlayerManager : BaseEntity
 
     private void Awake()
     {
+        myRigidbody = GetComponent<Rigidbody>();
+
         if (PlayerPrefs.HasKey("ActivateTrails")) trailRenderer.SetActive(PlayerPrefs.GetInt("ActivateTrails") != 0);
 
         if (PlayerPrefs.HasKey("MagneticAttraction")) magneticAttraction = PlayerPrefs.GetInt("MagneticAttraction") != 0;
@@ -292,7 +294,7 @@ public class PlayerManager : BaseEntity
                 // checker, scaled by belt speed and the fixed step. Example: beltSpeed 2,
                 // fixedDeltaTime 0.02 and a unit tangent give 0.04 here, which is multiplied again
                 // by Time.deltaTime where the position is moved.
-                newVelocity += thisCollision.collider.GetComponentInParent<SplineBuilding>().itemSpline.beltSpeed * Time.fixedDeltaTime * thisCollision.collider.GetComponentInParent<SplineBuilding>().itemSpline.splineCurve.GetTangent(thisCollision.collider.GetComponentInParent<SplineBuilding>().itemSpline.splineCurve.GetNearestPointTF(groundChecker.position), Space.Self);
+                newVelocity += thisCollision.collider.GetComponentInParent<SplineBuilding>().itemSpline.beltSpeed * Time.fixedDeltaTime * thisCollision.collider.GetComponentInParent<SplineBuilding>().itemSpline.splineCurve.GetTangent(thisCollision.collider.GetComponentInParent<SplineBuilding>().itemSpline.splineCurve.GetNearestPointTF(thisCollision.collider.GetComponentInParent<SplineBuilding>().itemSpline.splineCurve.ToLocalPosition(groundChecker.position)), Space.World);
             }
         }
 

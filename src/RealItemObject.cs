@@ -30,7 +30,7 @@ public class RealItemObject : BaseEntity
             // relative position, so 0 starts the item at the spline's head.
             if (specificPosition == -1)
             {
-                GetComponent<FluffyUnderware.Curvy.Controllers.SplineController>().RelativePosition = itemSpline.splineCurve.GetNearestPointTF(transform.position);
+                GetComponent<FluffyUnderware.Curvy.Controllers.SplineController>().RelativePosition = itemSpline.splineCurve.GetNearestPointTF(itemSpline.splineCurve.ToLocalPosition(transform.position));
             } else
             {
                 GetComponent<FluffyUnderware.Curvy.Controllers.SplineController>().RelativePosition = specificPosition;
@@ -135,7 +135,7 @@ public class RealItemObject : BaseEntity
                         {
                             // Only the leftover stays on the belt; if the stack ends up with no
                             // item data, the object is removed as spent.
-                            internalSlot.item.SubtractFromStack(stackSize);
+                            internalSlot.item.SubtractFromStack(originalStackSize - stackSize);
 
                             // we added to another inventory but not all, so we need to deal with the spillover
                             if (internalSlot.item.rawItemData == null)
@@ -203,7 +203,7 @@ public class RealItemObject : BaseEntity
             GetComponent<Rigidbody>().isKinematic = false;
             // Launches the item along the belt tangent at its current position so it flies off the
             // belt instead of dropping straight down.
-            GetComponent<Rigidbody>().AddForce(travellingSpline.beltLaunchForce * travellingSpline.splineCurve.GetTangent(GetComponent<FluffyUnderware.Curvy.Controllers.SplineController>().RelativePosition, Space.Self));
+            GetComponent<Rigidbody>().AddForce(travellingSpline.beltLaunchForce * travellingSpline.splineCurve.GetTangent(GetComponent<FluffyUnderware.Curvy.Controllers.SplineController>().RelativePosition, Space.World));
             travellingSpline.travellingItems.Remove(gameObject);
             GetComponent<FluffyUnderware.Curvy.Controllers.SplineController>().Spline =null;
             travellingSpline = null;

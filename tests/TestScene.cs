@@ -6,7 +6,7 @@ using Xunit;
 
 public static class TestScene
 {
-    public static void Load(string scene, params (string key, float value)[] prefs)
+    public static ScriptRunner Load(string scene, params (string key, float value)[] prefs)
     {
         Application.persistentDataPath = Directory.CreateTempSubdirectory("game-test-").FullName;
         ScriptRunner runner = new ScriptRunner(scene);
@@ -15,6 +15,15 @@ public static class TestScene
             runner.Run("pref " + key + " " + value.ToString(System.Globalization.CultureInfo.InvariantCulture));
         }
         runner.EnsureLoaded();
+        return runner;
+    }
+
+    public static void Run(this ScriptRunner runner, params string[] lines)
+    {
+        foreach (string line in lines)
+        {
+            runner.Run(line);
+        }
     }
 
     public static T Find<T>() where T : Object

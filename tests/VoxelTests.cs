@@ -5,14 +5,6 @@ using Xunit;
 
 public class VoxelTests
 {
-    private static void Press(string key)
-    {
-        Input.SetKey(key, true);
-        EngineHost.Step();
-        Input.SetKey(key, false);
-        EngineHost.Step();
-    }
-
     private static WorldTerrainManager LoadWorld()
     {
         TestScene.Load("voxels");
@@ -22,33 +14,31 @@ public class VoxelTests
     [Fact]
     public void VoxelWorldBuildsClicksSavesAndMarksStates()
     {
-        WorldTerrainManager world = LoadWorld();
-        EngineHost.Step();
+        ScriptRunner runner = TestScene.Load("voxels");
+        WorldTerrainManager world = WorldTerrainManager.worldInstance;
+        runner.Run("frames 1", "mouse 960 540");
         Assert.NotEmpty(world.internalChunks[1][1][1].meshCollider.sharedMesh.triangles);
 
-        Input.mousePosition = new Vector3(Screen.width / 2, Screen.height / 2, 0);
         Physics.Raycast(Camera.main.ScreenPointToRay(Input.mousePosition), out RaycastHit hit, 100);
         BlockCorner marker = hit.transform.GetComponent<BlockCorner>();
         bool state = marker.affectedCorner.inTerrain;
         Color colour = marker.GetComponent<MeshRenderer>().material.GetColor("_Color");
-        Press("mouse 0");
+        runner.Run("click left", "frames 1");
         Assert.Equal(!state, marker.affectedCorner.inTerrain);
         Assert.NotEqual(colour, marker.GetComponent<MeshRenderer>().material.GetColor("_Color"));
-        Press("mouse 1");
+        runner.Run("click right", "frames 1");
         Assert.Equal(!state, marker.affectedCorner.inTerrain);
 
         TextWriter console = Console.Out;
         StringWriter log = new StringWriter();
         Console.SetOut(log);
-        Press("f6");
-        Press("f5");
-        Press("f6");
+        runner.Run("press f6", "press f5", "press f6");
         Console.SetOut(console);
         Assert.Contains("Terrain save file not found", log.ToString());
         Assert.Contains("Loaded terrain data from", log.ToString());
         Assert.True(File.Exists(Application.persistentDataPath + "/terrainSave.wfp"));
 
-        Press("space");
+        runner.Run("press space");
         for (int x = 0; x < 52; x++)
         {
             Chunk chunk = world.internalChunks[x][0][0];

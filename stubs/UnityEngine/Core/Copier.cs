@@ -125,7 +125,7 @@ namespace UnityEngine
             {
                 foreach (FieldInfo field in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
-                    if (field.IsNotSerialized || field.IsInitOnly)
+                    if (field.IsDefined(typeof(NonSerializedAttribute), false) || field.IsInitOnly)
                     {
                         continue;
                     }

@@ -40,6 +40,7 @@ namespace UnityEngine
             loading = false;
             Time.Reset();
             Input.Reset();
+            Random.InitState(0);
         }
 
         public static void BeginLoad(string name)

@@ -101,7 +101,7 @@ namespace UnityEngine
         public static T[] FindObjectsOfType<T>() where T : Object
         {
             List<T> found = new List<T>();
-            foreach (GameObject gameObject in EngineHost.SceneObjectsSnapshot())
+            foreach (GameObject gameObject in EngineHost.SceneObjects)
             {
                 if (gameObject.destroyed || !gameObject.activeInHierarchy)
                 {

@@ -12,41 +12,57 @@ namespace UnityEngine
         [NonSerialized] private Vector3 ownPosition = Vector3.zero;
         [NonSerialized] private Quaternion ownRotation = Quaternion.identity;
         [NonSerialized] private Vector3 ownScale = Vector3.one;
+        [NonSerialized] private bool worldDirty = true;
+        [NonSerialized] private Matrix4x4 worldMatrix;
+        [NonSerialized] private Matrix4x4 inverseWorldMatrix;
+        [NonSerialized] private bool inverseDirty = true;
 
         public Vector3 localPosition
         {
             get { return ownPosition; }
-            set { ownPosition = value; }
+            set
+            {
+                ownPosition = value;
+                Changed();
+            }
         }
 
         public Quaternion localRotation
         {
             get { return ownRotation; }
-            set { ownRotation = value; }
+            set
+            {
+                ownRotation = value;
+                Changed();
+            }
         }
 
         public Vector3 localScale
         {
             get { return ownScale; }
-            set { ownScale = value; }
+            set
+            {
+                ownScale = value;
+                Changed();
+            }
         }
 
         public Vector3 localEulerAngles
         {
             get { return ownRotation.eulerAngles; }
-            set { ownRotation = Quaternion.Euler(value); }
+            set { localRotation = Quaternion.Euler(value); }
         }
 
         public Vector3 position
         {
             get { return parentTransform == null ? ownPosition : parentTransform.TransformPoint(ownPosition); }
-            set { ownPosition = parentTransform == null ? value : parentTransform.InverseTransformPoint(value); }
+            set { localPosition = parentTransform == null ? value : parentTransform.InverseTransformPoint(value); }
         }
 
         public Quaternion rotation
         {
             get { return parentTransform == null ? ownRotation : parentTransform.rotation * ownRotation; }
-            set { ownRotation = parentTransform == null ? value : Quaternion.Inverse(parentTransform.rotation) * value; }
+            set { localRotation = parentTransform == null ? value : Quaternion.Inverse(parentTransform.rotation) * value; }
         }
 
         public Vector3 eulerAngles
@@ -93,14 +109,29 @@ namespace UnityEngine
         {
             get
             {
-                Matrix4x4 local = Matrix4x4.TRS(ownPosition, ownRotation, ownScale);
-                return parentTransform == null ? local : parentTransform.localToWorldMatrix * local;
+                if (worldDirty)
+                {
+                    Matrix4x4 local = Matrix4x4.TRS(ownPosition, ownRotation, ownScale);
+                    worldMatrix = parentTransform == null ? local : parentTransform.localToWorldMatrix * local;
+                    worldDirty = false;
+                    inverseDirty = true;
+                }
+                return worldMatrix;
             }
         }
 
         public Matrix4x4 worldToLocalMatrix
         {
-            get { return localToWorldMatrix.inverse; }
+            get
+            {
+                Matrix4x4 world = localToWorldMatrix;
+                if (inverseDirty)
+                {
+                    inverseWorldMatrix = world.inverse;
+                    inverseDirty = false;
+                }
+                return inverseWorldMatrix;
+            }
         }
 
         public Vector3 TransformPoint(Vector3 point)
@@ -148,9 +179,23 @@ namespace UnityEngine
                 position = worldPosition;
                 rotation = worldRotation;
                 Vector3 parentScale = newParent == null ? Vector3.one : newParent.lossyScale;
-                ownScale = new Vector3(Divide(worldScale.x, parentScale.x), Divide(worldScale.y, parentScale.y), Divide(worldScale.z, parentScale.z));
+                localScale = new Vector3(Divide(worldScale.x, parentScale.x), Divide(worldScale.y, parentScale.y), Divide(worldScale.z, parentScale.z));
             }
+            Changed();
             EngineHost.ParentChanged(this);
+        }
+
+        private void Changed()
+        {
+            if (worldDirty)
+            {
+                return;
+            }
+            worldDirty = true;
+            foreach (Transform child in children)
+            {
+                child.Changed();
+            }
         }
 
         private static float Divide(float a, float b)
@@ -250,6 +295,7 @@ namespace UnityEngine
             ownPosition = source.ownPosition;
             ownRotation = source.ownRotation;
             ownScale = source.ownScale;
+            Changed();
         }
 
         internal void MoveInto(Transform replacement)
@@ -267,6 +313,7 @@ namespace UnityEngine
             }
             children.Clear();
             parentTransform = null;
+            replacement.Changed();
         }
     }
 

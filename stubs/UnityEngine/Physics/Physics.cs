@@ -153,6 +153,9 @@ namespace UnityEngine
         }
 
         // Called by the frame loop after each fixed step's FixedUpdates. World gravity is zero.
+        // The default surface friction: a contact takes off up to this share of the speed it stopped from the sliding speed.
+        private const float Friction = 0.6f;
+
         internal static void Simulate(float step)
         {
             if (!(step > 0f))
@@ -413,6 +416,8 @@ namespace UnityEngine
                 if (into < 0f)
                 {
                     velocity -= deepestNormal * into;
+                    Vector3 slide = velocity - deepestNormal * Vector3.Dot(velocity, deepestNormal);
+                    velocity -= slide.magnitude <= -into * Friction ? slide : slide.normalized * (-into * Friction);
                 }
             }
         }
