@@ -103,7 +103,6 @@ public static partial class SceneBuilder
         {
             player.hotbarTools.Add(null);
         }
-        player.heldSlot.item = new InventoryItem();
 
         RawItemData stone = Item("Stone", 50);
         RawItemData plate = Item("Iron Plate", 20);

@@ -169,6 +169,38 @@ namespace UnityEngine
                 && type.IsDefined(typeof(SerializableAttribute), false);
         }
 
+        // A loaded scene's objects come from serialized data, so no serialized list, array or plain class is null.
+        internal static void FillSerializedDefaults(object target, int depth)
+        {
+            if (depth >= MaxDepth)
+            {
+                return;
+            }
+            foreach (FieldInfo field in Fields(target.GetType()))
+            {
+                Type type = field.FieldType;
+                if (type.Assembly == engine || type.IsValueType || typeof(Object).IsAssignableFrom(type) || type == typeof(string) || field.DeclaringType.Assembly == engine)
+                {
+                    continue;
+                }
+                object value = field.GetValue(target) ?? CopyValue(null, type, null, depth);
+                field.SetValue(target, value);
+                if (value is IList list)
+                {
+                    Type element = type.IsArray ? type.GetElementType() : type.GetGenericArguments()[0];
+                    for (int i = 0; i < list.Count && !element.IsValueType && !typeof(Object).IsAssignableFrom(element) && element != typeof(string); i++)
+                    {
+                        list[i] = list[i] ?? CopyValue(null, element, null, depth + 1);
+                        FillSerializedDefaults(list[i], depth + 1);
+                    }
+                }
+                else if (value != null)
+                {
+                    FillSerializedDefaults(value, depth + 1);
+                }
+            }
+        }
+
         private static object CopyValue(object value, Type type, Dictionary<Object, Object> map, int depth)
         {
             if (typeof(Object).IsAssignableFrom(type))

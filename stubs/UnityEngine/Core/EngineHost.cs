@@ -56,6 +56,13 @@ namespace UnityEngine
             sceneLoaded = true;
             foreach (GameObject gameObject in SceneObjectsSnapshot())
             {
+                foreach (Component component in gameObject.components)
+                {
+                    Copier.FillSerializedDefaults(component, 0);
+                }
+            }
+            foreach (GameObject gameObject in SceneObjectsSnapshot())
+            {
                 if (!gameObject.isAsset && gameObject.activeInHierarchy)
                 {
                     AwakeObject(gameObject);
