@@ -128,19 +128,20 @@ public class BuildingTests
     {
         ScriptRunner runner = TestScene.Load("planet");
         PlayerManager player = Aiming(runner, 0);
+        int before = Placed(SceneBuilder.CrafterPrefab);
         Fill(player, 10, 19);
         runner.Run("frames 1", "click left", "frames 1");
         Assert.Equal(GlobalVariables.Instance.insufficientCostsHologramMaterial, Shown(player));
         Fill(player, 9, 20);
         runner.Run("frames 1", "click left", "frames 1");
         Assert.Equal(GlobalVariables.Instance.insufficientCostsHologramMaterial, Shown(player));
-        Assert.Equal(0, Placed(SceneBuilder.CrafterPrefab));
+        Assert.Equal(before, Placed(SceneBuilder.CrafterPrefab));
 
         Fill(player, 10, 20);
         runner.Run("frames 1");
         Assert.Equal(GlobalVariables.Instance.validHologramMaterial, Shown(player));
         runner.Run("click left");
-        Assert.Equal(1, Placed(SceneBuilder.CrafterPrefab));
+        Assert.Equal(before + 1, Placed(SceneBuilder.CrafterPrefab));
         Assert.True(player.GetComponent<PlayerInventory>().inventorySlots.All(slot => slot.item.rawItemData == null));
     }
 

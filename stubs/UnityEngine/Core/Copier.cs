@@ -141,7 +141,7 @@ namespace UnityEngine
             return cached;
         }
 
-        private static bool Serializable(Type type)
+        internal static bool Serializable(Type type)
         {
             if (type.IsArray)
             {

@@ -71,7 +71,8 @@ namespace UnityEngine
                     {
                         continue;
                     }
-                    if (!(field.IsPublic || field.IsDefined(typeof(SerializeField), false)) || !Serializable(field.FieldType))
+                    Type element = field.FieldType.IsArray ? field.FieldType.GetElementType() : field.FieldType.IsGenericType ? field.FieldType.GetGenericArguments()[0] : field.FieldType;
+                    if (!(field.IsPublic || field.IsDefined(typeof(SerializeField), false)) || !Copier.Serializable(field.FieldType) || typeof(Object).IsAssignableFrom(element))
                     {
                         continue;
                     }
@@ -82,36 +83,6 @@ namespace UnityEngine
                     typeInfo.Properties.Add(property);
                 }
             }
-        }
-
-        private static bool Serializable(Type type)
-        {
-            if (type.IsArray)
-            {
-                return type.GetArrayRank() == 1 && SerializableElement(type.GetElementType());
-            }
-            if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>))
-            {
-                return SerializableElement(type.GetGenericArguments()[0]);
-            }
-            return SerializableElement(type);
-        }
-
-        private static bool SerializableElement(Type type)
-        {
-            if (type.IsPrimitive || type.IsEnum || type == typeof(string))
-            {
-                return true;
-            }
-            if (typeof(Object).IsAssignableFrom(type) || type.IsArray || type.IsGenericType || type.IsAbstract || type.IsInterface)
-            {
-                return false;
-            }
-            if (type.IsValueType && type.Assembly == typeof(Object).Assembly)
-            {
-                return true;
-            }
-            return type.Assembly != typeof(object).Assembly && type.IsDefined(typeof(SerializableAttribute), false);
         }
     }
 }
