@@ -121,8 +121,15 @@ public static partial class SceneBuilder
         Set(globals.droppedBagPrefab.GetComponent<DroppedInventory>(), "destroyWhenEmpty", true);
         Make("Model", globals.droppedBagPrefab.transform, typeof(MeshFilter), typeof(MeshRenderer)).GetComponent<MeshRenderer>().sharedMaterial = Art("Bag");
 
-        // Near the start, ahead and to the left of the player, clear of the way straight ahead: items, and a bag further on.
-        Transform ground = UnityEngine.Object.FindObjectsOfType<OrbitalGravity>()[0].rotatingOrbitParent;
+    }
+
+    // Near the planet scene's start, ahead and to the left of the player, clear of the way straight ahead: items, and a
+    // bag further on.
+    private static void PlaceLooseItems(GlobalVariables globals, Transform ground)
+    {
+        RawItemData stone = Items["Stone"];
+        RawItemData plate = Items["Iron Plate"];
+        RawItemData cell = Items["Power Cell"];
         Loose(stone.itemPrefab, ground, new Vector3(-1.2f, -0.9f, 13));
         Loose(plate.itemPrefab, ground, new Vector3(-1.6f, -0.3f, 13));
         Loose(cell.itemPrefab, ground, new Vector3(-1.9f, -0.9f, 13));

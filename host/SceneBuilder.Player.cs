@@ -1,4 +1,4 @@
-// The planet scene's player and star.
+// The player rig (the planet scene's and the voxel world's) and the planet scene's star.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -36,10 +36,20 @@ public static partial class SceneBuilder
     private static PlayerManager BuildPlayer(GlobalVariables globals, PlanetTerrainGenerator planet)
     {
         OrbitalGravity planetOrbit = planet.GetComponent<OrbitalGravity>();
-        GameObject playerObject = Make("Player", planetOrbit.staticOrbitParent);
+        PlayerManager player = BuildPlayer(globals, planetOrbit.staticOrbitParent, new Vector3(0, 0, planet.planetRadius / 2 + 5), Quaternion.Euler(90, 0, 0));
+        PlayerGravity gravity = player.GetComponent<PlayerGravity>();
+        gravity.staticOrbitParent = planetOrbit.staticOrbitParent;
+        gravity.rotatingOrbitParent = planetOrbit.rotatingOrbitParent;
+        PlaceLooseItems(globals, planetOrbit.rotatingOrbitParent);
+        return player;
+    }
+
+    private static PlayerManager BuildPlayer(GlobalVariables globals, Transform parent, Vector3 localPosition, Quaternion localRotation)
+    {
+        GameObject playerObject = Make("Player", parent);
         playerObject.layer = LayerPlayer;
-        playerObject.transform.localPosition = new Vector3(0, 0, planet.planetRadius / 2 + 5);
-        playerObject.transform.localRotation = Quaternion.Euler(90, 0, 0);
+        playerObject.transform.localPosition = localPosition;
+        playerObject.transform.localRotation = localRotation;
         PlayerManager player = playerObject.AddComponent<PlayerManager>();
         PlayerInventory inventory = playerObject.AddComponent<PlayerInventory>();
         HotbarInventory hotbar = playerObject.AddComponent<HotbarInventory>();
@@ -53,8 +63,6 @@ public static partial class SceneBuilder
             hotbar.inventorySlots.Add(new InventorySlot { item = new InventoryItem() });
         }
         gravity.myRigidbody = body;
-        gravity.staticOrbitParent = planetOrbit.staticOrbitParent;
-        gravity.rotatingOrbitParent = planetOrbit.rotatingOrbitParent;
 
         Transform groundChecker = Make("Ground Checker", playerObject.transform).transform;
         groundChecker.localPosition = new Vector3(0, -0.9f, 0);

@@ -9,8 +9,14 @@ public static partial class SceneBuilder
         GlobalVariables globals = BuildManagers();
         BuildVoxelWorld(globals);
         Make("Clicker").AddComponent<Clicker>();
-        globals.EnvironmentalCamera.transform.position = new Vector3(10, 25, 10);
-        globals.EnvironmentalCamera.transform.rotation = Quaternion.Euler(90, 0, 0);
+        // The player rig floats above the floor looking down at it, with the mining tool in its first hotbar slot.
+        PlayerManager player = BuildPlayer(globals, null, new Vector3(8, 16, 7.4f), Quaternion.Euler(90, 0, 0));
+        GameObject miner = Prefab("Miner", typeof(PlayerMiner));
+        PlayerMiner tool = miner.GetComponent<PlayerMiner>();
+        tool.toolName = "Miner";
+        tool.model = Make("Model", miner.transform, typeof(MeshFilter), typeof(MeshRenderer));
+        Set(tool, "crosshairPrefab", Crosshair("Mining Crosshair", 4));
+        player.hotbarTools[0] = miner;
     }
 
     private static WorldTerrainManager BuildVoxelWorld(GlobalVariables globals)

@@ -39,6 +39,24 @@ public class PlanetTests
     }
 
     [Fact]
+    public void HoldingGDigsAHoleWhereThePlayerLooks()
+    {
+        ScriptRunner runner = TestScene.Load("planet");
+        runner.Run("frames 150", "axis Mouse Y -1", "frames 25", "axis Mouse Y 0");
+        PlayerManager player = TestScene.Find<PlayerManager>();
+        Transform camera = player.cameraController.transform;
+        Assert.True(Physics.Raycast(camera.position, camera.forward, out RaycastHit hit, Mathf.Infinity, player.groundMask));
+        PlanetChunk chunk = hit.collider.GetComponent<PlanetChunk>();
+        Mesh before = chunk.GetComponent<MeshCollider>().sharedMesh;
+        runner.Run("hold g", "frames 1", "release g");
+        Assert.NotSame(before, chunk.GetComponent<MeshCollider>().sharedMesh);
+        Vector3 hitInPlanet = chunk.transform.parent.InverseTransformPoint(hit.point);
+        int cleared = chunk.myPlanet.instantiatedCorners.Count(corner => !corner.Value.inTerrain && Vector3.Distance(corner.Key, hitInPlanet) < player.miningRadius);
+        Assert.True(cleared > 0);
+        Assert.DoesNotContain(chunk.myPlanet.instantiatedCorners, corner => corner.Value.inTerrain && Vector3.Distance(corner.Key, hitInPlanet) < player.miningRadius - chunk.myPlanet.planetResolution);
+    }
+
+    [Fact]
     public void PlanetRadiusPrefChangesThePlanet()
     {
         TestScene.Load("planet", ("PlanetRadius", 40));

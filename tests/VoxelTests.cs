@@ -16,7 +16,7 @@ public class VoxelTests
     {
         ScriptRunner runner = TestScene.Load("voxels");
         WorldTerrainManager world = WorldTerrainManager.worldInstance;
-        runner.Run("frames 1", "mouse 960 540");
+        runner.Run("frames 1", "mouse 960 540", "press 2");
         Assert.NotEmpty(world.internalChunks[1][1][1].meshCollider.sharedMesh.triangles);
 
         Physics.Raycast(Camera.main.ScreenPointToRay(Input.mousePosition), out RaycastHit hit, 100);
@@ -48,6 +48,13 @@ public class VoxelTests
                 Assert.Equal(x * 5 + block, chunk.internalBlocks[block][0][0].terrainState);
             }
         }
+
+        Chunk mined = world.internalChunks[1][1][1];
+        int[] before = mined.meshCollider.sharedMesh.triangles;
+        int chunks = UnityEngine.Object.FindObjectsOfType<Chunk>().Length;
+        runner.Run("press 1", "click left", "frames 1");
+        Assert.NotEqual(before, mined.meshCollider.sharedMesh.triangles);
+        Assert.True(UnityEngine.Object.FindObjectsOfType<Chunk>().Length > chunks);
     }
 
     [Fact]
