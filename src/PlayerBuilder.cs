@@ -128,7 +128,7 @@ public class PlayerBuilder : HotbarTool
             // A zero point is taken to mean the second ray hit nothing.
             if(hit2.point != Vector3.zero)
             {
-                player.constructionHologramObject.transform.position = hit2.point + new Vector3(hit2.normal.x, hit2.normal.y * buildingPrefab.GetComponent<Building>().buildingSize.y/2, hit2.normal.z * buildingPrefab.GetComponent<Building>().buildingSize.z/2);
+                player.constructionHologramObject.transform.position = hit2.point + new Vector3(hit2.normal.x * buildingPrefab.GetComponent<Building>().buildingSize.x/2, hit2.normal.y * buildingPrefab.GetComponent<Building>().buildingSize.y/2, hit2.normal.z * buildingPrefab.GetComponent<Building>().buildingSize.z/2);
                 player.constructionHologramObject.transform.rotation = Quaternion.Euler(Vector3.zero);
             } else { //else do not snap
                 player.constructionHologramObject.transform.position = hit.point;
@@ -417,7 +417,7 @@ public class PlayerBuilder : HotbarTool
                         }
                     }
                 }
-                if(!appliedMaterials && player.constructionHologramObject && !player.constructionHologramObject.GetComponent<HologramCollisionDetector>().validPlacement)
+                if(!appliedMaterials && player.constructionHologramObject.activeSelf && !player.constructionHologramObject.GetComponent<HologramCollisionDetector>().validPlacement)
                 {
                     appliedMaterials = true;
                     GlobalVariables.ChangeMaterialsInModel(player.splineHologramObject.transform, GlobalVariables.Instance.invalidHologramMaterial, constructionPrefab);
@@ -471,8 +471,8 @@ public class PlayerBuilder : HotbarTool
                 {   
                     // Both the pole and the spline holograms must be collision-free, along with
                     // enough ingredients. When ending on an existing port the pole hologram is
-                    // inactive, and its last validPlacement value is still read.
-                    if(player.constructionHologramObject.GetComponent<HologramCollisionDetector>().validPlacement && player.splineHologramObject.GetComponent<HologramCollisionDetector>().validPlacement && correctSplineIngredients)
+                    // inactive, and is not checked.
+                    if((!player.constructionHologramObject.activeSelf || player.constructionHologramObject.GetComponent<HologramCollisionDetector>().validPlacement) && player.splineHologramObject.GetComponent<HologramCollisionDetector>().validPlacement && correctSplineIngredients)
                     {
                         //instantiates actual model
                         GameObject instantiatedObject = Instantiate(constructionPrefab);

@@ -1,5 +1,7 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
+using FluffyUnderware.Curvy;
 using FluffyUnderware.Curvy.Controllers;
 using UnityEngine;
 using Xunit;
@@ -222,5 +224,212 @@ public class BeltTests
         filter.invertedUsage = true;
         Assert.False(junction.DetermineAnchorValidity(anchor, Stack("Stone", 1)));
         Assert.True(junction.DetermineAnchorValidity(anchor, Stack("Iron Plate", 1)));
+    }
+
+    // The jobs through the scene: the player landed near the start, the belt tool in its hotbar slot, the
+    // storage behind the player sending its items along the placed belt into the end storage.
+    private static PlayerManager Landed(ScriptRunner runner)
+    {
+        runner.Run("frames 150");
+        return TestScene.Find<PlayerManager>();
+    }
+
+    // Turns the body towards target, then pitches the camera at it, by whole frames at full speed and one for the rest.
+    private static void Aim(ScriptRunner runner, Transform camera, Transform target)
+    {
+        for (int pass = 0; pass < 2; pass++)
+        {
+            Vector3 local = camera.parent.InverseTransformPoint(target.position);
+            Turn(runner, "Mouse X", Mathf.Atan2(local.x, local.z) * Mathf.Rad2Deg);
+            local = camera.InverseTransformPoint(target.position);
+            Turn(runner, "Mouse Y", Mathf.Atan2(local.y, local.z) * Mathf.Rad2Deg);
+        }
+        runner.Run("frames 2");
+    }
+
+    private static void Turn(ScriptRunner runner, string axis, float degrees)
+    {
+        int whole = (int)(Mathf.Abs(degrees) / 2.4f);
+        string rest = (degrees / 2.4f - Mathf.Sign(degrees) * whole).ToString(CultureInfo.InvariantCulture);
+        runner.Run("axis " + axis + " " + Mathf.Sign(degrees), "frames " + whole, "axis " + axis + " " + rest, "frames 1", "axis " + axis + " 0");
+    }
+
+    private static void Click(ScriptRunner runner, Transform target, string button = "left")
+    {
+        Vector3 camera = GlobalVariables.Instance.UIcamera2D.transform.position;
+        runner.Run(string.Format(CultureInfo.InvariantCulture, "mouse {0} {1}", target.position.x - camera.x + Screen.width / 2f, target.position.y - camera.y + Screen.height / 2f), "frames 1", "click " + button);
+    }
+
+    private static Transform Marker(Transform parent, Vector3 position)
+    {
+        Transform marker = new GameObject("Marker").transform;
+        marker.position = position;
+        marker.SetParent(parent);
+        return marker;
+    }
+
+    private static string[] Costs(PlayerManager player)
+    {
+        return player.ingredientPreviewBar.previousIngredientList.Select(item => item.rawItemData.name + " " + item.stackSize).ToArray();
+    }
+
+    [Fact]
+    public void TheBeltToolBuildsABeltBetweenFreeAnchorsForItsLengthOrPreviewsAPoleOnTheGround()
+    {
+        ScriptRunner runner = TestScene.Load("planet");
+        PlayerManager player = Landed(runner);
+        runner.Run("press " + (SceneBuilder.BeltToolSlot + 1));
+        Transform camera = player.cameraController.transform;
+        PlayerBuilder tool = camera.GetComponentInChildren<PlayerBuilder>();
+        PlayerInventory inventory = player.GetComponent<PlayerInventory>();
+        SplineAnchor start = TestScene.Find<FlexibleStructuralInventory>().input;
+        SplineAnchor end = SceneBuilder.BeltSink.output;
+        CurvySpline preview = player.splineHologramObject.GetComponent<SplineBuilding>().itemSpline.splineCurve;
+
+        Aim(runner, camera, start.transform);
+        runner.Run("click left");
+        Assert.Equal(start.transform, tool.startSplinePort);
+        runner.Run("click right");
+        Assert.Null(tool.startSplinePort);
+
+        runner.Run("click left");
+        Aim(runner, camera, Marker(end.transform, end.transform.position + 1.5f * end.transform.forward - 0.25f * end.transform.up - 2.5f * end.transform.right));
+        Assert.True(player.constructionHologramObject.activeSelf);
+        Assert.Equal(player.constructionHologramObject.transform.GetChild(0), tool.endSplinePort);
+        Assert.Equal(new[] { "Iron Plate 1", "Stone " + Mathf.CeilToInt(2 * preview.Length) }, Costs(player));
+
+        Aim(runner, camera, end.transform);
+        Assert.Equal(end.transform, tool.endSplinePort);
+        int cost = Mathf.CeilToInt(2 * preview.Length);
+        Assert.Equal(new[] { "Stone " + cost }, Costs(player));
+        inventory.inventorySlots[0].item.stackSize = cost - 1;
+        inventory.inventorySlots[4].item = new InventoryItem();
+        runner.Run("click left", "frames 1");
+        Assert.Null(end.attachment);
+        Assert.Null(tool.startSplinePort);
+
+        inventory.inventorySlots[4].item = Stack("Stone", 76 - cost);
+        Aim(runner, camera, start.transform);
+        runner.Run("click left");
+        Aim(runner, camera, end.transform);
+        runner.Run("click left", "frames 1");
+        ItemSpline belt = end.attachment;
+        Assert.Same(belt, start.attachment);
+        Assert.Equal(75 - Mathf.CeilToInt(2 * belt.splineCurve.Length), inventory.CountTypeOfItem(Stack("Stone", 1)));
+        // Drawn from the crafter's input, it runs from the storage's output to it.
+        Assert.Equal(end, belt.startPoint);
+        Assert.False(belt.paused);
+        Near(end.transform.position, belt.splineCurve.Interpolate(0, Space.World));
+    }
+
+    private static float Carried(ScriptRunner runner, PlayerManager player, CurvySpline curve)
+    {
+        float before = curve.GetNearestPointTF(curve.ToLocalPosition(player.groundChecker.position));
+        runner.Run("frames 100");
+        return (curve.GetNearestPointTF(curve.ToLocalPosition(player.groundChecker.position)) - before) * curve.Length;
+    }
+
+    [Fact]
+    public void TheStorageSendsItsItemsOneAtATimeAlongTheBeltIntoTheEndStorageAndTheBeltCarriesAndPullsThePlayer()
+    {
+        ScriptRunner runner = TestScene.Load("planet");
+        ItemSpline belt = SceneBuilder.PlacedBelt.itemSpline;
+        runner.Run("frames 100");
+        float[] along = belt.travellingItems.Select(Along).ToArray();
+        Assert.True(along.Length >= 2);
+        for (int i = 1; i < along.Length; i++)
+        {
+            Assert.InRange(along[i - 1] - along[i], SceneBuilder.ItemSocialDistance, 2 * SceneBuilder.ItemSocialDistance + 0.2f);
+        }
+        runner.Run("frames 450");
+        Assert.Empty(belt.travellingItems);
+        Assert.All(SceneBuilder.BeltSource.inventorySlots, slot => Assert.Null(slot.item.rawItemData));
+        Assert.Equal(12, SceneBuilder.BeltSink.CountTypeOfItem(Stack("Stone", 1)));
+        Assert.Equal(4, SceneBuilder.BeltSink.CountTypeOfItem(Stack("Iron Plate", 1)));
+
+        // Above the running belt, beltAttraction pulls the player towards it; standing on it, the player is carried.
+        PlayerManager player = TestScene.Find<PlayerManager>();
+        player.transform.position = belt.splineCurve.Interpolate(0.2f, Space.World) + 1.2f * belt.splineCurve.GetOrientationUpFast(0.2f, Space.World);
+        GravityHolderManager gravity = GlobalVariables.Instance.gravityManager;
+        Vector3 pull = gravity.FindGravity(player.transform, 0, out _, null, player);
+        player.beltAttraction = true;
+        Assert.True((gravity.FindGravity(player.transform, 0, out _, null, player) - pull).magnitude > 0.05f);
+        player.beltAttraction = false;
+        runner.Run("frames 50");
+        float running = Carried(runner, player, belt.splineCurve);
+        belt.building.TurnOffSpline();
+        float paused = Carried(runner, player, belt.splineCurve);
+        Assert.True(running - paused > 0.05f);
+    }
+
+    // Six items, stone and plates in turn, put on the belt into the junction.
+    private static void Feed(ScriptRunner runner, ItemSpline belt)
+    {
+        for (int i = 0; i < 6; i++)
+        {
+            belt.CreateItem(Stack(i % 2 == 0 ? "Stone" : "Iron Plate", 1));
+            runner.Run("frames 30");
+        }
+        runner.Run("frames 200");
+    }
+
+    private static string Held(BaseInventory inventory)
+    {
+        return string.Join(",", inventory.inventorySlots.Where(slot => slot.item.rawItemData != null).Select(slot => slot.item.rawItemData.name + " " + slot.item.stackSize).OrderBy(text => text));
+    }
+
+    [Fact]
+    public void AFilterInAJunctionAnchorPassesOnlyItsItemThereAndAllButItOnceInverted()
+    {
+        ScriptRunner runner = TestScene.Load("planet");
+        PlayerManager player = Landed(runner);
+        Transform camera = player.cameraController.transform;
+        Transform ground = TestScene.Find<OrbitalGravity>().rotatingOrbitParent;
+        // A junction on the ground to the player's left, fed at its far side; it sends items out towards the player
+        // (anchor 1) and ahead (anchor 0), each into an inventory, and its anchor behind stays free.
+        Vector3 up = player.transform.up;
+        Physics.Raycast(player.transform.position - 5 * player.bodyController.right + 2 * up, -up, out RaycastHit hit, 5, SceneBuilder.Mask(SceneBuilder.LayerGround));
+        SplineJunction junction = Object.Instantiate(SceneBuilder.JunctionPrefabInScene);
+        junction.transform.position = hit.point + 0.75f * up;
+        junction.transform.rotation = Quaternion.LookRotation(player.bodyController.forward, up);
+        List<SplineAnchor> anchors = junction.splineAnchors;
+        BaseInventory toPlayer = new GameObject("To The Player").AddComponent<BaseInventory>();
+        BaseInventory ahead = new GameObject("Ahead").AddComponent<BaseInventory>();
+        foreach (BaseInventory inventory in new[] { toPlayer, ahead })
+        {
+            inventory.inventorySlots.Add(new InventorySlot { item = new InventoryItem() });
+            inventory.inventorySlots.Add(new InventorySlot { item = new InventoryItem() });
+        }
+        ItemSpline input = Connect(Facing(anchors[3], Mode.Input), anchors[3]).itemSpline;
+        SplineBuilding first = Connect(anchors[1], Facing(anchors[1], Mode.Output));
+        SplineBuilding second = Connect(anchors[0], Facing(anchors[0], Mode.Output));
+        first.itemSpline.endPoint.attachedInventory = toPlayer;
+        second.itemSpline.endPoint.attachedInventory = ahead;
+        foreach (Transform part in new[] { junction.transform, input.building.transform, input.startPoint.transform, first.transform, first.itemSpline.endPoint.transform, second.transform, second.itemSpline.endPoint.transform })
+        {
+            part.SetParent(ground);
+        }
+
+        // A stone from the player's store into the filter of the anchor towards the player.
+        Aim(runner, camera, anchors[1].transform.Find("Filter Collider"));
+        runner.Run("press tab", "frames 1", "hold left shift");
+        Click(runner, player.structuralInventoryUI_player.instantiatedInventorySlots[0].transform, "right");
+        runner.Run("release left shift", "press tab");
+        Assert.Equal("Stone 1", Held(anchors[1].GetComponent<BaseInventory>()));
+        Feed(runner, input);
+        Assert.Equal("Stone 2", Held(toPlayer));
+        Assert.Equal("Iron Plate 3,Stone 1", Held(ahead));
+
+        runner.Run("press tab", "frames 1");
+        Click(runner, player.structuralInventoryUI_other.inversionButton.transform);
+        runner.Run("press tab");
+        Feed(runner, input);
+        Assert.Equal("Iron Plate 1,Stone 2", Held(toPlayer));
+        Assert.Equal("Iron Plate 5,Stone 4", Held(ahead));
+
+        Assert.Equal(new[] { true, true, false, true, true }, junction.modelArmatures.Select(model => model.activeSelf));
+        Assert.Equal(new[] { false, false, true, false, true }, junction.modelClosers.Select(model => model.activeSelf));
+        Assert.Equal(new[] { false, true, false, false, true }, junction.modelFilters.Select(model => model.activeSelf));
+        Assert.Equal("Inverted Filter", junction.modelFilters[1].GetComponent<MeshRenderer>().sharedMaterials[1].name);
     }
 }
