@@ -23,9 +23,8 @@ public class PlayerDeconstructor : HotbarTool
                 player.deconstructingBuildings.Add(hit.collider.GetComponentInParent<Structure>());
             }
 
-            // Index 0 is the first structure ever added to the list. If the ray hits a collider
-            // that has no Structure and the list is still empty, this line throws.
-            foreach (SplineAnchor spl in player.deconstructingBuildings[0].GetComponentsInChildren<SplineAnchor>())
+            // If the ray hits a collider that has no Structure, this line throws.
+            foreach (SplineAnchor spl in hit.collider.GetComponentInParent<Structure>().GetComponentsInChildren<SplineAnchor>())
             {
                 if (spl.attachment != null && !player.deconstructingBuildings.Contains(spl.attachment.building))
                 {

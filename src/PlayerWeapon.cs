@@ -372,11 +372,13 @@ public class PlayerWeapon : HotbarTool
 
     /// <summary>
     /// Waits for any burst to finish, then triggers the reload animation. The handle is cleared
-    /// right after the trigger, not when the reload animation ends.
+    /// right after the trigger, not when the reload animation ends; the first wait lets the caller
+    /// store the handle before it is cleared.
     /// </summary>
     public IEnumerator ReloadWeapon()
     {
         bool tryAgain = true;
+        yield return 0;
 
         while (tryAgain)
         {

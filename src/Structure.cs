@@ -54,7 +54,7 @@ public class Structure : MonoBehaviour
                 {
                     // Non-essential items scale with remaining health and round down: 10 items at
                     // 40/100 health gives 4. Essential items are returned in full.
-                    newItems[count].stackSize = Mathf.FloorToInt(droppedItems[count].stackSize * (GetComponent<BaseHealthStat>().curHealth / GetComponent<BaseHealthStat>().maxHealth));
+                    newItems[count].stackSize = Mathf.Max(0, Mathf.FloorToInt(droppedItems[count].stackSize * (GetComponent<BaseHealthStat>().curHealth / GetComponent<BaseHealthStat>().maxHealth)));
                 }
             }
             // What the player's inventory cannot hold comes back in the list and is dropped as a

@@ -56,6 +56,9 @@ public class WeaponTests
         Assert.Equal(6, rifle.itemSlot.clipSize);
         runner.Run("press r", "frames 70");
         Assert.Equal(8, rifle.itemSlot.clipSize);
+        runner.Run("hold mouse 0", "frames 5", "release mouse 0");
+        Assert.Equal(7, rifle.itemSlot.clipSize);
+        runner.Run("frames 40");
         rifle.itemSlot.clipSize = 0;
         float spread = rifle.itemSlot.angleDeviation;
         runner.Run("hold mouse 0", "frames 20");
