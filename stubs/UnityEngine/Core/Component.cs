@@ -19,12 +19,6 @@ namespace UnityEngine
             get { return ownerObject.transform; }
         }
 
-        public string tag
-        {
-            get { return ownerObject.tag; }
-            set { ownerObject.tag = value; }
-        }
-
         public override string name
         {
             get { return ownerObject != null ? ownerObject.name : base.name; }
@@ -84,11 +78,6 @@ namespace UnityEngine
     public class Behaviour : Component
     {
         public bool enabled = true;
-
-        public bool isActiveAndEnabled
-        {
-            get { return enabled && gameObject.activeInHierarchy; }
-        }
     }
 
     public class MonoBehaviour : Behaviour
@@ -109,11 +98,6 @@ namespace UnityEngine
             {
                 coroutine.finished = true;
             }
-        }
-
-        public void StopAllCoroutines()
-        {
-            EngineHost.StopRoutines(this);
         }
     }
 

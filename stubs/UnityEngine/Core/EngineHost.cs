@@ -291,17 +291,6 @@ namespace UnityEngine
             }
         }
 
-        internal static void StopRoutines(MonoBehaviour owner)
-        {
-            foreach (Coroutine routine in routines)
-            {
-                if (routine.owner == owner)
-                {
-                    routine.finished = true;
-                }
-            }
-        }
-
         private static void RunRoutines(bool endOfFrame)
         {
             foreach (Coroutine routine in routines.ToArray())

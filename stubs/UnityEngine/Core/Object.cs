@@ -67,14 +67,6 @@ namespace UnityEngine
             return Copier.Instantiate(original);
         }
 
-        public static T Instantiate<T>(T original, Transform parent) where T : Object
-        {
-            T copy = Copier.Instantiate(original);
-            GameObject copyObject = copy is GameObject g ? g : (copy as Component)?.gameObject;
-            copyObject?.transform.SetParent(parent, false);
-            return copy;
-        }
-
         public static void Destroy(Object obj)
         {
             Destroy(obj, 0);
@@ -120,12 +112,6 @@ namespace UnityEngine
                 }
             }
             return found.ToArray();
-        }
-
-        public static T FindObjectOfType<T>() where T : Object
-        {
-            T[] all = FindObjectsOfType<T>();
-            return all.Length > 0 ? all[0] : null;
         }
     }
 
