@@ -5,12 +5,6 @@ namespace UnityEngine
     {
         int mask;
 
-        public int value
-        {
-            get => mask;
-            set => mask = value;
-        }
-
         public static implicit operator int(LayerMask mask) => mask.mask;
 
         public static implicit operator LayerMask(int intVal)

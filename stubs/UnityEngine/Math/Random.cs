@@ -28,12 +28,6 @@ namespace UnityEngine
             current = Seeded(seed);
         }
 
-        public static State state
-        {
-            get => current;
-            set => current = value;
-        }
-
         static uint Next()
         {
             uint t = current.s0 ^ (current.s0 << 11);
@@ -54,20 +48,6 @@ namespace UnityEngine
             return minInclusive * (1f - t) + maxInclusive * t;
         }
 
-        // min..max-1; min when the range is empty; (max, min] when max < min.
-        public static int Range(int minInclusive, int maxExclusive)
-        {
-            if (minInclusive < maxExclusive)
-            {
-                return (int)(minInclusive + (long)(Next() % (ulong)((long)maxExclusive - minInclusive)));
-            }
-            if (maxExclusive < minInclusive)
-            {
-                return (int)(minInclusive - (long)(Next() % (ulong)((long)minInclusive - maxExclusive)));
-            }
-            return minInclusive;
-        }
-
         public static Vector3 onUnitSphere
         {
             get
@@ -80,31 +60,5 @@ namespace UnityEngine
         }
 
         public static Vector3 insideUnitSphere => onUnitSphere * (float)Math.Cbrt(value);
-
-        public static Vector2 insideUnitCircle
-        {
-            get
-            {
-                float angle = Range(0f, 2f * Mathf.PI);
-                float r = (float)Math.Sqrt(value);
-                return new Vector2(r * (float)Math.Cos(angle), r * (float)Math.Sin(angle));
-            }
-        }
-
-        // Uniformly distributed rotation.
-        public static Quaternion rotation
-        {
-            get
-            {
-                float u1 = value;
-                float a = Range(0f, 2f * Mathf.PI);
-                float b = Range(0f, 2f * Mathf.PI);
-                float s1 = (float)Math.Sqrt(1f - u1);
-                float s2 = (float)Math.Sqrt(u1);
-                return new Quaternion(s1 * (float)Math.Sin(a), s1 * (float)Math.Cos(a), s2 * (float)Math.Sin(b), s2 * (float)Math.Cos(b));
-            }
-        }
-
-        public static Color ColorHSV() => Color.HSVToRGB(value, value, value);
     }
 }

@@ -10,12 +10,6 @@ namespace UnityEngine
         [SerializeField] private float m_Height = 2f;
         [SerializeField] private int m_Direction = 1;
 
-        public Vector3 center
-        {
-            get { return m_Center; }
-            set { m_Center = value; }
-        }
-
         public float radius
         {
             get { return m_Radius; }
@@ -26,13 +20,6 @@ namespace UnityEngine
         {
             get { return m_Height; }
             set { m_Height = value; }
-        }
-
-        // 0: local x, 1: local y, 2: local z.
-        public int direction
-        {
-            get { return m_Direction; }
-            set { m_Direction = value; }
         }
 
         internal override bool TryGetPiece(out Piece piece)

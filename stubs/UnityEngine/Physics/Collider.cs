@@ -19,19 +19,6 @@ namespace UnityEngine
             get { return GetComponentInParent<Rigidbody>(); }
         }
 
-        public Bounds bounds
-        {
-            get
-            {
-                if (!HasShape)
-                {
-                    return new Bounds(transform.position, Vector3.zero);
-                }
-                GetWorldAabb(out Vector3 min, out Vector3 max);
-                return new Bounds((min + max) * 0.5f, max - min);
-            }
-        }
-
         public virtual Vector3 ClosestPoint(Vector3 position)
         {
             if (!TryGetPiece(out Piece piece))

@@ -22,36 +22,5 @@ namespace UnityEngine
         {
             get { return m_Collider; }
         }
-
-        public Rigidbody rigidbody
-        {
-            get { return m_Rigidbody; }
-        }
-
-        public GameObject gameObject
-        {
-            get
-            {
-                if (m_Rigidbody != null)
-                {
-                    return m_Rigidbody.gameObject;
-                }
-                return m_Collider != null ? m_Collider.gameObject : null;
-            }
-        }
-
-        public Transform transform
-        {
-            get
-            {
-                GameObject go = gameObject;
-                return go != null ? go.transform : null;
-            }
-        }
-
-        public Vector3 relativeVelocity
-        {
-            get { return m_RelativeVelocity; }
-        }
     }
 }

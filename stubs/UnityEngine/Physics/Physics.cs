@@ -14,19 +14,9 @@ namespace UnityEngine
         private static HashSet<ContactKey> s_Contacts = new HashSet<ContactKey>();
         private static readonly List<Piece> s_QueryPieces = new List<Piece>();
 
-        public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance = Mathf.Infinity, int layerMask = -1)
-        {
-            return CastNearest(origin, direction, maxDistance, layerMask, out RaycastHit _);
-        }
-
         public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity, int layerMask = -1)
         {
             return CastNearest(origin, direction, maxDistance, layerMask, out hitInfo);
-        }
-
-        public static bool Raycast(Ray ray, float maxDistance = Mathf.Infinity, int layerMask = -1)
-        {
-            return CastNearest(ray.origin, ray.direction, maxDistance, layerMask, out RaycastHit _);
         }
 
         public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity, int layerMask = -1)
@@ -52,19 +42,9 @@ namespace UnityEngine
             return hits.ToArray();
         }
 
-        public static RaycastHit[] RaycastAll(Ray ray, float maxDistance = Mathf.Infinity, int layerMask = -1)
-        {
-            return RaycastAll(ray.origin, ray.direction, maxDistance, layerMask);
-        }
-
         public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask = -1)
         {
             return Overlap(Piece.Capsule(position, position, Math.Abs(radius)), layerMask, false);
-        }
-
-        public static Collider[] OverlapBox(Vector3 center, Vector3 halfExtents)
-        {
-            return OverlapBox(center, halfExtents, Quaternion.identity);
         }
 
         public static Collider[] OverlapBox(Vector3 center, Vector3 halfExtents, Quaternion orientation, int layerMask = -1)

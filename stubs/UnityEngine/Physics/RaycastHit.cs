@@ -30,12 +30,6 @@ namespace UnityEngine
             set { m_Normal = value; }
         }
 
-        public float distance
-        {
-            get { return m_Distance; }
-            set { m_Distance = value; }
-        }
-
         public Collider collider
         {
             get { return m_Collider; }
@@ -44,11 +38,6 @@ namespace UnityEngine
         public Transform transform
         {
             get { return m_Collider != null ? m_Collider.transform : null; }
-        }
-
-        public Rigidbody rigidbody
-        {
-            get { return m_Collider != null ? m_Collider.attachedRigidbody : null; }
         }
 
         // The hit triangle of a MeshCollider's sharedMesh (index into triangles / 3), -1 otherwise.

@@ -31,17 +31,11 @@ namespace UnityEngine
 
         private List<Clip> clips = new List<Clip>();
         [NonSerialized] private Dictionary<string, float> floats = new Dictionary<string, float>();
-        [NonSerialized] private Dictionary<string, bool> bools = new Dictionary<string, bool>();
         [NonSerialized] private HashSet<string> triggers = new HashSet<string>();
         [NonSerialized] private Coroutine playing;
 
-        // The scene's part: the clip a trigger starts, and that clip's events (times in clip seconds).
-        public void AddClipEvents(string trigger, params AnimationEvent[] events)
-        {
-            AddClipEvents(trigger, null, events);
-        }
-
-        // As above, for a clip whose state plays at the speed held in a float parameter (e.g. "ReloadSpeed").
+        // The scene's part: the clip a trigger starts, and that clip's events (times in clip seconds); the clip plays at the
+        // speed held in a float parameter (e.g. "ReloadSpeed"), or at 1 without one.
         public void AddClipEvents(string trigger, string speedParameter, params AnimationEvent[] events)
         {
             clips.RemoveAll(c => c.trigger == trigger);
@@ -56,16 +50,6 @@ namespace UnityEngine
         public float GetFloat(string name)
         {
             return floats.TryGetValue(name, out float value) ? value : 0f;
-        }
-
-        public void SetBool(string name, bool value)
-        {
-            bools[name] = value;
-        }
-
-        public bool GetBool(string name)
-        {
-            return triggers.Contains(name) || (bools.TryGetValue(name, out bool value) && value);
         }
 
         public void SetTrigger(string name)
@@ -87,11 +71,6 @@ namespace UnityEngine
                 player.StopCoroutine(playing);
             }
             playing = player.StartCoroutine(Play(clip));
-        }
-
-        public void ResetTrigger(string name)
-        {
-            triggers.Remove(name);
         }
 
         private IEnumerator Play(Clip clip)

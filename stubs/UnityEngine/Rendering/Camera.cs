@@ -13,8 +13,6 @@ namespace UnityEngine
 
         public float nearClipPlane { get; set; } = 0.3f;
 
-        public float farClipPlane { get; set; } = 1000f;
-
         public RenderTexture targetTexture { get; set; }
 
         public static Camera main

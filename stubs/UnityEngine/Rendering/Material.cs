@@ -69,11 +69,6 @@ namespace UnityEngine
             floats[name] = value;
         }
 
-        public int GetInt(string name)
-        {
-            return (int)GetFloat(name);
-        }
-
         public void CopyPropertiesFromMaterial(Material source)
         {
             floats = new Dictionary<string, float>(source.floats);

@@ -23,12 +23,6 @@ namespace UnityEngine
             }
         }
 
-        public Vector3[] normals
-        {
-            get { return (Vector3[])normalArray.Clone(); }
-            set { normalArray = value == null ? new Vector3[0] : (Vector3[])value.Clone(); }
-        }
-
         public Vector2[] uv
         {
             get { return (Vector2[])uvArray.Clone(); }
@@ -71,9 +65,6 @@ namespace UnityEngine
             set { meshBounds = value; }
         }
 
-        // The physics stand-in reads these without copying; the version changes whenever vertices or triangles do.
-        internal Vector3[] VerticesNoCopy => vertexArray;
-
         internal int[] Triangles
         {
             get
@@ -89,18 +80,6 @@ namespace UnityEngine
                 }
                 return allTriangles;
             }
-        }
-
-        internal int Version => version;
-
-        public int[] GetTriangles(int submesh)
-        {
-            if (submesh < 0 || submesh >= submeshes.Count)
-            {
-                Debug.LogError("Failed getting triangles. Submesh index is out of bounds.");
-                return new int[0];
-            }
-            return (int[])submeshes[submesh].Clone();
         }
 
         public void SetTriangles(List<int> triangles, int submesh)
@@ -123,16 +102,6 @@ namespace UnityEngine
             List<int[]> updated = new List<int[]>(submeshes);
             updated[submesh] = copy;
             submeshes = updated;
-            Changed();
-        }
-
-        public void Clear()
-        {
-            vertexArray = new Vector3[0];
-            normalArray = new Vector3[0];
-            uvArray = new Vector2[0];
-            submeshes = new List<int[]> { new int[0] };
-            meshBounds = new Bounds(Vector3.zero, Vector3.zero);
             Changed();
         }
 
@@ -172,11 +141,6 @@ namespace UnityEngine
                 max = Vector3.Max(max, v);
             }
             meshBounds = new Bounds((min + max) * 0.5f, max - min);
-        }
-
-        public void CombineMeshes(CombineInstance[] combine)
-        {
-            CombineMeshes(combine, true);
         }
 
         public void CombineMeshes(CombineInstance[] combine, bool mergeSubMeshes)

@@ -5,15 +5,8 @@ namespace UnityEngine
 {
     public class Renderer : Component
     {
-        private bool rendererEnabled = true;
         private Material[] shared = new Material[0];
         [System.NonSerialized] private List<Material> own = new List<Material>();
-
-        public bool enabled
-        {
-            get { return rendererEnabled; }
-            set { rendererEnabled = value; }
-        }
 
         public Material sharedMaterial
         {

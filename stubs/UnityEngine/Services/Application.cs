@@ -16,7 +16,5 @@ namespace UnityEngine
             }
             set { dataPath = value; }
         }
-
-        public static bool isPlaying => true;
     }
 }

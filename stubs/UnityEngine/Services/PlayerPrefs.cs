@@ -2,7 +2,7 @@
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
-using System.Text;
+using System.Linq;
 
 namespace UnityEngine
 {
@@ -27,46 +27,20 @@ namespace UnityEngine
             return Values.TryGetValue(key, out object value) && value is float f ? f : defaultValue;
         }
 
-        public static string GetString(string key, string defaultValue = "")
-        {
-            return Values.TryGetValue(key, out object value) && value is string s ? s : defaultValue;
-        }
-
         public static void SetInt(string key, int value)
         {
-            Values[key] = value;
+            Set(key, value);
         }
 
         public static void SetFloat(string key, float value)
         {
+            Set(key, value);
+        }
+
+        private static void Set(string key, object value)
+        {
             Values[key] = value;
-        }
-
-        public static void SetString(string key, string value)
-        {
-            Values[key] = value ?? "";
-        }
-
-        public static void DeleteKey(string key)
-        {
-            Values.Remove(key);
-        }
-
-        public static void DeleteAll()
-        {
-            Values.Clear();
-        }
-
-        public static void Save()
-        {
-            StringBuilder text = new StringBuilder();
-            foreach (KeyValuePair<string, object> pair in Values)
-            {
-                string kind = pair.Value is int ? "int" : pair.Value is float ? "float" : "string";
-                string value = pair.Value is float f ? f.ToString("R", CultureInfo.InvariantCulture) : System.Convert.ToString(pair.Value, CultureInfo.InvariantCulture);
-                text.Append(kind).Append('\t').Append(Escape(pair.Key)).Append('\t').Append(Escape(value)).Append('\n');
-            }
-            File.WriteAllText(loadedFrom, text.ToString());
+            File.WriteAllLines(loadedFrom, values.Select(pair => (pair.Value is int ? "int\t" : "float\t") + pair.Key + "\t" + System.Convert.ToString(pair.Value, CultureInfo.InvariantCulture)));
         }
 
         private static Dictionary<string, object> Values
@@ -93,55 +67,16 @@ namespace UnityEngine
             foreach (string line in File.ReadAllLines(path))
             {
                 string[] parts = line.Split('\t');
-                if (parts.Length != 3)
+                if (parts.Length == 3 && parts[0] == "int")
                 {
-                    continue;
+                    loaded[parts[1]] = int.Parse(parts[2], CultureInfo.InvariantCulture);
                 }
-                string key = Unescape(parts[1]);
-                string value = Unescape(parts[2]);
-                switch (parts[0])
+                else if (parts.Length == 3)
                 {
-                    case "int":
-                        if (int.TryParse(value, NumberStyles.Integer, CultureInfo.InvariantCulture, out int i))
-                        {
-                            loaded[key] = i;
-                        }
-                        break;
-                    case "float":
-                        if (float.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out float f))
-                        {
-                            loaded[key] = f;
-                        }
-                        break;
-                    case "string":
-                        loaded[key] = value;
-                        break;
+                    loaded[parts[1]] = float.Parse(parts[2], CultureInfo.InvariantCulture);
                 }
             }
             return loaded;
-        }
-
-        private static string Escape(string text)
-        {
-            return text.Replace("\\", "\\\\").Replace("\t", "\\t").Replace("\n", "\\n").Replace("\r", "\\r");
-        }
-
-        private static string Unescape(string text)
-        {
-            StringBuilder result = new StringBuilder();
-            for (int i = 0; i < text.Length; i++)
-            {
-                if (text[i] == '\\' && i + 1 < text.Length)
-                {
-                    i++;
-                    result.Append(text[i] == 't' ? '\t' : text[i] == 'n' ? '\n' : text[i] == 'r' ? '\r' : text[i]);
-                }
-                else
-                {
-                    result.Append(text[i]);
-                }
-            }
-            return result.ToString();
         }
     }
 }

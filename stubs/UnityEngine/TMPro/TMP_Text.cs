@@ -6,19 +6,12 @@ namespace TMPro
     public abstract class TMP_Text : MaskableGraphic
     {
         private string shown = "";
-        private float size = 36f;
         [System.NonSerialized] private TMP_TextInfo info;
 
         public virtual string text
         {
             get { return shown; }
             set { shown = value ?? ""; }
-        }
-
-        public float fontSize
-        {
-            get { return size; }
-            set { size = value; }
         }
 
         public TMP_TextInfo textInfo
@@ -40,10 +33,6 @@ namespace TMPro
     }
 
     public class TextMeshProUGUI : TMP_Text
-    {
-    }
-
-    public class TextMeshPro : TMP_Text
     {
     }
 

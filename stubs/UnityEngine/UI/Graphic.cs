@@ -18,15 +18,7 @@ namespace UnityEngine.UI
 
     public class Image : MaskableGraphic
     {
-        private float fill = 1f;
-
         public Sprite sprite { get; set; }
-
-        public float fillAmount
-        {
-            get { return fill; }
-            set { fill = Mathf.Clamp01(value); }
-        }
     }
 
     public class RawImage : MaskableGraphic

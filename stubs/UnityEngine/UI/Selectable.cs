@@ -7,19 +7,8 @@ namespace UnityEngine.UI
 
     public class Slider : Selectable
     {
-        private float minimum;
         private float maximum = 1f;
         private float current;
-
-        public float minValue
-        {
-            get { return minimum; }
-            set
-            {
-                minimum = value;
-                current = Clamp(current);
-            }
-        }
 
         public float maxValue
         {
@@ -39,7 +28,7 @@ namespace UnityEngine.UI
 
         private float Clamp(float input)
         {
-            return minimum < maximum ? Mathf.Clamp(input, minimum, maximum) : Mathf.Clamp(input, maximum, minimum);
+            return Mathf.Clamp(input, 0, maximum);
         }
     }
 }
