@@ -22,7 +22,7 @@ public class BeltTests
     }
 
     // As the belt tool builds one: the curve leaves start along its forward and ends against end's forward.
-    private static SplineBuilding Connect(SplineAnchor start, SplineAnchor end, int costPerUnit = 1)
+    internal static SplineBuilding Connect(SplineAnchor start, SplineAnchor end, int costPerUnit = 1)
     {
         SplineBuilding belt = Object.Instantiate(SceneBuilder.BeltPrefab(SceneBuilder.Items["Iron Plate"], costPerUnit));
         belt.itemSpline.AdjustSplineControlPoints(start.transform.position, end.transform.position, start.transform.rotation, end.transform.rotation, start.transform.forward, end.transform.forward);

@@ -26,15 +26,6 @@ public class DeconstructionTests
         return storage.GetComponent<Structure>();
     }
 
-    private static SplineBuilding Connect(SplineAnchor start, SplineAnchor end, int costPerUnit = 1)
-    {
-        SplineBuilding belt = Object.Instantiate(SceneBuilder.BeltPrefab(SceneBuilder.Items["Iron Plate"], costPerUnit));
-        belt.itemSpline.AdjustSplineControlPoints(start.transform.position, end.transform.position, start.transform.rotation, end.transform.rotation, start.transform.forward, end.transform.forward);
-        belt.SetAttachments(start, end, true);
-        belt.RecalculateSplineMode();
-        return belt;
-    }
-
     // Torn down at the end of the next frame with the given health left out of its 100, by source.
     private static void TearDown(Component structure, float health, GameObject source)
     {
@@ -134,7 +125,7 @@ public class DeconstructionTests
         storage.buildingIngredients.Add(Stack("Power Cell", 2));
         SplineAnchor start = SceneBuilder.Anchor("Start", null, Mode.Input, Bench + new Vector3(0, 5, 0), Vector3.right);
         SplineAnchor end = SceneBuilder.Anchor("End", null, Mode.Output, Bench + new Vector3(3.4f, 5, 0), Vector3.left);
-        SplineBuilding belt = Connect(start, end, 2);
+        SplineBuilding belt = BeltTests.Connect(start, end, 2);
         int stone = Count(inventory, "Stone"), plates = Count(inventory, "Iron Plate"), cells = Count(inventory, "Power Cell");
 
         TearDown(storage, 45, inventory.gameObject);
@@ -185,9 +176,9 @@ public class DeconstructionTests
         SplineAnchor a = first.splineAnchors[1], b = second.splineAnchors[3];
         SplineAnchor source = SceneBuilder.Anchor("Source", null, Mode.Input, first.splineAnchors[0].transform.position + 3 * Vector3.forward, Vector3.back);
         SplineAnchor sink = SceneBuilder.Anchor("Sink", null, Mode.Output, second.splineAnchors[1].transform.position + 3 * Vector3.right, Vector3.left);
-        SplineBuilding into = Connect(source, first.splineAnchors[0]);
-        SplineBuilding between = Connect(a, b);
-        SplineBuilding outOf = Connect(second.splineAnchors[1], sink);
+        SplineBuilding into = BeltTests.Connect(source, first.splineAnchors[0]);
+        SplineBuilding between = BeltTests.Connect(a, b);
+        SplineBuilding outOf = BeltTests.Connect(second.splineAnchors[1], sink);
         between.itemSpline.CreateItem(Stack("Stone", 1));
         GameObject item = between.itemSpline.travellingItems[0];
         EngineHost.Step(10);
