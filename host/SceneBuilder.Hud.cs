@@ -233,11 +233,7 @@ public static partial class SceneBuilder
         menu.slotOffsetPerSlot = new Vector2(0, -30);
         menu.scrollSpeed = 0.25f;
         Set(menu, "columns", 1);
-        CustomScrollbar scrollbar = UI("Scrollbar", menu.transform, 70, 60, 6, 12, typeof(Image), typeof(CustomScrollbar)).GetComponent<CustomScrollbar>();
-        Set(scrollbar, "topValue", 60f);
-        Set(scrollbar, "bottomValue", -60f);
-        Set(scrollbar, "linkedBuildingMenu", menu);
-        menu.linkedScrollbars.Add(scrollbar);
+        Scrollbar(menu, 70, 60);
 
         ExpandArrow arrow = UI("Recipe Toggle", panel.transform, 12, 70, 8, 8, typeof(Image), typeof(ExpandArrow)).GetComponent<ExpandArrow>();
         GameObject label = UI("Recipes Label", panel.transform, 40, 70, 30, 8, typeof(TextMeshProUGUI)).gameObject;
@@ -267,6 +263,16 @@ public static partial class SceneBuilder
         withPlaceholder.value = -1;
         Set(sample, "dropdownWithPlaceholder", withPlaceholder);
         panel.SetActive(false);
+    }
+
+    // A scrollbar beside a scrolling list, dragged between range above and below its start.
+    private static void Scrollbar(ScrollingUI menu, float x, float range)
+    {
+        CustomScrollbar scrollbar = UI("Scrollbar", menu.transform, x, range, 6, 12, typeof(Image), typeof(CustomScrollbar)).GetComponent<CustomScrollbar>();
+        Set(scrollbar, "topValue", range);
+        Set(scrollbar, "bottomValue", -range);
+        Set(scrollbar, "linkedBuildingMenu", menu);
+        menu.linkedScrollbars.Add(scrollbar);
     }
 
     private static GameObject Crosshair(string name, float size)
