@@ -157,6 +157,16 @@ public class ScriptRunner
         {
             text.Append(" \"").Append(shown.Replace("\n", "\\n")).Append('"');
         }
+        MeshFilter filter = transform.GetComponent<MeshFilter>();
+        MeshCollider collider = transform.GetComponent<MeshCollider>();
+        if (filter != null && filter.sharedMesh != null)
+        {
+            text.Append(" mesh ").Append(filter.sharedMesh.triangles.Length / 3);
+        }
+        if (collider != null && collider.sharedMesh != null)
+        {
+            text.Append(" collider ").Append(collider.sharedMesh.triangles.Length / 3);
+        }
         text.AppendLine();
         foreach (Transform child in transform)
         {

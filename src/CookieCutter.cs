@@ -112,6 +112,7 @@ public class Chunk : MonoBehaviour
 
         if (WorldTerrainManager.worldInstance.DEBUG_DrawCornerCheckers) {
             WorldTerrainManager.worldInstance.CreateDebugCorner(position, Corner);
+            Corner.debugCorner.affectedChunks.Add(this);
         }
     }
 
@@ -127,6 +128,9 @@ public class Chunk : MonoBehaviour
         if (direction.z < 0) { position.z = WorldTerrainManager.worldInstance.ChunkSize_InBlocks; }
 
         inputList.Add(chunk.internalCorners[position.x][position.y][position.z]);
+        if (chunk.internalCorners[position.x][position.y][position.z].debugCorner != null) {
+            chunk.internalCorners[position.x][position.y][position.z].debugCorner.affectedChunks.Add(this);
+        }
     }
 
     void CreateEdge(OldWorldCorner startCorner, OldWorldCorner endCorner, List<OldWorldEdge> inputList) {
@@ -540,6 +544,7 @@ public class OldWorldCorner
 {
 	public Vector3Int positionInWorld = new Vector3Int(0, 0, 0);
 	public bool inTerrain = false;
+	public BlockCorner debugCorner;
 }
 
 [System.Serializable]

@@ -553,5 +553,6 @@ public class WorldTerrainManager : MonoBehaviour
         newDebugCorner.transform.SetParent(transform);
         newDebugCorner.transform.localPosition = position;
         newDebugCorner.affectedCorner = corner;
+        corner.debugCorner = newDebugCorner;
     }
 }

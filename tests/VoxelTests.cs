@@ -16,18 +16,24 @@ public class VoxelTests
     {
         ScriptRunner runner = TestScene.Load("voxels");
         WorldTerrainManager world = WorldTerrainManager.worldInstance;
-        runner.Run("frames 1", "mouse 960 540", "press 2");
+        // The rig drifts to above the border of two air chunks and stops; the mouse is on the marker of their shared top corner.
+        runner.Run("frames 1", "axis Horizontal 1", "frames 15", "axis Horizontal -1", "frames 15", "axis Horizontal 0", "mouse 1461 540", "press 2");
         Assert.NotEmpty(world.internalChunks[1][1][1].meshCollider.sharedMesh.triangles);
 
         Physics.Raycast(Camera.main.ScreenPointToRay(Input.mousePosition), out RaycastHit hit, 100);
         BlockCorner marker = hit.transform.GetComponent<BlockCorner>();
+        Assert.Equal(new Vector3(10, 15, 8), marker.transform.position);
+        Chunk[] holders = { world.internalChunks[1][2][1], world.internalChunks[2][2][1] };
         bool state = marker.affectedCorner.inTerrain;
         Color colour = marker.GetComponent<MeshRenderer>().material.GetColor("_Color");
         runner.Run("click left", "frames 1");
         Assert.Equal(!state, marker.affectedCorner.inTerrain);
         Assert.NotEqual(colour, marker.GetComponent<MeshRenderer>().material.GetColor("_Color"));
+        Assert.All(holders, chunk => Assert.Equal(6, chunk.meshCollider.sharedMesh.triangles.Length));
         runner.Run("click right", "frames 1");
         Assert.Equal(!state, marker.affectedCorner.inTerrain);
+        runner.Run("click left", "frames 1");
+        Assert.All(holders, chunk => Assert.Empty(chunk.meshFilter.sharedMesh.triangles));
 
         TextWriter console = Console.Out;
         StringWriter log = new StringWriter();
