@@ -86,7 +86,7 @@ public static partial class SceneBuilder
         Set(weapon.model.GetComponent<ModelAnimationEventTransfer>(), "target", weapon.gameObject);
         weapon.model.GetComponent<Animator>().AddClipEvents("Reload", "ReloadSpeed", reload);
 
-        GameObject ammo = Make("Magazine", weapon.model.transform, typeof(Rigidbody), typeof(InanimateGravity), typeof(SkinnedMeshRenderer));
+        GameObject ammo = Make("Magazine", weapon.model.transform, typeof(Rigidbody), typeof(InanimateGravity), typeof(SkinnedMeshRenderer), typeof(BoxCollider));
         ammo.transform.localPosition = new Vector3(0, -0.1f, 0.1f);
         ammo.transform.localScale = new Vector3(0.05f, 0.15f, 0.08f);
         ammo.GetComponent<Rigidbody>().isKinematic = true;

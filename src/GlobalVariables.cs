@@ -680,7 +680,8 @@ public class GlobalVariables : MonoBehaviour
             }
             else
             {
-
+                // The item icons that a filter shows have no renderers in the prefab, so they are left out of the match.
+                exclusions.AddRange(parent.GetComponentsInChildren<UIModelConverter>(true).SelectMany(converter => converter.itemModels).SelectMany(model => model.GetComponentsInChildren<MeshRenderer>(true)));
                 if (exclusions.Count > 0)
                 {
                     Debug.Log(exclusions[0].gameObject.name);

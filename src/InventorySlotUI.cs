@@ -236,9 +236,9 @@ public class InventorySlotUI : MonoBehaviour
                     // leaves 2 after 3 go to the hand.
                     slot.item.stackSize -= Mathf.CeilToInt(slot.item.stackSize / 2f);
                 }
-                else if (GlobalVariables.CompareItems(slot.item, heldSlot.item) && heldSlot.item.AddToStack(Mathf.CeilToInt(slot.item.stackSize / 2f), false) == 0)
+                else if (GlobalVariables.CompareItems(slot.item, heldSlot.item))
                 {
-                    slot.item.stackSize -= Mathf.CeilToInt(slot.item.stackSize / 2f);
+                    slot.item.stackSize -= Mathf.CeilToInt(slot.item.stackSize / 2f) - heldSlot.item.AddToStack(Mathf.CeilToInt(slot.item.stackSize / 2f), false);
                 }
             }
             else if (!Input.GetKey("left shift") && !Input.GetKey("left ctrl"))

@@ -292,7 +292,8 @@ public class PlayerWeapon : HotbarTool
             }
         }
 
-        // Clearing this handle lets a waiting reload go ahead.
+        // Clearing this handle lets a waiting reload go ahead; the frame's wait first lets the caller store it.
+        yield return 0;
         itemSlot.burstFireCoroutine = null;
     }
 

@@ -113,6 +113,23 @@ public class DeconstructionTests
         runner.Run("release x", "frames 20");
         Assert.All(riding, item => Assert.Null(item.GetComponent<RealItemObject>().travellingSpline));
         Assert.True(riding.Select((item, i) => Vector3.Distance(planet, item.transform.position) < heights[i]).All(fell => fell));
+
+        // A junction whose filter holds a plate shows the plate's icon model, which its prefab lacks.
+        Vector3 up = player.transform.up;
+        Physics.Raycast(player.transform.position - 5 * player.bodyController.right + 2 * up, -up, out RaycastHit hit, 5, SceneBuilder.Mask(SceneBuilder.LayerGround));
+        SplineJunction junction = Object.Instantiate(SceneBuilder.JunctionPrefabInScene);
+        junction.GetComponent<Structure>().structurePrefab = SceneBuilder.JunctionPrefabInScene.gameObject;
+        junction.transform.position = hit.point + 0.75f * up;
+        junction.transform.SetParent(TestScene.Find<OrbitalGravity>().rotatingOrbitParent);
+        junction.splineAnchors[0].GetComponent<BaseInventory>().inventorySlots[0].item = Stack("Iron Plate", 1);
+        runner.Run("frames 1");
+        Aim(runner, camera, junction.transform);
+        runner.Run("hold x", "frames 1");
+        Assert.Equal(junction.gameObject, Assert.Single(player.deconstructingBuildings).gameObject);
+        runner.Run("release x", "frames 1", "press 1");
+        Assert.Equal("Hand", player.DEBUG_toolNameShower.text);
+        Assert.All(junction.GetComponentsInChildren<MeshRenderer>(true).Where(renderer => renderer.gameObject.layer != SceneBuilder.LayerUI),
+            renderer => Assert.DoesNotContain(GlobalVariables.Instance.invalidHologramMaterial, renderer.sharedMaterials));
     }
 
     [Fact]

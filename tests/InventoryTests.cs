@@ -131,7 +131,16 @@ public class InventoryTests
         Assert.Equal(26, player.heldSlot.item.stackSize);
         Assert.Equal(24, slots[4].item.stackSize);
         Assert.True(Vector2.Distance(mine.instantiatedInventorySlots[4].transform.position, player.itemHolderUI.transform.position) < 0.01f);
+        // A split into a hand that holds only part of the half takes what fits, and a full hand takes nothing.
+        runner.Run("hold left ctrl");
+        Click(runner, mine.instantiatedInventorySlots[1], "right");
+        Click(runner, mine.instantiatedInventorySlots[4], "right");
+        Assert.Equal(new[] { 50, 12, 13 }, new[] { player.heldSlot.item.stackSize, slots[1].item.stackSize, slots[4].item.stackSize });
+        Click(runner, mine.instantiatedInventorySlots[4], "right");
+        runner.Run("release left ctrl");
+        Assert.Equal(new[] { 50, 13 }, new[] { player.heldSlot.item.stackSize, slots[4].item.stackSize });
         Click(runner, mine.instantiatedInventorySlots[4]);
+        Click(runner, mine.instantiatedInventorySlots[1]);
         Assert.Equal(50, slots[4].item.stackSize);
 
         runner.Run("hold left shift");

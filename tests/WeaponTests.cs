@@ -38,9 +38,12 @@ public class WeaponTests
         Assert.Equal(70, GlobalVariables.Instance.EnvironmentalCamera.fieldOfView, 3);
 
         runner.Run("frames 40");
-        Assert.Single(Object.FindObjectsOfType<Dissolver>());
+        Transform spent = Assert.Single(Object.FindObjectsOfType<Dissolver>()).transform;
         runner.Run("frames 60");
         Assert.Equal(8, rifle.itemSlot.clipSize);
+        Vector3 up = (spent.position - TestScene.Find<PlanetTerrainGenerator>().transform.position).normalized;
+        Assert.True(Physics.Raycast(spent.position + up, -up, out RaycastHit ground, 2, player.groundMask));
+        Assert.InRange(Vector3.Distance(ground.point, spent.position), 0f, 0.2f);
         runner.Run("frames 150");
         Assert.Empty(Object.FindObjectsOfType<Dissolver>());
     }
@@ -73,8 +76,10 @@ public class WeaponTests
         Assert.Equal(3, carbine.itemSlot.clipSize);
         runner.Run("frames 20", "click 0", "frames 12");
         Assert.Equal(0, carbine.itemSlot.clipSize);
-        runner.Run("frames 200");
+        runner.Run("frames 15", "click 0", "frames 200");
         Assert.Equal(6, carbine.itemSlot.clipSize);
+        runner.Run("click 0");
+        Assert.Equal(5, carbine.itemSlot.clipSize);
     }
 
     [Fact]
