@@ -250,9 +250,10 @@ public static partial class SceneBuilder
     // A small options popup: a slider with its label, and the dropdown sample.
     private static void BuildOptions(Transform canvas)
     {
-        UIpopupButton button = UI("Options Button", canvas, 440, 250, 12, 12, typeof(Image), typeof(UIpopupButton)).GetComponent<UIpopupButton>();
+        UIpopupButton button = UI("Options Button", canvas, 440, 250, 12, 12, typeof(Image), typeof(Button), typeof(UIpopupButton)).GetComponent<UIpopupButton>();
         GameObject panel = UI("Options", canvas, 330, 150, 100, 80, typeof(Image)).gameObject;
         button.UItoActivate = panel;
+        button.GetComponent<Button>().onClick.AddListener(() => button.ToggleUIpopup(false));
         RectTransform slider = UI("Slider", panel.transform, 0, 40, 80, 6, typeof(Slider));
         slider.GetComponent<Slider>().maxValue = 10;
         UI("Value", slider, 50, 0, 16, 6, typeof(TextMeshProUGUI), typeof(SliderLooker));

@@ -250,12 +250,16 @@ public class InventoryTests
         runner.Run("frames 1");
         UIpopupButton button = TestScene.Find<UIpopupButton>();
         GameObject options = button.UItoActivate;
-        button.ToggleUIpopup(false);
+        runner.Run(Mouse(button.transform.position + new Vector3(30, 0, 0)), "click left");
+        Assert.False(options.activeSelf);
+        Click(runner, button.gameObject);
         Assert.True(options.activeSelf);
         Assert.Equal(button.transform.parent.childCount - 1, button.transform.GetSiblingIndex());
         Assert.Equal(button.transform.parent.childCount - 2, options.transform.GetSiblingIndex());
 
-        options.GetComponentInChildren<Slider>().value = 3.46f;
+        // Held at 34.6% along the slider, from its left edge.
+        Transform slider = options.GetComponentInChildren<Slider>().transform;
+        runner.Run(Mouse(slider.position + new Vector3(-0.154f * 160, 0, 0)), "hold left", "frames 1", "release left");
         DropdownSample sample = options.GetComponentInChildren<DropdownSample>();
         TextMeshProUGUI shown = sample.GetComponentInChildren<TextMeshProUGUI>();
         TMP_Dropdown[] dropdowns = sample.GetComponentsInChildren<TMP_Dropdown>();
@@ -267,7 +271,7 @@ public class InventoryTests
         Assert.Equal("Selected values:\n2 - 1", shown.text);
         runner.Run("frames 1");
         Assert.Equal("3.5", options.GetComponentInChildren<SliderLooker>().GetComponent<TextMeshProUGUI>().text);
-        button.ToggleUIpopup(true);
+        Click(runner, button.gameObject);
         Assert.False(options.activeSelf);
 
         TMP_DigitValidator validator = ScriptableObject.CreateInstance<TMP_DigitValidator>();

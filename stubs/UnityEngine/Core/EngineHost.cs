@@ -89,6 +89,7 @@ namespace UnityEngine
                 Physics.Simulate(Time.fixedDeltaTime);
             }
             Time.EndFixedSteps();
+            UI.PointerInput.Process();
             Call("Update");
             RunRoutines(false);
             Call("LateUpdate");
