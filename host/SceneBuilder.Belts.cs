@@ -105,7 +105,7 @@ public static partial class SceneBuilder
         placed.GetComponent<Structure>().structurePrefab = prefab;
         placed.transform.SetParent(ground, false);
         Vector3 up = direction.normalized;
-        placed.transform.localPosition = up * 12.9f;
+        placed.transform.localPosition = OnSurface(up * 12.9f);
         placed.transform.localRotation = Quaternion.LookRotation(Vector3.Cross(Vector3.ProjectOnPlane(right, up), up), up);
         return placed;
     }

@@ -19,7 +19,7 @@ public static partial class SceneBuilder
         crafter.GetComponent<Structure>().structurePrefab = prefab;
         crafter.transform.SetParent(Object.FindObjectsOfType<OrbitalGravity>()[0].rotatingOrbitParent, false);
         Vector3 up = new Vector3(2.4f, 0, 12.6f).normalized;
-        crafter.transform.localPosition = up * 12.9f;
+        crafter.transform.localPosition = OnSurface(up * 12.9f);
         crafter.transform.localRotation = Quaternion.LookRotation(Vector3.ProjectOnPlane(Vector3.left, up), up);
 
         InventoryUI panel = player.structuralInventoryUI_other;

@@ -324,7 +324,7 @@ public static partial class SceneBuilder
         GameObject loose = UnityEngine.Object.Instantiate(prefab);
         loose.name = prefab.name;
         loose.transform.SetParent(parent, false);
-        loose.transform.localPosition = localPosition;
+        loose.transform.localPosition = OnSurface(localPosition);
         loose.transform.up = localPosition.normalized;
         return loose;
     }

@@ -36,7 +36,7 @@ public static partial class SceneBuilder
     private static PlayerManager BuildPlayer(GlobalVariables globals, PlanetTerrainGenerator planet)
     {
         OrbitalGravity planetOrbit = planet.GetComponent<OrbitalGravity>();
-        PlayerManager player = BuildPlayer(globals, planetOrbit.staticOrbitParent, new Vector3(0, 0, planet.planetRadius / 2 + 5), Quaternion.Euler(90, 0, 0));
+        PlayerManager player = BuildPlayer(globals, planetOrbit.staticOrbitParent, new Vector3(0, 0, SurfaceRadius + 5), Quaternion.Euler(90, 0, 0));
         PlayerGravity gravity = player.GetComponent<PlayerGravity>();
         gravity.staticOrbitParent = planetOrbit.staticOrbitParent;
         gravity.rotatingOrbitParent = planetOrbit.rotatingOrbitParent;
@@ -100,6 +100,7 @@ public static partial class SceneBuilder
         player.bodyController = bodyController;
         player.cameraController = cameraMovement;
         player.chunkFinderRadius = 6;
+        player.beltAttraction = true;
         player.magneticLayers = new List<MagneticLayerInfo>
         {
             new MagneticLayerInfo { layer = LayerGround, gravity = new GravitationalCurve { strength = 0.3f, curve = 2 } },
@@ -114,7 +115,7 @@ public static partial class SceneBuilder
         player.allowedToUseGrid = true;
         player.flashlightManager = flashlight;
         player.trailRenderer = trail;
-        player.miningRadius = 2.5f;
+        player.miningRadius = 3.5f;
         player.crosshairSizeMultiplier = 1;
         player.minItemDropCD = 0.1f;
         player.maxItemDropCD = 0.5f;

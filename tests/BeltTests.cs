@@ -347,19 +347,21 @@ public class BeltTests
         Assert.Equal(12, SceneBuilder.BeltSink.CountTypeOfItem(Stack("Stone", 1)));
         Assert.Equal(4, SceneBuilder.BeltSink.CountTypeOfItem(Stack("Iron Plate", 1)));
 
-        // Above the running belt, beltAttraction pulls the player towards it; standing on it, the player is carried.
+        // Above the running belt, the scene's beltAttraction pulls the player towards it; standing on it, the player is
+        // carried by beltSpeed x fixedDeltaTime a second, and stays put on it once it stops.
         PlayerManager player = TestScene.Find<PlayerManager>();
         player.transform.position = belt.splineCurve.Interpolate(0.2f, Space.World) + 1.2f * belt.splineCurve.GetOrientationUpFast(0.2f, Space.World);
         GravityHolderManager gravity = GlobalVariables.Instance.gravityManager;
+        Assert.True(player.beltAttraction);
         Vector3 pull = gravity.FindGravity(player.transform, 0, out _, null, player);
-        player.beltAttraction = true;
-        Assert.True((gravity.FindGravity(player.transform, 0, out _, null, player) - pull).magnitude > 0.05f);
         player.beltAttraction = false;
+        Assert.True((gravity.FindGravity(player.transform, 0, out _, null, player) - pull).magnitude > 0.05f);
+        player.beltAttraction = true;
         runner.Run("frames 50");
         float running = Carried(runner, player, belt.splineCurve);
+        Assert.InRange(running, 0.8f * belt.beltSpeed * Time.fixedDeltaTime * 2, 1.1f * belt.beltSpeed * Time.fixedDeltaTime * 2);
         belt.building.TurnOffSpline();
-        float paused = Carried(runner, player, belt.splineCurve);
-        Assert.True(running - paused > 0.05f);
+        Assert.InRange(Carried(runner, player, belt.splineCurve), -0.005f, 0.005f);
     }
 
     // Six items, stone and plates in turn, put on the belt into the junction.

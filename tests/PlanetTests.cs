@@ -39,8 +39,19 @@ public class PlanetTests
     }
 
     [Fact]
-    public void HoldingGDigsAHoleWhereThePlayerLooks()
+    public void HoldingGDigsAHoleWhereThePlayerLooksAndKeepsDigging()
     {
+        // Held, the dig keeps going on the scene's planet, a bigger one and one with caves.
+        foreach ((string, float) pref in new[] { ("PlanetRadius", 24f), ("PlanetRadius", 40f), ("GenerateCaves", 1f) })
+        {
+            ScriptRunner digger = TestScene.Load("planet", pref);
+            digger.Run("frames 150", "axis Mouse Y -1", "frames 25", "axis Mouse Y 0");
+            PlanetTerrainGenerator planet = TestScene.Find<PlanetTerrainGenerator>();
+            int outOfTerrain = planet.instantiatedCorners.Count(corner => !corner.Value.inTerrain);
+            digger.Run("hold g", "frames 6", "release g");
+            Assert.True(planet.instantiatedCorners.Count(corner => !corner.Value.inTerrain) - outOfTerrain > 20, pref.ToString());
+        }
+
         ScriptRunner runner = TestScene.Load("planet");
         runner.Run("frames 150", "axis Mouse Y -1", "frames 25", "axis Mouse Y 0");
         PlayerManager player = TestScene.Find<PlayerManager>();
@@ -57,13 +68,29 @@ public class PlanetTests
     }
 
     [Fact]
-    public void PlanetRadiusPrefChangesThePlanet()
+    public void PrefsChangeThePlanetAndThePropsStandOnIt()
     {
-        TestScene.Load("planet", ("PlanetRadius", 40));
-        EngineHost.Step();
-        Assert.Equal(40, TestScene.Find<PlanetTerrainGenerator>().planetRadius);
+        ScriptRunner runner = TestScene.Load("planet", ("PlanetRadius", 40));
+        runner.Run("frames 200");
+        PlanetTerrainGenerator planet = TestScene.Find<PlanetTerrainGenerator>();
+        Assert.Equal(40, planet.planetRadius);
         float farthest = Object.FindObjectsOfType<PlanetChunk>().Max(chunk => chunk.transform.localPosition.magnitude);
         Assert.True(farthest > 16);
+        // The buildings stand on the bigger planet's ground and the loose items land on it.
+        string[] names = { "Crafter", "Belt Source Storage", "Belt End Storage", "Dropped Bag", "Stone", "Iron Plate", "Power Cell" };
+        Transform[] props = Object.FindObjectsOfType<Transform>().Where(prop => names.Contains(prop.name)).ToArray();
+        Assert.Equal(names.Length, props.Length);
+        Assert.All(props, prop => Assert.InRange(Vector3.Distance(prop.position, planet.transform.position), 20, 21.2f));
+
+        // Each roughness pref moves the surface.
+        Vector3[][] surfaces = new[] { (0f, 0f), (1f, 0f), (0f, 1f) }.Select(roughness =>
+        {
+            TestScene.Load("planet", ("SurfaceRoughness", roughness.Item1), ("UndergroundRoughness", roughness.Item2));
+            EngineHost.Step();
+            return Object.FindObjectsOfType<PlanetChunk>().SelectMany(chunk => chunk.GetComponent<MeshCollider>().sharedMesh.vertices).ToArray();
+        }).ToArray();
+        Assert.NotEqual(surfaces[0], surfaces[1]);
+        Assert.NotEqual(surfaces[0], surfaces[2]);
     }
 
     [Fact]

@@ -20,6 +20,10 @@ public class PlayerTests
         Assert.InRange(radial.magnitude, planet.planetRadius / 2, planet.planetRadius / 2 + 2);
         Assert.True(Vector3.Angle(player.transform.up, radial) < 15);
         Assert.False(player.zeroGMode);
+        // Standing still, friction holds the player where it stands on the turning ground.
+        Vector3 standing = player.transform.localPosition;
+        EngineHost.Step(200);
+        Assert.InRange(Vector3.Distance(standing, player.transform.localPosition), 0, 0.004f);
 
         player.transform.SetParent(null);
         player.transform.position = planet.transform.position + new Vector3(0, 120, 0);

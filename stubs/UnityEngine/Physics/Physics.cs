@@ -397,7 +397,18 @@ namespace UnityEngine
                 {
                     velocity -= deepestNormal * into;
                     Vector3 slide = velocity - deepestNormal * Vector3.Dot(velocity, deepestNormal);
-                    velocity -= slide.magnitude <= -into * Friction ? slide : slide.normalized * (-into * Friction);
+                    if (slide.magnitude <= -into * Friction)
+                    {
+                        // Static friction holds the body: it loses its sliding speed, and the step's move along the
+                        // contact is undone, so pushing it out along a tilted normal does not creep it downhill.
+                        velocity -= slide;
+                        Vector3 moved = offset - previousOffset;
+                        offset -= moved - deepestNormal * Vector3.Dot(moved, deepestNormal);
+                    }
+                    else
+                    {
+                        velocity -= slide.normalized * (-into * Friction);
+                    }
                 }
             }
         }
