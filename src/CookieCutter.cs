@@ -127,9 +127,10 @@ public class Chunk : MonoBehaviour
         if (direction.z > 0) { position.z = 0; }
         if (direction.z < 0) { position.z = WorldTerrainManager.worldInstance.ChunkSize_InBlocks; }
 
-        inputList.Add(chunk.internalCorners[position.x][position.y][position.z]);
-        if (chunk.internalCorners[position.x][position.y][position.z].debugCorner != null) {
-            chunk.internalCorners[position.x][position.y][position.z].debugCorner.affectedChunks.Add(this);
+        OldWorldCorner corner = chunk.internalCorners[position.x][position.y][position.z];
+        inputList.Add(corner);
+        if (corner.debugCorner != null) {
+            corner.debugCorner.affectedChunks.Add(this);
         }
     }
 
