@@ -157,6 +157,11 @@ public class ScriptRunner
         {
             text.Append(" \"").Append(shown.Replace("\n", "\\n")).Append('"');
         }
+        UnityEngine.UI.Image image = transform.GetComponent<UnityEngine.UI.Image>();
+        if (image != null && image.sprite != null)
+        {
+            text.Append(" sprite ").Append(image.sprite.name);
+        }
         MeshFilter filter = transform.GetComponent<MeshFilter>();
         MeshCollider collider = transform.GetComponent<MeshCollider>();
         if (filter != null && filter.sharedMesh != null)

@@ -200,7 +200,7 @@ public class BaseInventory : MonoBehaviour
         else
         {
             GameObject newDrop = Instantiate(passItem.rawItemData.itemPrefab.gameObject);
-            newDrop.GetComponent<RealItemObject>().internalSlot.item = passItem;
+            newDrop.GetComponent<RealItemObject>().internalSlot.item = GlobalVariables.DuplicateItemData(passItem);
             newDrop.GetComponent<RealItemObject>().detachTime = 1;
             newDrop.transform.position = transform.position;
             newDrop.GetComponent<Rigidbody>().AddForce(GlobalVariables.Instance.itemDropSpeed * transform.forward);
@@ -210,8 +210,12 @@ public class BaseInventory : MonoBehaviour
     {
         foreach (InventorySlot slot in inventorySlots)
         {
-            DropItem(slot.item);
-            // The slot is emptied by setting its count to zero; the item data stays in place.
+            // Empty slots have nothing to drop.
+            if (slot.item.rawItemData != null)
+            {
+                DropItem(slot.item);
+            }
+            // The slot is emptied by setting its count to zero, which also clears its item data.
             slot.item.stackSize = 0;
         }
     }

@@ -293,9 +293,8 @@ public class Chunk : MonoBehaviour
         if (WorldTerrainManager.worldInstance.DEBUG_ShowCookieWires) {
             Debug.DrawRay(Vector3.Scale(corner1.positionInWorld, transform.localScale), Vector3.Scale(corner2.positionInWorld - corner1.positionInWorld, transform.localScale), Color.yellow, 60);
         }
-        // Because of operator precedence only the z scale is divided by 3, so the ray length is x
-        // + y + z/3 of the local scale.
-        RaycastHit[] hits = Physics.RaycastAll(Vector3.Scale(corner1.positionInWorld, transform.localScale), Vector3.Scale(corner2.positionInWorld - corner1.positionInWorld, transform.localScale), transform.localScale.x + transform.localScale.y + transform.localScale.z / 3, (int)WorldTerrainManager.worldInstance.cookieMask);
+        // The ray reaches exactly from one corner to the other, so only hits on the edge count.
+        RaycastHit[] hits = Physics.RaycastAll(Vector3.Scale(corner1.positionInWorld, transform.localScale), Vector3.Scale(corner2.positionInWorld - corner1.positionInWorld, transform.localScale), Vector3.Scale(corner2.positionInWorld - corner1.positionInWorld, transform.localScale).magnitude, (int)WorldTerrainManager.worldInstance.cookieMask);
         for (int i = 0; i < hits.Length; i++) {
             if (hits[i].collider == cookieCollider) {
                 if (WorldTerrainManager.worldInstance.DEBUG_ShowCookieWires) {
@@ -468,6 +467,9 @@ public class Chunk : MonoBehaviour
 
         System.IO.File.AppendAllText(Application.persistentDataPath + "/" + "logDump(" + WorldTerrainManager.worldInstance.date + ").txt", "Setting Meshes." + System.Environment.NewLine);
 
+        // The meshes of the last update are destroyed as they are replaced.
+        Destroy(this.meshFilter.sharedMesh);
+        Destroy(this.meshCollider.sharedMesh);
         this.meshFilter.mesh = sharpMesh;
         // The collider gets the shared-vertex smooth mesh, and rendering uses the per-block sharp
         // mesh.
@@ -527,7 +529,7 @@ public class OldWorldBlock
 
         for (int i = 0; i < edgeReferences.Count; i++) {
             returnable.smoothTriangles.Add(edgeIndices[edgeReferences[i]]); //Relatively Vertice Data Indices
-            returnable.sharpVertices.Add(myChunk.internalEdges[returnable.smoothTriangles[returnable.smoothTriangles.Count - 1]].midpointPositionRandom - myChunk.transform.localPosition);
+            returnable.sharpVertices.Add(myChunk.internalEdges[returnable.smoothTriangles[returnable.smoothTriangles.Count - 1]].midpointPositionRandom - Vector3.Scale(myChunk.transform.localPosition, WorldTerrainManager.worldInstance.transform.localScale));
         }
         return (returnable);
     }

@@ -30,15 +30,15 @@ public class CraftingIngredientInventory : BaseInventory
             ingredientSlots.Remove(slot);
         }
 
-        if (updateUIs > 0)
-        { UpdateUIs(); }
-        if (updateUIs > 1)
-        { craftingManager.dumpInventory.UpdateUIs(); }
-
         inventorySlots = ingredientSlots;
         // Makes one empty slot for each ingredient, and each slot only takes that ingredient's
         // item data.
         for (int i = 0; i < craftingManager.currentRecipe.ingredients.Count; i++)
         { inventorySlots.Add(new InventorySlot { item = new InventoryItem { }, specificItemData = craftingManager.currentRecipe.ingredients[i].rawItemData }); }
+
+        if (updateUIs > 0)
+        { UpdateUIs(); }
+        if (updateUIs > 1)
+        { craftingManager.dumpInventory.UpdateUIs(); }
     }
 }

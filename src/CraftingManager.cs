@@ -26,7 +26,7 @@ public class CraftingManager : MonoBehaviour
     [SerializeField]
     private CraftingRecipe backing_currentRecipe;
     /// <summary>
-    /// Setting the recipe always dumps and rebuilds both slot lists.
+    /// Setting the recipe always dumps and rebuilds both slot lists and ends a running craft.
     /// </summary>
     public CraftingRecipe currentRecipe { get { return backing_currentRecipe; } set { backing_currentRecipe = value; UpdateRecipe(); } }
     [SerializeField]
@@ -133,5 +133,6 @@ public class CraftingManager : MonoBehaviour
         productInventory.DumpSlots();
         mechanicalSlotMovement.avaliableJobs.Clear();
         mechanicalSlotMovement.currentJob = null;
+        craftingProgress = -1;
     }
 }

@@ -26,13 +26,13 @@ public class CraftingProductInventory : BaseInventory
             productSlots.Remove(slot);
         }
 
+        inventorySlots = productSlots;
+        for (int i = 0; i < craftingManager.currentRecipe.products.Count; i++)
+        { inventorySlots.Add(new InventorySlot { item = new InventoryItem { }, specificItemData = craftingManager.currentRecipe.products[i].rawItemData }); }
+
         if (updateUIs > 0)
         { UpdateUIs(); }
         if (updateUIs > 1)
         { craftingManager.dumpInventory.UpdateUIs(); }
-
-        inventorySlots = productSlots;
-        for (int i = 0; i < craftingManager.currentRecipe.products.Count; i++)
-        { inventorySlots.Add(new InventorySlot { item = new InventoryItem { }, specificItemData = craftingManager.currentRecipe.products[i].rawItemData }); }
     }
 }

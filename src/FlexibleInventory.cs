@@ -108,6 +108,7 @@ public class FlexibleInventory : BaseInventory
                 {
                     // If this item is already held anywhere, nothing more is added and the whole
                     // remainder is returned.
+                    UpdateUIs();
                     return amountLeftToAdd;
                 }
                 //this catches if there is an empty slot in the inventory, adds the item to the first encountered empty slot

@@ -126,8 +126,8 @@ public class GravityHolderManager : MonoBehaviour
                 foreach (var item in Physics.OverlapSphere(body.transform.position, player.chunkFinderRadius, (int)player.magneticMask))
                 {
                     int layer = CalculateGravityFromCollider(item, body, player);
-                    // Only a successful non-convex mesh search returns a layer; otherwise the
-                    // previous magneticLayer is kept.
+                    // A collider returns its layer when it gives the closest point so far;
+                    // otherwise the previous magneticLayer is kept.
                     if (layer != Int32.MinValue)
                     {
                         magneticLayer = layer;
@@ -234,8 +234,8 @@ public class GravityHolderManager : MonoBehaviour
     }
 
     /// <summary>
-    /// Updates the shared closest point and distance. It returns the collider's layer only for the
-    /// non-convex mesh path, and Int32.MinValue otherwise.
+    /// Updates the shared closest point and distance. It returns the collider's layer when it gives
+    /// the closest point so far, and Int32.MinValue otherwise.
     /// </summary>
     private int CalculateGravityFromCollider(Collider passCollider, Transform body, PlayerManager player)
     {
@@ -250,9 +250,9 @@ public class GravityHolderManager : MonoBehaviour
                 if (centerDistance < shortestDistance)
                 {
                     shortestDistance = centerDistance;
-                    // ClosestPoint already returns a world position, and adding the transform
-                    // position offsets it again.
-                    closestPoint = collider.ClosestPoint(body.transform.position) + collider.transform.position;
+                    // ClosestPoint already returns a world position.
+                    closestPoint = collider.ClosestPoint(body.transform.position);
+                    succeeded = true;
                 }
             }
             else
@@ -326,7 +326,8 @@ public class GravityHolderManager : MonoBehaviour
             if (centerDistance < shortestDistance)
             {
                 shortestDistance = centerDistance;
-                closestPoint = collider.ClosestPoint(body.transform.position) + collider.transform.position;
+                closestPoint = collider.ClosestPoint(body.transform.position);
+                succeeded = true;
             }
         }
 

@@ -243,7 +243,11 @@ public class HotbarSlotUI : InventorySlotUI
             else
             {
                 frameBG.GetComponent<Image>().sprite = defaultFrame;
-                itemBG.GetComponent<Image>().sprite = defaultBG;
+                // A hovered slot keeps the hover background it was given earlier in the frame.
+                if (!(mouseOverMe && inventory.interactable))
+                {
+                    itemBG.GetComponent<Image>().sprite = defaultBG;
+                }
             }
         }
         else if (virtualTool != null)
@@ -259,7 +263,11 @@ public class HotbarSlotUI : InventorySlotUI
             else
             {
                 frameBG.GetComponent<Image>().sprite = defaultFrame;
-                itemBG.GetComponent<Image>().sprite = defaultBlueprintBG;
+                // A hovered slot keeps the hover background it was given earlier in the frame.
+                if (!(mouseOverMe && inventory.interactable))
+                {
+                    itemBG.GetComponent<Image>().sprite = defaultBlueprintBG;
+                }
             }
         }
         else

@@ -29,7 +29,7 @@ public class IngredientPreviewUI : MonoBehaviour
         //remove the old instanced slots
         foreach (InventorySlotUI item in instantiatedSlots)
         {
-            Destroy(((IngredientSlotUI)item).gameObject);
+            Destroy(item.gameObject);
         }
 
 

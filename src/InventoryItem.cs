@@ -72,7 +72,8 @@ public class InventoryItem
                 //this makes sure we don't add more than it can take
                 if (stackSize < rawItemData.stackSizeCap)
                 {
-                    stackSize++;
+                    // An empty stack (-1) that holds item data counts from zero.
+                    stackSize = Mathf.Max(stackSize, 0) + 1;
                     amountLeftToAdd--;
                 }
             
@@ -87,7 +88,7 @@ public class InventoryItem
                 //this makes sure we don't add more than it can take
                 if (stackSize < 1)
                 {
-                    stackSize++;
+                    stackSize = Mathf.Max(stackSize, 0) + 1;
                     amountLeftToAdd--;
                 }
             

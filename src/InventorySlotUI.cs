@@ -215,13 +215,13 @@ public class InventorySlotUI : MonoBehaviour
         {
             PlayerManager heldPlayer = FindItemHolder();
             InventorySlot heldSlot = heldPlayer.heldSlot;
-            if (Input.GetKey("left shift") && inventory.transferInventoryUI.linkedInventory && Input.GetKey("left ctrl"))
+            if (Input.GetKey("left shift") && inventory.transferInventoryUI && inventory.transferInventoryUI.linkedInventory && Input.GetKey("left ctrl"))
             {
                 // Ctrl+shift right click sends half the stack, rounded up, for example 5 sends 3.
                 AddOneToOtherInventory(Mathf.CeilToInt(slot.item.stackSize / 2f));
                 passUpdates = true;
             }
-            else if (Input.GetKey("left shift") && inventory.transferInventoryUI.linkedInventory && !Input.GetKey("left ctrl"))
+            else if (Input.GetKey("left shift") && inventory.transferInventoryUI && inventory.transferInventoryUI.linkedInventory && !Input.GetKey("left ctrl"))
             {
                 AddOneToOtherInventory(1);
                 passUpdates = true;
@@ -278,9 +278,9 @@ public class InventorySlotUI : MonoBehaviour
                 inventory.transferInventoryUI.linkedInventory.inventorySlots.First(otherSlot => GlobalVariables.CompareItems(otherSlot.item, slot.item) && otherSlot.item.stackSize < otherSlot.item.rawItemData.stackSizeCap).item.stackSize++;
                 slot.item.stackSize -= 1;
             }
-            else if (inventory.transferInventoryUI.linkedInventory.inventorySlots.Any(otherSlot => otherSlot.item.rawItemData == null && (otherSlot.specificItemData == slot.item.rawItemData || slot.specificItemData == null)))
+            else if (inventory.transferInventoryUI.linkedInventory.inventorySlots.Any(otherSlot => otherSlot.item.rawItemData == null && (otherSlot.specificItemData == slot.item.rawItemData || otherSlot.specificItemData == null)))
             {
-                InventorySlot selectedSlot = inventory.transferInventoryUI.linkedInventory.inventorySlots.First(slot => slot.item.rawItemData == null);
+                InventorySlot selectedSlot = inventory.transferInventoryUI.linkedInventory.inventorySlots.First(otherSlot => otherSlot.item.rawItemData == null && (otherSlot.specificItemData == slot.item.rawItemData || otherSlot.specificItemData == null));
                 selectedSlot.item = GlobalVariables.DuplicateItemData(slot.item);
                 selectedSlot.item.stackSize = 1;
                 slot.item.stackSize -= 1;

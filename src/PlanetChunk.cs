@@ -457,7 +457,7 @@ public class PlanetChunk : MonoBehaviour
     {
         // The list is replaced rather than appended to, so repeated calls do not pile up stale
         // faces.
-        localBlockDict.Value.transitionaryFaces = new List<Vector3>();
+        localBlockDict.Value.transitionaryFaces = new List<Vector4>();
 
         //if world corners contain key, scale until they dont, then add block's back texture size to correspond to global resolution difference
         if (myPlanet.instantiatedCorners.ContainsKey(new Vector3(-0.5f, 0, 0) * localBlockDict.Value.size + localBlockDict.Key + transform.localPosition))
@@ -465,7 +465,7 @@ public class PlanetChunk : MonoBehaviour
             // The probe offset halves on each step while a corner is found: 0.25, then 0.125, then
             // 0.0625. The stored value is 1 / scaler, so 0.25 gives 4 and 0.125 gives 8.
             float fifthScaler = 0.25f; //.5f = .25f, .25f = .125f, .125f = .0625f
-            while (myPlanet.instantiatedCorners.ContainsKey(new Vector3(-0.5f, 0, 0) * localBlockDict.Value.size + (new Vector3(0, fifthScaler, fifthScaler))))
+            while (myPlanet.instantiatedCorners.ContainsKey(new Vector3(-0.5f, 0, 0) * localBlockDict.Value.size + (new Vector3(0, fifthScaler, fifthScaler)) + localBlockDict.Key + transform.localPosition))
             {
                 //while loop as an easy exit hatch, saving uneccesary calculations
                 fifthScaler /= 2;
@@ -476,7 +476,7 @@ public class PlanetChunk : MonoBehaviour
         if (myPlanet.instantiatedCorners.ContainsKey(new Vector3(0.5f, 0, 0) * localBlockDict.Value.size + localBlockDict.Key + transform.localPosition))
         {
             float sixthScaler = 0.25f; //.5f = .25f, .25f = .125f, .125f = .0625f
-            while (myPlanet.instantiatedCorners.ContainsKey(new Vector3(0.5f, 0, 0) * localBlockDict.Value.size + (new Vector3(0, sixthScaler, sixthScaler))))
+            while (myPlanet.instantiatedCorners.ContainsKey(new Vector3(0.5f, 0, 0) * localBlockDict.Value.size + (new Vector3(0, sixthScaler, sixthScaler)) + localBlockDict.Key + transform.localPosition))
             {
                 //while loop as an easy exit hatch, saving uneccesary calculations
                 sixthScaler /= 2;
@@ -487,7 +487,7 @@ public class PlanetChunk : MonoBehaviour
         if (myPlanet.instantiatedCorners.ContainsKey(new Vector3(0, -0.5f, 0) * localBlockDict.Value.size + localBlockDict.Key + transform.localPosition))
         {
             float seventhScaler = 0.25f; //.5f = .25f, .25f = .125f, .125f = .0625f
-            while(myPlanet.instantiatedCorners.ContainsKey(new Vector3(0, -0.5f, 0) * localBlockDict.Value.size + (new Vector3(seventhScaler, 0, seventhScaler))))
+            while(myPlanet.instantiatedCorners.ContainsKey(new Vector3(0, -0.5f, 0) * localBlockDict.Value.size + (new Vector3(seventhScaler, 0, seventhScaler)) + localBlockDict.Key + transform.localPosition))
             {
                 //while loop as an easy exit hatch, saving uneccesary calculations
                 seventhScaler /= 2;
@@ -498,7 +498,7 @@ public class PlanetChunk : MonoBehaviour
         if (myPlanet.instantiatedCorners.ContainsKey(new Vector3(0, 0.5f, 0) * localBlockDict.Value.size + localBlockDict.Key + transform.localPosition))
         {
             float eighthScaler = 0.25f; //.5f = .25f, .25f = .125f, .125f = .0625f
-            while (myPlanet.instantiatedCorners.ContainsKey(new Vector3(0, 0.5f, 0) * localBlockDict.Value.size + (new Vector3(eighthScaler, 0, eighthScaler))))
+            while (myPlanet.instantiatedCorners.ContainsKey(new Vector3(0, 0.5f, 0) * localBlockDict.Value.size + (new Vector3(eighthScaler, 0, eighthScaler)) + localBlockDict.Key + transform.localPosition))
             {
                 //while loop as an easy exit hatch, saving uneccesary calculations
                 eighthScaler /= 2;
@@ -509,7 +509,7 @@ public class PlanetChunk : MonoBehaviour
         if (myPlanet.instantiatedCorners.ContainsKey(new Vector3(0, 0, -0.5f) * localBlockDict.Value.size + localBlockDict.Key + transform.localPosition))
         {
             float firstScaler = 0.25f; //.5f = .25f, .25f = .125f, .125f = .0625f
-            while (myPlanet.instantiatedCorners.ContainsKey(new Vector3(0, 0, -0.5f) * localBlockDict.Value.size + (new Vector3(firstScaler, 0, firstScaler))))
+            while (myPlanet.instantiatedCorners.ContainsKey(new Vector3(0, 0, -0.5f) * localBlockDict.Value.size + (new Vector3(firstScaler, 0, firstScaler)) + localBlockDict.Key + transform.localPosition))
             {
                 //while loop as an easy exit hatch, saving uneccesary calculations
                 firstScaler /= 2;
@@ -520,7 +520,7 @@ public class PlanetChunk : MonoBehaviour
         if (myPlanet.instantiatedCorners.ContainsKey(new Vector3(0, 0, 0.5f) * localBlockDict.Value.size + localBlockDict.Key + transform.localPosition))
         {
             float secondScaler = 0.25f; //.5f = .25f, .25f = .125f, .125f = .0625f
-            while (myPlanet.instantiatedCorners.ContainsKey(new Vector3(0, 0, 0.5f) * localBlockDict.Value.size + (new Vector3(secondScaler, secondScaler, 0))))
+            while (myPlanet.instantiatedCorners.ContainsKey(new Vector3(0, 0, 0.5f) * localBlockDict.Value.size + (new Vector3(secondScaler, secondScaler, 0)) + localBlockDict.Key + transform.localPosition))
             {
                 //while loop as an easy exit hatch, saving uneccesary calculations
                 secondScaler /= 2;
@@ -592,6 +592,9 @@ public class PlanetChunk : MonoBehaviour
         renderMesh.RecalculateBounds();
         renderMesh.RecalculateNormals();
 
+        // The meshes of the last update are destroyed as they are replaced.
+        Destroy(GetComponent<MeshFilter>().sharedMesh);
+        Destroy(GetComponent<MeshCollider>().sharedMesh);
         GetComponent<MeshFilter>().mesh = renderMesh;
         // The collider gets its own mesh, separate from the render mesh with its per-mineral
         // submeshes.

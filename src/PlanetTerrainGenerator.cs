@@ -228,7 +228,7 @@ public class PlanetTerrainGenerator : MonoBehaviour
             /// Offsets toward the faces where a neighbour is finer. The count selects the meshing
             /// path in CalculateTrianglesFromBlock.
             /// </summary>
-            public List<Vector3> transitionaryFaces = new List<Vector3>();
+            public List<Vector4> transitionaryFaces = new List<Vector4>();
             public TerrainMineralType mineral;
 
             /// <summary>
@@ -470,7 +470,7 @@ public class PlanetTerrainGenerator : MonoBehaviour
                         }
                     }
 
-                    List<Color> trianglePalette = DEBUG_CrossDrawer.Instance.RainbowColorPalette(triangleDebugList.Count);
+                    List<Color> trianglePalette = DEBUG_CrossDrawer.Instance.RainbowColorPalette(Mathf.Max(triangleDebugList.Count, removeEquations.Count));
                     for (int i = 0; i < removeEquations.Count; i++)
                     {
                         Debug.DrawLine(myChunk.transform.localPosition + positionInChunk + new Vector3(-removeEquations[i].x, removeEquations[i].y, 0) * size + -Vector3.forward * size / 2, myChunk.transform.localPosition + positionInChunk + new Vector3(-removeEquations[i].z, removeEquations[i].w, 0) * size + -Vector3.forward * size / 2, trianglePalette[i], 10);
@@ -495,14 +495,14 @@ public class PlanetTerrainGenerator : MonoBehaviour
                     }
 
 
-                    for (int i = 0; i < triangleDebugList.Count; i++)
+                    for (int i = 0; i < triangleDebugList.Count && i < removeEquations.Count; i++)
                     {
                         if (transitionaryFaces[0].z > 0)
                         {
-                            Debug.Log(equations[i].x + " " + equations[i].y + " " + equations[i].z + " " + equations[i].w + "   " + triangleDebugList[i].Key / 2);
+                            Debug.Log(equations[i].x + " " + equations[i].y + " " + equations[i].z + " " + equations[i].w + "   " + triangleDebugList[i].Key / detectionResolution);
 
-                            var equationLocationA = new Vector2(-equations[i].x, equations[i].y) - triangleDebugList[i].Key / 2;
-                            var equationLocationB = new Vector2(-equations[i].z, equations[i].w) - triangleDebugList[i].Key / 2;
+                            var equationLocationA = new Vector2(-equations[i].x, equations[i].y) - triangleDebugList[i].Key / detectionResolution;
+                            var equationLocationB = new Vector2(-equations[i].z, equations[i].w) - triangleDebugList[i].Key / detectionResolution;
                             var counterpartIndices = new List<Vector3>();
                             counterpartIndices.AddRange(FindCornersFromEdge(equationLocationA, -0.5f));
                             counterpartIndices.AddRange(FindCornersFromEdge(equationLocationB, -0.5f));

@@ -92,7 +92,7 @@ public class PlayerBuilder : HotbarTool
             player.constructionHologramObject.transform.SetParent(hit.collider.GetComponentInParent<OrbitalGravity>().rotatingOrbitParent);
 
             //combines mesh and collider of model if the stored mesh is outdated (or hasnt been created now)
-                if(player.constructionHologramObject.GetComponent<MeshFilter>().mesh || constructionPrefabChanged)
+                if(!player.constructionHologramObject.GetComponent<MeshFilter>().sharedMesh || constructionPrefabChanged)
                 {
                     // Child transforms use localToWorldMatrix of the prefab asset, so the combined
                     // mesh keeps each part's offset relative to the prefab root. This assumes the

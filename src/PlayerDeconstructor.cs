@@ -23,12 +23,15 @@ public class PlayerDeconstructor : HotbarTool
                 player.deconstructingBuildings.Add(hit.collider.GetComponentInParent<Structure>());
             }
 
-            // If the ray hits a collider that has no Structure, this line throws.
-            foreach (SplineAnchor spl in hit.collider.GetComponentInParent<Structure>().GetComponentsInChildren<SplineAnchor>())
+            // A collider that has no Structure adds no belts.
+            if (hit.collider.GetComponentInParent<Structure>())
             {
-                if (spl.attachment != null && !player.deconstructingBuildings.Contains(spl.attachment.building))
+                foreach (SplineAnchor spl in hit.collider.GetComponentInParent<Structure>().GetComponentsInChildren<SplineAnchor>())
                 {
-                    player.deconstructingBuildings.Add(spl.attachment.building);
+                    if (spl.attachment != null && !player.deconstructingBuildings.Contains(spl.attachment.building))
+                    {
+                        player.deconstructingBuildings.Add(spl.attachment.building);
+                    }
                 }
             }
 

@@ -374,9 +374,9 @@ public class PlayerManager : BaseEntity
     public IEnumerator DrainCameraYZ()
     {
         // Rotates the camera's local yaw and roll back to zero, keeping pitch, at
-        // landingCameraAdjustmentSpeed degrees per second. The loop ends only when both Euler
-        // angles read exactly zero.
-        while (cameraController.transform.localEulerAngles.y != 0 || cameraController.transform.localEulerAngles.z != 0)
+        // landingCameraAdjustmentSpeed degrees per second. The loop ends once the rotation equals
+        // the pitch alone.
+        while (cameraController.transform.localRotation != Quaternion.Euler(cameraController.transform.localEulerAngles.x, 0, 0))
         {
             cameraController.transform.localRotation = Quaternion.RotateTowards
                                                         (
@@ -767,8 +767,9 @@ public class PlayerManager : BaseEntity
             if (thisCollision.collider)
             {
                 // The item object is removed only when AddItem returns 0, meaning the whole stack
-                // fit. A partial pickup leaves the object in the world.
-                if (GetComponent<PlayerInventory>().AddItem(thisCollision.collider.GetComponentInParent<RealItemObject>().internalSlot.item) == 0)
+                // fit. A partial pickup leaves the object in the world with what did not fit.
+                int itemsLeft = GetComponent<PlayerInventory>().AddItem(thisCollision.collider.GetComponentInParent<RealItemObject>().internalSlot.item);
+                if (itemsLeft == 0)
                 {
                     Destroy(thisCollision.collider.GetComponentInParent<RealItemObject>().gameObject);
 
@@ -780,6 +781,10 @@ public class PlayerManager : BaseEntity
                     {
                         structuralInventoryUI_player.UpdateVisuals();
                     }
+                }
+                else
+                {
+                    thisCollision.collider.GetComponentInParent<RealItemObject>().internalSlot.item.stackSize = itemsLeft;
                 }
             }
         }

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 using TMPro;
 using UnityEngine.UI;
@@ -108,9 +109,9 @@ public class RecipeMenu : ScrollingUI
                     // overlap by one unit.
                     UIElement.GetComponent<RectTransform>().sizeDelta = new Vector2(UIElement.GetComponent<RectTransform>().sizeDelta.x, UIElement.titleBG.sizeDelta.y + UIElement.ingredientBackground.sizeDelta.y - 1);
                 }
-                // curRowNum is already incremented here, so the last cell's height is always
-                // added.
-                curHeightOffset += curRowNum > 0 ? temp.GetComponent<RectTransform>().sizeDelta.y : 0;
+                // curRowNum is already incremented here, so the tallest cell's height in the row
+                // is always added.
+                curHeightOffset += curRowNum > 0 ? curSelectionUIColumn.Max(UIElement => UIElement.GetComponent<RectTransform>().sizeDelta.y) : 0;
                 curSelectionUIColumn = new List<RecipeSelectionUI>();
                 maxSizes = Vector3.zero;
             }

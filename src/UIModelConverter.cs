@@ -107,11 +107,10 @@ public class UIModelConverter : MonoBehaviour
             display2D.texture = RenderTexture.GetTemporary(resolution, resolution, 32); //Set this RenderTexture to the output of the targetTexture
             Graphics.CopyTexture(GlobalVariables.Instance.UIcamera3D.targetTexture, display2D.texture); //Copy the targetTexture over to the CameraUI Texture
 
-            // This restores only this object's children, so sibling models switched above stay on
-            // activeLayer after the render.
-            foreach (Transform t in GetComponentsInChildren<Transform>())
+            // The same objects that were switched above go back to inactiveLayer.
+            foreach (Transform t in (modelsInSiblings ? transform.parent : transform).GetComponentsInChildren<Transform>())
             {
-                if (t != display2D.transform)
+                if (t != display2D.transform && !(modelsInSiblings && t == display2D.transform.parent))
                 {
                     t.gameObject.layer = inactiveLayer;
                 }
@@ -171,9 +170,9 @@ public class UIModelConverter : MonoBehaviour
             display3D.material.mainTexture = RenderTexture.GetTemporary(resolution, resolution, 32); //Display render texture on the display3D
             Graphics.CopyTexture(GlobalVariables.Instance.UIcamera3D.targetTexture, display3D.material.mainTexture);
 
-            foreach (Transform t in GetComponentsInChildren<Transform>()) //Turn off all models
+            foreach (Transform t in (modelsInSiblings ? transform.parent : transform).GetComponentsInChildren<Transform>()) //Turn off all models
             {
-                if (t != display3D.transform)
+                if (t != display3D.transform && !(modelsInSiblings && t == display3D.transform.parent))
                 {
                     t.gameObject.layer = inactiveLayer;
                 }

@@ -398,7 +398,7 @@ public class WorldTerrainManager : MonoBehaviour
                 {
                     for (int chunkZ = 0; chunkZ < chunkInfo.mineralMatrix[chunkX][chunkY].Count; chunkZ++)
                     {
-                        DEBUG_CrossDrawer.Instance.DEBUG_DrawVariablePointCross(chunkInfo.positionInWorld + new Vector3Int(chunkX,chunkY,chunkZ), chunkInfo.mineralMatrix[chunkX][chunkY][chunkZ].material.color, false, 0.1f, 0.1f, 10);
+                        DEBUG_CrossDrawer.Instance.DEBUG_DrawVariablePointCross(Vector3.Scale(chunkInfo.positionInWorld * ChunkSize_InBlocks + new Vector3Int(chunkX,chunkY,chunkZ), transform.localScale), chunkInfo.mineralMatrix[chunkX][chunkY][chunkZ].material.color, false, 0.1f, 0.1f, 10);
                     }
                 }
             }

@@ -92,6 +92,10 @@ public class BuildingTests
         Assert.Equal(ground, hologram.parent);
         Assert.True(Vector3.Angle(hologram.up, hologram.position - ground.position) < 10);
         Assert.Equal(GlobalVariables.Instance.validHologramMaterial, Shown(player));
+        // Aimed on, the hologram keeps the mesh it was given.
+        Mesh combined = hologram.GetComponent<MeshFilter>().sharedMesh;
+        runner.Run("frames 2");
+        Assert.Same(combined, hologram.GetComponent<MeshFilter>().sharedMesh);
 
         Vector3 forward = hologram.forward;
         runner.Run("press q", "frames 1");

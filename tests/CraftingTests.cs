@@ -1,5 +1,7 @@
+using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
+using System.Reflection;
 using TMPro;
 using UnityEngine;
 using Xunit;
@@ -87,6 +89,7 @@ public class CraftingTests
         Assert.Same(SceneBuilder.Recipes[1], crafter.currentRecipe);
         Assert.Equal(2, panel.craftingIngredientUI.instantiatedInventorySlots.Count);
         Assert.Equal(SceneBuilder.Items["Power Cell"], crafter.productInventory.inventorySlots[0].specificItemData);
+        Assert.Same(crafter.productInventory.inventorySlots[0], panel.craftingProductUI.instantiatedInventorySlots[0].GetComponent<InventorySlotUI>().slot);
 
         InventoryUI mine = player.structuralInventoryUI_player;
         runner.Run("hold left shift");
@@ -108,6 +111,17 @@ public class CraftingTests
 
         runner.Run("frames 200");
         Assert.Equal(1, Count(crafter.dumpInventory, "Power Cell"));
+
+        // Two to a row, the next row hangs below the tallest cell: four ingredients take two rows of slots.
+        CraftingRecipe big = ScriptableObject.CreateInstance<CraftingRecipe>();
+        big.ingredients = Enumerable.Repeat(Stack("Stone", 1), 4).ToList();
+        big.products.Add(Stack("Iron Plate", 1));
+        menu.avaliableRecipes = new List<CraftingRecipe> { big, SceneBuilder.Recipes[0], SceneBuilder.Recipes[1] };
+        typeof(RecipeMenu).GetField("columns", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(menu, 2);
+        menu.UpdateVisuals();
+        RectTransform[] cells = menu.instantiatedRecipeSelections.Select(cell => (RectTransform)cell.transform).ToArray();
+        Assert.True(cells[0].sizeDelta.y > cells[1].sizeDelta.y);
+        Assert.Equal(cells[0].anchoredPosition.y - cells[0].sizeDelta.y + menu.slotOffsetPerSlot.y, cells[2].anchoredPosition.y);
     }
 
     [Fact]
@@ -164,6 +178,7 @@ public class CraftingTests
         int loose = Object.FindObjectsOfType<RealItemObject>().Count(item => item.internalSlot.item.rawItemData == SceneBuilder.Items["Iron Plate"]);
 
         crafter.currentRecipe = SceneBuilder.Recipes[1];
+        Assert.Equal(-1, crafter.craftingProgress);
         Assert.Equal(50, Count(store, "Stone"));
         Assert.Equal(bagged + 3, Object.FindObjectsOfType<DroppedInventory>().Sum(bag => Count(bag, "Stone")));
         Assert.Equal(loose + 1, Object.FindObjectsOfType<RealItemObject>().Count(item => item.internalSlot.item.rawItemData == SceneBuilder.Items["Iron Plate"]));
@@ -253,5 +268,12 @@ public class CraftingTests
         Assert.Equal("75\n80", tooMany.text);
         Assert.Equal(((IngredientSlotUI)preview.instantiatedSlots[0]).invalidColor, tooMany.color);
         Assert.Equal(((IngredientSlotUI)preview.instantiatedSlots[1]).validColor, enough.color);
+
+        // Slots of another kind are replaced as well.
+        typeof(IngredientPreviewUI).GetField("slotPrefab", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(preview, player.slot.gameObject);
+        preview.UpdateVisuals(new[] { Stack("Stone", 1) }.ToList(), player.GetComponent<PlayerInventory>());
+        preview.UpdateVisuals(new[] { Stack("Stone", 1), Stack("Iron Plate", 1) }.ToList(), player.GetComponent<PlayerInventory>());
+        runner.Run("frames 1");
+        Assert.Equal(2, preview.transform.childCount);
     }
 }

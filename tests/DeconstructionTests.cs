@@ -87,6 +87,14 @@ public class DeconstructionTests
         toCrafter.RecalculateSplineMode();
         Structure[] all = { source, sink, belt, toCrafter };
 
+        // A collider on the foundation layer that belongs to no structure is passed over.
+        GameObject slab = new GameObject("Slab", typeof(BoxCollider)) { layer = SceneBuilder.LayerFoundation };
+        slab.transform.position = camera.position + 2 * camera.forward;
+        Assert.DoesNotContain("Exception", runner.Logged("hold x", "frames 2"));
+        Assert.Empty(player.deconstructingBuildings);
+        Object.Destroy(slab);
+        runner.Run("release x", "frames 1");
+
         runner.Run("hold x", "frames 1");
         Assert.Equal("Deconstructor", player.DEBUG_toolNameShower.text);
         Assert.True(player.deconstructingBuildings.Count == 0 && all.All(Restored));

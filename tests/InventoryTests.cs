@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
+using System.Reflection;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
@@ -82,6 +83,10 @@ public class InventoryTests
 
         // The building menu's click would hold a blueprint tool; a click on a hotbar slot puts it there.
         runner.Run("press tab");
+        // Under the cursor, a slot that is not the selected one shows its hover background.
+        HotbarSlotUI hovered = slots[3].GetComponent<HotbarSlotUI>();
+        runner.Run(Mouse(hovered.transform.position), "frames 1");
+        Assert.Equal(hovered.hoverBG, hovered.itemBG.GetComponent<Image>().sprite);
         player.heldHotbarTool = player.hotbarTools[0];
         Click(runner, slots[2]);
         Assert.Equal(player.hotbarTools[0], player.hotbarTools[2]);
@@ -166,6 +171,16 @@ public class InventoryTests
         Click(runner, other.inversionButton);
         Assert.True(bag.invertedUsage);
         Assert.Equal(other.invertedEncapsulatingBG, other.backgroundAttachment.GetComponent<Image>().sprite);
+
+        // Shift+right click sends one across, past an empty slot kept for another item.
+        InventorySlot reserved = bag.inventorySlots.First(slot => slot.item.rawItemData == null);
+        reserved.specificItemData = plate.rawItemData;
+        int bagStone = bag.CountTypeOfItem(stone);
+        runner.Run("hold left shift");
+        Click(runner, mine.instantiatedInventorySlots[4], "right");
+        runner.Run("release left shift");
+        Assert.Null(reserved.item.rawItemData);
+        Assert.Equal(bagStone + 1, bag.CountTypeOfItem(stone));
     }
 
     [Fact]
@@ -179,17 +194,25 @@ public class InventoryTests
         RealItemObject stone = Object.FindObjectsOfType<RealItemObject>().Single(item => item.name == "Stone");
         Aim(runner, player, stone.transform);
 
+        // Held over a stack of 3 with room for only one, the rest stays on the ground.
         List<InventorySlot> start = inventory.inventorySlots;
+        RawItemData stoneData = stone.internalSlot.item.rawItemData;
+        stone.internalSlot.item.stackSize = 3;
         inventory.inventorySlots = start.Select(slot => new InventorySlot { item = Stack(cell, 1) }).ToList();
+        inventory.inventorySlots[0].item = Stack(stoneData, stoneData.stackSizeCap - 1);
         runner.Run("hold e", "frames 2");
         Assert.True(stone);
+        Assert.Equal(2, stone.internalSlot.item.stackSize);
         inventory.inventorySlots = start;
         runner.Run("frames 2", "release e");
         Assert.False(stone);
-        Assert.Equal(31, inventory.inventorySlots[0].item.stackSize);
+        Assert.Equal(32, inventory.inventorySlots[0].item.stackSize);
 
         runner.Run("press tab");
         InventoryUI mine = player.personalInventoryUI.gameObject.activeSelf ? player.personalInventoryUI : player.structuralInventoryUI_player;
+        // With no other panel open, shift+right click leaves the slot as it is.
+        Assert.DoesNotContain("Exception", runner.Logged(Mouse(mine.instantiatedInventorySlots[0].transform.position), "frames 1", "hold left shift", "click right", "release left shift"));
+        Assert.Equal(32, inventory.inventorySlots[0].item.stackSize);
         Click(runner, mine.instantiatedInventorySlots[2]);
         ClickOutside(runner);
         RealItemObject dropped = Object.FindObjectsOfType<RealItemObject>().Single(item => item.name == "Power Cell(Clone)");
@@ -200,7 +223,7 @@ public class InventoryTests
         DroppedInventory bag = Assert.Single(Object.FindObjectsOfType<DroppedInventory>());
         Click(runner, mine.instantiatedInventorySlots[0]);
         ClickOutside(runner);
-        Assert.Equal(41, bag.CountTypeOfItem(Stack(SceneBuilder.Items["Stone"], 1)));
+        Assert.Equal(42, bag.CountTypeOfItem(Stack(SceneBuilder.Items["Stone"], 1)));
         Assert.Single(Object.FindObjectsOfType<DroppedInventory>());
 
         Object.Destroy(bag.gameObject);
@@ -209,6 +232,15 @@ public class InventoryTests
         DroppedInventory newBag = Assert.Single(Object.FindObjectsOfType<DroppedInventory>());
         Assert.Equal(12, newBag.CountTypeOfItem(Stack(SceneBuilder.Items["Iron Plate"], 1)));
         Assert.Null(player.heldSlot.item.rawItemData);
+
+        // Emptied onto the floor, an inventory drops one item as an object holding it, a stack as a bag, and passes
+        // over its empty slot.
+        BaseInventory box = Inventory<BaseInventory>(Stack(cell, 1), new InventoryItem(), Stack(stoneData, 5));
+        box.transform.position = new Vector3(0, 80, 0);
+        box.EmptyInventoryOntoFloor();
+        Assert.Equal(1, Object.FindObjectsOfType<RealItemObject>().Single(item => item.name == "Power Cell(Clone)" && item != dropped).internalSlot.item.stackSize);
+        Assert.Equal(5, Object.FindObjectsOfType<DroppedInventory>().Single(found => found != newBag).CountTypeOfItem(Stack(stoneData, 1)));
+        Assert.All(box.inventorySlots, slot => Assert.Null(slot.item.rawItemData));
     }
 
     [Fact]
@@ -298,6 +330,13 @@ public class InventoryTests
         Assert.Equal(display.sizeDelta.x, camera.orthographicSize);
         Assert.Equal((Vector2)display.position, (Vector2)camera.transform.position);
         Assert.Equal(camera.targetTexture.width, converter.display2D.texture.width);
+        // With its models among its siblings, a slot's render switches the siblings' layer and back.
+        UIModelConverter slotConverter = player.hotbarInventoryUI.instantiatedInventorySlots[0].GetComponent<InventorySlotUI>().itemBG.GetComponent<UIModelConverter>();
+        typeof(UIModelConverter).GetField("modelsInSiblings", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(slotConverter, true);
+        slotConverter.ConvertModel();
+        Transform[] siblings = slotConverter.transform.parent.GetComponentsInChildren<Transform>().Where(t => t != slotConverter.display2D.transform && t != slotConverter.transform).ToArray();
+        Assert.NotEmpty(siblings);
+        Assert.DoesNotContain(siblings, t => t.gameObject.layer == SceneBuilder.LayerUI);
 
         runner.Run("frames 2");
         Transform view = TestScene.Find<UIModelRenderer>().transform;
@@ -369,6 +408,10 @@ public class InventoryTests
         Assert.Equal(2, stack.AddToStack(4));
         Assert.Equal(5, stack.stackSize);
         Assert.Equal(2, Stack(ore, 1).AddToStack(2, true));
+        // An empty stack that holds item data counts up from zero.
+        InventoryItem empty = new InventoryItem { rawItemData = ore };
+        Assert.Equal(0, empty.AddToStack(3));
+        Assert.Equal((ore, 3), (empty.rawItemData, empty.stackSize));
         Assert.False(stack.SubtractFromStack(6));
         Assert.Equal(5, stack.stackSize);
         Assert.True(stack.SubtractFromStack(5));

@@ -59,8 +59,11 @@ public class PlanetTests
         Assert.True(Physics.Raycast(camera.position, camera.forward, out RaycastHit hit, Mathf.Infinity, player.groundMask));
         PlanetChunk chunk = hit.collider.GetComponent<PlanetChunk>();
         Mesh before = chunk.GetComponent<MeshCollider>().sharedMesh;
+        Mesh drawn = chunk.GetComponent<MeshFilter>().sharedMesh;
         runner.Run("hold g", "frames 1", "release g");
         Assert.NotSame(before, chunk.GetComponent<MeshCollider>().sharedMesh);
+        // The replaced meshes are destroyed.
+        Assert.True(before == null && drawn == null);
         Vector3 hitInPlanet = chunk.transform.parent.InverseTransformPoint(hit.point);
         int cleared = chunk.myPlanet.instantiatedCorners.Count(corner => !corner.Value.inTerrain && Vector3.Distance(corner.Key, hitInPlanet) < player.miningRadius);
         Assert.True(cleared > 0);

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
 
@@ -41,6 +42,23 @@ public class PlayerTests
         Vector3 withSurface = manager.FindGravity(player.transform, 0, out _, null, player);
         Vector3 withoutSurface = manager.FindGravity(player.transform, 0, out _);
         Assert.True((withSurface - withoutSurface).magnitude > 0.01f);
+
+        // A box, or a convex mesh, on the ground layer away from the origin pulls toward its nearest face.
+        Transform body = new GameObject("Body").transform;
+        body.position = new Vector3(0, 300, 0);
+        foreach (System.Type shape in new[] { typeof(BoxCollider), typeof(MeshCollider) })
+        {
+            GameObject surface = new GameObject("Surface", shape) { layer = SceneBuilder.LayerGround };
+            surface.transform.position = new Vector3(0, 300, 4);
+            if (surface.GetComponent<MeshCollider>())
+            {
+                surface.GetComponent<MeshCollider>().sharedMesh = TestScene.Find<CraftingManager>().GetComponent<MeshFilter>().sharedMesh;
+                surface.GetComponent<MeshCollider>().convex = true;
+            }
+            Vector3 pull = manager.FindGravity(body, 0, out _, new List<GravitationalMass>(), player);
+            Assert.True(pull.magnitude > 0.01f && Vector3.Angle(Vector3.forward, pull) < 1, shape + " " + pull);
+            Object.DestroyImmediate(surface);
+        }
     }
 
     [Fact]

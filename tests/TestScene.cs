@@ -26,6 +26,23 @@ public static class TestScene
         }
     }
 
+    // Runs the lines and returns what they printed, the engine's errors included.
+    public static string Logged(this ScriptRunner runner, params string[] lines)
+    {
+        TextWriter console = System.Console.Out;
+        StringWriter log = new StringWriter();
+        System.Console.SetOut(log);
+        try
+        {
+            runner.Run(lines);
+        }
+        finally
+        {
+            System.Console.SetOut(console);
+        }
+        return log.ToString();
+    }
+
     public static T Find<T>() where T : Object
     {
         return Object.FindObjectsOfType<T>()[0];

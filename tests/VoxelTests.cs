@@ -1,4 +1,3 @@
-using System;
 using System.IO;
 using UnityEngine;
 using Xunit;
@@ -35,13 +34,9 @@ public class VoxelTests
         runner.Run("click left", "frames 1");
         Assert.All(holders, chunk => Assert.Empty(chunk.meshFilter.sharedMesh.triangles));
 
-        TextWriter console = Console.Out;
-        StringWriter log = new StringWriter();
-        Console.SetOut(log);
-        runner.Run("press f6", "press f5", "press f6");
-        Console.SetOut(console);
-        Assert.Contains("Terrain save file not found", log.ToString());
-        Assert.Contains("Loaded terrain data from", log.ToString());
+        string log = runner.Logged("press f6", "press f5", "press f6");
+        Assert.Contains("Terrain save file not found", log);
+        Assert.Contains("Loaded terrain data from", log);
         Assert.True(File.Exists(Application.persistentDataPath + "/terrainSave.wfp"));
 
         runner.Run("press space");
@@ -119,11 +114,36 @@ public class VoxelTests
         }
         block.corners[0].inTerrain = false;
         Assert.Equal(new[] { block.edgeIndices[0], block.edgeIndices[8], block.edgeIndices[3] }, block.CalculateTrianglesFromBlock().smoothTriangles);
+
+        // In a scaled world the drawn mesh keeps to the collider's vertices, and each update destroys the meshes it
+        // replaces.
+        world.transform.localScale = 2 * Vector3.one;
+        chunk.TerrainChanged();
+        Mesh drawn = chunk.meshFilter.sharedMesh, collider = chunk.meshCollider.sharedMesh;
+        chunk.TerrainChanged();
+        EngineHost.Step();
+        Assert.True(drawn == null && collider == null);
+        Assert.NotEmpty(chunk.meshFilter.sharedMesh.vertices);
+        Assert.All(chunk.meshFilter.sharedMesh.vertices, vertex => Assert.Contains(vertex, chunk.meshCollider.sharedMesh.vertices));
     }
 
     [Fact]
     public void EdgePercentagesRoundToTheGridAndProjectUnclamped()
     {
+        // A cookie just past the end of an edge leaves it, and one on the edge moves its midpoint.
+        WorldTerrainManager world = LoadWorld();
+        Chunk chunk = world.CreateChunk(new Vector3Int(5, 0, 0), new Vector3Int(1, 0, 0), null, null);
+        OldWorldEdge edge = chunk.internalEdges[0];
+        Vector3 start = edge.startCorner.positionInWorld, end = edge.endCorner.positionInWorld;
+        SphereCollider cookie = new GameObject("Cookie", typeof(SphereCollider)).GetComponent<SphereCollider>();
+        cookie.radius = 0.2f;
+        cookie.transform.position = end + 0.5f * (end - start);
+        chunk.AdjustEdgeToCollider(edge, edge.startCorner, edge.endCorner, null, cookie);
+        Assert.Equal(0.5f, edge.midPercent);
+        cookie.transform.position = start + 0.5f * (end - start);
+        chunk.AdjustEdgeToCollider(edge, edge.startCorner, edge.endCorner, null, cookie);
+        Assert.Equal(0.3f, edge.midPercent, 3);
+
         Assert.Equal(0.25f, Chunk.RoundEdgePercentage(0.3f, 0.25f));
         Assert.Equal(0.5f, Chunk.RoundEdgePercentage(0.4f, 0.25f));
         Assert.Equal(0.25f, Chunk.RoundEdgePercentage(0.375f, 0.25f));
