@@ -294,7 +294,8 @@ public class Chunk : MonoBehaviour
             Debug.DrawRay(Vector3.Scale(corner1.positionInWorld, transform.localScale), Vector3.Scale(corner2.positionInWorld - corner1.positionInWorld, transform.localScale), Color.yellow, 60);
         }
         // The ray reaches exactly from one corner to the other, so only hits on the edge count.
-        RaycastHit[] hits = Physics.RaycastAll(Vector3.Scale(corner1.positionInWorld, transform.localScale), Vector3.Scale(corner2.positionInWorld - corner1.positionInWorld, transform.localScale), Vector3.Scale(corner2.positionInWorld - corner1.positionInWorld, transform.localScale).magnitude, (int)WorldTerrainManager.worldInstance.cookieMask);
+        Vector3 edgeRay = Vector3.Scale(corner2.positionInWorld - corner1.positionInWorld, transform.localScale);
+        RaycastHit[] hits = Physics.RaycastAll(Vector3.Scale(corner1.positionInWorld, transform.localScale), edgeRay, edgeRay.magnitude, (int)WorldTerrainManager.worldInstance.cookieMask);
         for (int i = 0; i < hits.Length; i++) {
             if (hits[i].collider == cookieCollider) {
                 if (WorldTerrainManager.worldInstance.DEBUG_ShowCookieWires) {
