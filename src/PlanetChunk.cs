@@ -40,39 +40,39 @@ public class PlanetChunk : MonoBehaviour
     public void SetupNewBlock(Vector3 positionInChunk, float passSize, bool inTerrain, Dictionary<Vector3, PlanetTerrainGenerator.Block> temporaryDictionaryForNewBlocks = null, Dictionary<Vector3, PlanetTerrainGenerator.Corner> temporaryChunkDictionaryForNewCorners = null, Dictionary<Vector3, PlanetTerrainGenerator.Corner> temporaryWorldDictionaryForNewCorners = null, Dictionary<Vector3, PlanetTerrainGenerator.Corner> temporaryWorldDictionaryForExistingCorners = null)
     {
         //creates new block (input its size and position inside the chunk - no need for rotation here) and pass in corner dictionaries and other data?
-        PlanetTerrainGenerator.Block tempBlock = new PlanetTerrainGenerator.Block { size = passSize, myChunk = this, positionInChunk = positionInChunk };
+        PlanetTerrainGenerator.Block newBlock = new PlanetTerrainGenerator.Block { size = passSize, myChunk = this, positionInChunk = positionInChunk };
 
         //pass in block into new corners (save them into block's dict and into temporary chunk and temporary world corner dicts)
         //pass in block into already existing corners (just save them into block's dict)
-        AddOrCreateCornerForBlock(new Vector3(-0.5f, -0.5f, -0.5f) * passSize, positionInChunk, tempBlock, inTerrain, temporaryChunkDictionaryForNewCorners, temporaryWorldDictionaryForNewCorners, temporaryWorldDictionaryForExistingCorners);
+        AddOrCreateCornerForBlock(new Vector3(-0.5f, -0.5f, -0.5f) * passSize, positionInChunk, newBlock, inTerrain, temporaryChunkDictionaryForNewCorners, temporaryWorldDictionaryForNewCorners, temporaryWorldDictionaryForExistingCorners);
         // The eight corners go in bottom-ring then top-ring order; the same offset pattern is used
         // for the children in SplitBlock and for the corner lookups in the adjustNewCorners
         // branch.
-        AddOrCreateCornerForBlock(new Vector3(-0.5f, -0.5f, 0.5f) * passSize, positionInChunk, tempBlock, inTerrain, temporaryChunkDictionaryForNewCorners, temporaryWorldDictionaryForNewCorners, temporaryWorldDictionaryForExistingCorners);
-        AddOrCreateCornerForBlock(new Vector3(0.5f, -0.5f, 0.5f) * passSize, positionInChunk, tempBlock, inTerrain, temporaryChunkDictionaryForNewCorners, temporaryWorldDictionaryForNewCorners, temporaryWorldDictionaryForExistingCorners);
-        AddOrCreateCornerForBlock(new Vector3(0.5f, -0.5f, -0.5f) * passSize, positionInChunk, tempBlock, inTerrain, temporaryChunkDictionaryForNewCorners, temporaryWorldDictionaryForNewCorners, temporaryWorldDictionaryForExistingCorners);
-        AddOrCreateCornerForBlock(new Vector3(-0.5f, 0.5f, -0.5f) * passSize, positionInChunk, tempBlock, inTerrain, temporaryChunkDictionaryForNewCorners, temporaryWorldDictionaryForNewCorners, temporaryWorldDictionaryForExistingCorners);
-        AddOrCreateCornerForBlock(new Vector3(-0.5f, 0.5f, 0.5f) * passSize, positionInChunk, tempBlock, inTerrain, temporaryChunkDictionaryForNewCorners, temporaryWorldDictionaryForNewCorners, temporaryWorldDictionaryForExistingCorners);
-        AddOrCreateCornerForBlock(new Vector3(0.5f, 0.5f, 0.5f) * passSize, positionInChunk, tempBlock, inTerrain, temporaryChunkDictionaryForNewCorners, temporaryWorldDictionaryForNewCorners, temporaryWorldDictionaryForExistingCorners);
-        AddOrCreateCornerForBlock(new Vector3(0.5f, 0.5f, -0.5f) * passSize, positionInChunk, tempBlock, inTerrain, temporaryChunkDictionaryForNewCorners, temporaryWorldDictionaryForNewCorners, temporaryWorldDictionaryForExistingCorners);
+        AddOrCreateCornerForBlock(new Vector3(-0.5f, -0.5f, 0.5f) * passSize, positionInChunk, newBlock, inTerrain, temporaryChunkDictionaryForNewCorners, temporaryWorldDictionaryForNewCorners, temporaryWorldDictionaryForExistingCorners);
+        AddOrCreateCornerForBlock(new Vector3(0.5f, -0.5f, 0.5f) * passSize, positionInChunk, newBlock, inTerrain, temporaryChunkDictionaryForNewCorners, temporaryWorldDictionaryForNewCorners, temporaryWorldDictionaryForExistingCorners);
+        AddOrCreateCornerForBlock(new Vector3(0.5f, -0.5f, -0.5f) * passSize, positionInChunk, newBlock, inTerrain, temporaryChunkDictionaryForNewCorners, temporaryWorldDictionaryForNewCorners, temporaryWorldDictionaryForExistingCorners);
+        AddOrCreateCornerForBlock(new Vector3(-0.5f, 0.5f, -0.5f) * passSize, positionInChunk, newBlock, inTerrain, temporaryChunkDictionaryForNewCorners, temporaryWorldDictionaryForNewCorners, temporaryWorldDictionaryForExistingCorners);
+        AddOrCreateCornerForBlock(new Vector3(-0.5f, 0.5f, 0.5f) * passSize, positionInChunk, newBlock, inTerrain, temporaryChunkDictionaryForNewCorners, temporaryWorldDictionaryForNewCorners, temporaryWorldDictionaryForExistingCorners);
+        AddOrCreateCornerForBlock(new Vector3(0.5f, 0.5f, 0.5f) * passSize, positionInChunk, newBlock, inTerrain, temporaryChunkDictionaryForNewCorners, temporaryWorldDictionaryForNewCorners, temporaryWorldDictionaryForExistingCorners);
+        AddOrCreateCornerForBlock(new Vector3(0.5f, 0.5f, -0.5f) * passSize, positionInChunk, newBlock, inTerrain, temporaryChunkDictionaryForNewCorners, temporaryWorldDictionaryForNewCorners, temporaryWorldDictionaryForExistingCorners);
 
         // The noise value scales the last mineral index. For example, with 4 minerals and noise
         // 0.6, floor(3 * 0.6) = 1 selects the second mineral, and only a noise value of exactly 1
         // reaches index 3. The sample point is chunk-local plus the chunk's world position, so
         // blocks at the same spot in different chunks get different minerals.
-        tempBlock.mineral = myPlanet.mineralTypes[Mathf.FloorToInt((myPlanet.mineralTypes.Count - 1) * GlobalVariables.FindPerlin(positionInChunk + transform.position, myPlanet.perlinScale, 10000))];
+        newBlock.mineral = myPlanet.mineralTypes[Mathf.FloorToInt((myPlanet.mineralTypes.Count - 1) * GlobalVariables.FindPerlin(positionInChunk + transform.position, myPlanet.perlinScale, 10000))];
 
         // Add throws on a duplicate key, so each block centre may be created only once per target
         // dictionary.
         if (temporaryDictionaryForNewBlocks != null)
         {
             //if this function is called from a split process from previous frame, add block to a temporary dictionary, to be added to actual block dict when process ends
-            temporaryDictionaryForNewBlocks.Add(positionInChunk, tempBlock);
+            temporaryDictionaryForNewBlocks.Add(positionInChunk, newBlock);
         }
         else
         {
             //save block into chunk block dict
-            instantiatedBlocks.Add(positionInChunk, tempBlock);
+            instantiatedBlocks.Add(positionInChunk, newBlock);
         }
     }
 
@@ -187,21 +187,21 @@ public class PlanetChunk : MonoBehaviour
     }
 
     //this function is used when a closer player distance forces higher resolution, subdivides a block into 8 blocks
-    public void SplitBlock(KeyValuePair<Vector3, PlanetTerrainGenerator.Block> localBlockDict, bool adjustNewCorners = false, Dictionary<Vector3, PlanetTerrainGenerator.Block> temporaryDictionaryForNewBlocks = null, List<Vector3> temporaryListForDeletingSplitBlocks = null, Dictionary<Vector3, PlanetTerrainGenerator.Corner> temporaryChunkDictionaryForNewCorners = null, Dictionary<Vector3, PlanetTerrainGenerator.Corner> temporaryWorldDictionaryForNewCorners = null, Dictionary<Vector3, PlanetTerrainGenerator.Corner> temporaryWorldDictionaryForExistingCorners = null)
+    public void SplitBlock(KeyValuePair<Vector3, PlanetTerrainGenerator.Block> blockPair, bool adjustNewCorners = false, Dictionary<Vector3, PlanetTerrainGenerator.Block> temporaryDictionaryForNewBlocks = null, List<Vector3> temporaryListForDeletingSplitBlocks = null, Dictionary<Vector3, PlanetTerrainGenerator.Corner> temporaryChunkDictionaryForNewCorners = null, Dictionary<Vector3, PlanetTerrainGenerator.Corner> temporaryWorldDictionaryForNewCorners = null, Dictionary<Vector3, PlanetTerrainGenerator.Corner> temporaryWorldDictionaryForExistingCorners = null)
     {
         // The children's new corners take this value. Corners that already exist keep their own
         // inTerrain, because only newly created corners use it.
         bool inTerrain = false; //wont matter because adjustNewCorners is false by default for split process
 
         //the 8 new blocks that will replace the original, it uses the positionInChunk as base in which to derive new blocks positions and corners (instead of 0,0,0 chunk pos) from
-        SetupNewBlock(localBlockDict.Key + new Vector3(-0.5f, -0.5f, -0.5f) * localBlockDict.Value.size / 2, localBlockDict.Value.size / 2, inTerrain, temporaryDictionaryForNewBlocks, temporaryChunkDictionaryForNewCorners, temporaryWorldDictionaryForNewCorners, temporaryWorldDictionaryForExistingCorners);
-        SetupNewBlock(localBlockDict.Key + new Vector3(-0.5f, -0.5f, 0.5f) * localBlockDict.Value.size / 2, localBlockDict.Value.size / 2, inTerrain, temporaryDictionaryForNewBlocks, temporaryChunkDictionaryForNewCorners, temporaryWorldDictionaryForNewCorners, temporaryWorldDictionaryForExistingCorners);
-        SetupNewBlock(localBlockDict.Key + new Vector3(0.5f, -0.5f, 0.5f) * localBlockDict.Value.size / 2, localBlockDict.Value.size / 2, inTerrain, temporaryDictionaryForNewBlocks, temporaryChunkDictionaryForNewCorners, temporaryWorldDictionaryForNewCorners, temporaryWorldDictionaryForExistingCorners);
-        SetupNewBlock(localBlockDict.Key + new Vector3(0.5f, -0.5f, -0.5f) * localBlockDict.Value.size / 2, localBlockDict.Value.size / 2, inTerrain, temporaryDictionaryForNewBlocks, temporaryChunkDictionaryForNewCorners, temporaryWorldDictionaryForNewCorners, temporaryWorldDictionaryForExistingCorners);
-        SetupNewBlock(localBlockDict.Key + new Vector3(-0.5f, 0.5f, -0.5f) * localBlockDict.Value.size / 2, localBlockDict.Value.size / 2, inTerrain, temporaryDictionaryForNewBlocks, temporaryChunkDictionaryForNewCorners, temporaryWorldDictionaryForNewCorners, temporaryWorldDictionaryForExistingCorners);
-        SetupNewBlock(localBlockDict.Key + new Vector3(-0.5f, 0.5f, 0.5f) * localBlockDict.Value.size / 2, localBlockDict.Value.size / 2, inTerrain, temporaryDictionaryForNewBlocks, temporaryChunkDictionaryForNewCorners, temporaryWorldDictionaryForNewCorners, temporaryWorldDictionaryForExistingCorners);
-        SetupNewBlock(localBlockDict.Key + new Vector3(0.5f, 0.5f, 0.5f) * localBlockDict.Value.size / 2, localBlockDict.Value.size / 2, inTerrain, temporaryDictionaryForNewBlocks, temporaryChunkDictionaryForNewCorners, temporaryWorldDictionaryForNewCorners, temporaryWorldDictionaryForExistingCorners);
-        SetupNewBlock(localBlockDict.Key + new Vector3(0.5f, 0.5f, -0.5f) * localBlockDict.Value.size / 2, localBlockDict.Value.size / 2, inTerrain, temporaryDictionaryForNewBlocks, temporaryChunkDictionaryForNewCorners, temporaryWorldDictionaryForNewCorners, temporaryWorldDictionaryForExistingCorners);
+        SetupNewBlock(blockPair.Key + new Vector3(-0.5f, -0.5f, -0.5f) * blockPair.Value.size / 2, blockPair.Value.size / 2, inTerrain, temporaryDictionaryForNewBlocks, temporaryChunkDictionaryForNewCorners, temporaryWorldDictionaryForNewCorners, temporaryWorldDictionaryForExistingCorners);
+        SetupNewBlock(blockPair.Key + new Vector3(-0.5f, -0.5f, 0.5f) * blockPair.Value.size / 2, blockPair.Value.size / 2, inTerrain, temporaryDictionaryForNewBlocks, temporaryChunkDictionaryForNewCorners, temporaryWorldDictionaryForNewCorners, temporaryWorldDictionaryForExistingCorners);
+        SetupNewBlock(blockPair.Key + new Vector3(0.5f, -0.5f, 0.5f) * blockPair.Value.size / 2, blockPair.Value.size / 2, inTerrain, temporaryDictionaryForNewBlocks, temporaryChunkDictionaryForNewCorners, temporaryWorldDictionaryForNewCorners, temporaryWorldDictionaryForExistingCorners);
+        SetupNewBlock(blockPair.Key + new Vector3(0.5f, -0.5f, -0.5f) * blockPair.Value.size / 2, blockPair.Value.size / 2, inTerrain, temporaryDictionaryForNewBlocks, temporaryChunkDictionaryForNewCorners, temporaryWorldDictionaryForNewCorners, temporaryWorldDictionaryForExistingCorners);
+        SetupNewBlock(blockPair.Key + new Vector3(-0.5f, 0.5f, -0.5f) * blockPair.Value.size / 2, blockPair.Value.size / 2, inTerrain, temporaryDictionaryForNewBlocks, temporaryChunkDictionaryForNewCorners, temporaryWorldDictionaryForNewCorners, temporaryWorldDictionaryForExistingCorners);
+        SetupNewBlock(blockPair.Key + new Vector3(-0.5f, 0.5f, 0.5f) * blockPair.Value.size / 2, blockPair.Value.size / 2, inTerrain, temporaryDictionaryForNewBlocks, temporaryChunkDictionaryForNewCorners, temporaryWorldDictionaryForNewCorners, temporaryWorldDictionaryForExistingCorners);
+        SetupNewBlock(blockPair.Key + new Vector3(0.5f, 0.5f, 0.5f) * blockPair.Value.size / 2, blockPair.Value.size / 2, inTerrain, temporaryDictionaryForNewBlocks, temporaryChunkDictionaryForNewCorners, temporaryWorldDictionaryForNewCorners, temporaryWorldDictionaryForExistingCorners);
+        SetupNewBlock(blockPair.Key + new Vector3(0.5f, 0.5f, -0.5f) * blockPair.Value.size / 2, blockPair.Value.size / 2, inTerrain, temporaryDictionaryForNewBlocks, temporaryChunkDictionaryForNewCorners, temporaryWorldDictionaryForNewCorners, temporaryWorldDictionaryForExistingCorners);
 
         // This must run after the eight children exist, because the midpoint corners it indexes
         // are created by them. An indexer read of a missing key throws KeyNotFoundException.
@@ -210,186 +210,186 @@ public class PlanetChunk : MonoBehaviour
             //currently not used and is a glitchy attempt to make newer blocks and corners interact better with already existing corners to create a sharper transition
             //this function is not called by split process
 
-            bool ntn = localBlockDict.Value.localCorners[new Vector3(-0.5f, -0.5f, -0.5f) * localBlockDict.Value.size].inTerrain; //0.5f, 0, 0 - left lower back
-            bool ntfn = localBlockDict.Value.localCorners[new Vector3(-0.5f, -0.5f, 0.5f) * localBlockDict.Value.size].inTerrain; //0.5f, 0, 0.5f - left lower front
-            bool ffn = localBlockDict.Value.localCorners[new Vector3(0.5f, -0.5f, 0.5f) * localBlockDict.Value.size].inTerrain; //0, 0, 0.5f - center lower front
-            bool fn = localBlockDict.Value.localCorners[new Vector3(0.5f, -0.5f, -0.5f) * localBlockDict.Value.size].inTerrain; //0, 0, 0 - center lower back "fn" = ff and not tn
+            bool ntn = blockPair.Value.localCorners[new Vector3(-0.5f, -0.5f, -0.5f) * blockPair.Value.size].inTerrain; //0.5f, 0, 0 - left lower back
+            bool ntfn = blockPair.Value.localCorners[new Vector3(-0.5f, -0.5f, 0.5f) * blockPair.Value.size].inTerrain; //0.5f, 0, 0.5f - left lower front
+            bool ffn = blockPair.Value.localCorners[new Vector3(0.5f, -0.5f, 0.5f) * blockPair.Value.size].inTerrain; //0, 0, 0.5f - center lower front
+            bool fn = blockPair.Value.localCorners[new Vector3(0.5f, -0.5f, -0.5f) * blockPair.Value.size].inTerrain; //0, 0, 0 - center lower back "fn" = ff and not tn
 
-            bool ntu = localBlockDict.Value.localCorners[new Vector3(-0.5f, 0.5f, -0.5f) * localBlockDict.Value.size].inTerrain; //0.5f, 0.5f, 0 - left upper back
-            bool ntfu = localBlockDict.Value.localCorners[new Vector3(-0.5f, 0.5f, 0.5f) * localBlockDict.Value.size].inTerrain; //0.5f, 0.5f, 0.5f - left upper front
-            bool ffu = localBlockDict.Value.localCorners[new Vector3(0.5f, 0.5f, 0.5f) * localBlockDict.Value.size].inTerrain; //0, 0.5f, 0.5f - center upper front
-            bool fu = localBlockDict.Value.localCorners[new Vector3(0.5f, 0.5f, -0.5f) * localBlockDict.Value.size].inTerrain; //0, 0.5f, 0 - center upper back, "fu" = ff and not tn
+            bool ntu = blockPair.Value.localCorners[new Vector3(-0.5f, 0.5f, -0.5f) * blockPair.Value.size].inTerrain; //0.5f, 0.5f, 0 - left upper back
+            bool ntfu = blockPair.Value.localCorners[new Vector3(-0.5f, 0.5f, 0.5f) * blockPair.Value.size].inTerrain; //0.5f, 0.5f, 0.5f - left upper front
+            bool ffu = blockPair.Value.localCorners[new Vector3(0.5f, 0.5f, 0.5f) * blockPair.Value.size].inTerrain; //0, 0.5f, 0.5f - center upper front
+            bool fu = blockPair.Value.localCorners[new Vector3(0.5f, 0.5f, -0.5f) * blockPair.Value.size].inTerrain; //0, 0.5f, 0 - center upper back, "fu" = ff and not tn
 
             //create inbetween corners between any adjacent ones at front or back facing sides
             if (ntn && ntfn)
             {
-                localCorners[localBlockDict.Key + new Vector3(-0.5f, -0.5f, 0) * localBlockDict.Value.size].inTerrain = true;
+                localCorners[blockPair.Key + new Vector3(-0.5f, -0.5f, 0) * blockPair.Value.size].inTerrain = true;
             }
             else
             {
-                localCorners[localBlockDict.Key + new Vector3(-0.5f, -0.5f, 0) * localBlockDict.Value.size].inTerrain = false;
+                localCorners[blockPair.Key + new Vector3(-0.5f, -0.5f, 0) * blockPair.Value.size].inTerrain = false;
             }
 
             if (ntn && ntu)
             {
-                localCorners[localBlockDict.Key + new Vector3(-0.5f, 0, -0.5f) * localBlockDict.Value.size].inTerrain = true;
+                localCorners[blockPair.Key + new Vector3(-0.5f, 0, -0.5f) * blockPair.Value.size].inTerrain = true;
             }
             else
             {
-                localCorners[localBlockDict.Key + new Vector3(-0.5f, 0, -0.5f) * localBlockDict.Value.size].inTerrain = false;
+                localCorners[blockPair.Key + new Vector3(-0.5f, 0, -0.5f) * blockPair.Value.size].inTerrain = false;
             }
 
             if (ntn && ntfu)
             {
-                localCorners[localBlockDict.Key + new Vector3(-0.5f, 0, 0) * localBlockDict.Value.size].inTerrain = true;
+                localCorners[blockPair.Key + new Vector3(-0.5f, 0, 0) * blockPair.Value.size].inTerrain = true;
             }
             else
             {
-                localCorners[localBlockDict.Key + new Vector3(-0.5f, 0, 0) * localBlockDict.Value.size].inTerrain = false;
+                localCorners[blockPair.Key + new Vector3(-0.5f, 0, 0) * blockPair.Value.size].inTerrain = false;
             }
 
             if (ntfn && ntfu)
             {
-                localCorners[localBlockDict.Key + new Vector3(-0.5f, 0, 0.5f) * localBlockDict.Value.size].inTerrain = true;
+                localCorners[blockPair.Key + new Vector3(-0.5f, 0, 0.5f) * blockPair.Value.size].inTerrain = true;
             }
             else
             {
-                localCorners[localBlockDict.Key + new Vector3(-0.5f, 0, 0.5f) * localBlockDict.Value.size].inTerrain = false;
+                localCorners[blockPair.Key + new Vector3(-0.5f, 0, 0.5f) * blockPair.Value.size].inTerrain = false;
             }
 
             if (ntu && ntfu)
             {
-                localCorners[localBlockDict.Key + new Vector3(-0.5f, 0.5f, 0) * localBlockDict.Value.size].inTerrain = true;
+                localCorners[blockPair.Key + new Vector3(-0.5f, 0.5f, 0) * blockPair.Value.size].inTerrain = true;
             }
             else
             {
-                localCorners[localBlockDict.Key + new Vector3(-0.5f, 0.5f, 0) * localBlockDict.Value.size].inTerrain = false;
+                localCorners[blockPair.Key + new Vector3(-0.5f, 0.5f, 0) * blockPair.Value.size].inTerrain = false;
             }
 
             if (ntn && fn)
             {
-                localCorners[localBlockDict.Key + new Vector3(0, -0.5f, -0.5f) * localBlockDict.Value.size].inTerrain = true;
+                localCorners[blockPair.Key + new Vector3(0, -0.5f, -0.5f) * blockPair.Value.size].inTerrain = true;
             }
             else
             {
-                localCorners[localBlockDict.Key + new Vector3(0, -0.5f, -0.5f) * localBlockDict.Value.size].inTerrain = false;
+                localCorners[blockPair.Key + new Vector3(0, -0.5f, -0.5f) * blockPair.Value.size].inTerrain = false;
             }
 
             if (ntn && ffn)
             {
-                localCorners[localBlockDict.Key + new Vector3(0, -0.5f, 0) * localBlockDict.Value.size].inTerrain = true;
+                localCorners[blockPair.Key + new Vector3(0, -0.5f, 0) * blockPair.Value.size].inTerrain = true;
             }
             else
             {
-                localCorners[localBlockDict.Key + new Vector3(0, -0.5f, 0) * localBlockDict.Value.size].inTerrain = false;
+                localCorners[blockPair.Key + new Vector3(0, -0.5f, 0) * blockPair.Value.size].inTerrain = false;
             }
 
             if (ntfn && ffn)
             {
-                localCorners[localBlockDict.Key + new Vector3(0, -0.5f, 0.5f) * localBlockDict.Value.size].inTerrain = true;
+                localCorners[blockPair.Key + new Vector3(0, -0.5f, 0.5f) * blockPair.Value.size].inTerrain = true;
             }
             else
             {
-                localCorners[localBlockDict.Key + new Vector3(0, -0.5f, 0.5f) * localBlockDict.Value.size].inTerrain = false;
+                localCorners[blockPair.Key + new Vector3(0, -0.5f, 0.5f) * blockPair.Value.size].inTerrain = false;
             }
 
             if (ntn && fu)
             {
-                localCorners[localBlockDict.Key + new Vector3(0, 0, -0.5f) * localBlockDict.Value.size].inTerrain = true;
+                localCorners[blockPair.Key + new Vector3(0, 0, -0.5f) * blockPair.Value.size].inTerrain = true;
             }
             else
             {
-                localCorners[localBlockDict.Key + new Vector3(0, 0, -0.5f) * localBlockDict.Value.size].inTerrain = false;
+                localCorners[blockPair.Key + new Vector3(0, 0, -0.5f) * blockPair.Value.size].inTerrain = false;
             }
 
             if (ntn && ffu)
             {
-                localCorners[localBlockDict.Key + new Vector3(0, 0, 0) * localBlockDict.Value.size].inTerrain = true;
+                localCorners[blockPair.Key + new Vector3(0, 0, 0) * blockPair.Value.size].inTerrain = true;
             }
             else
             {
-                localCorners[localBlockDict.Key + new Vector3(0, 0, 0) * localBlockDict.Value.size].inTerrain = false;
+                localCorners[blockPair.Key + new Vector3(0, 0, 0) * blockPair.Value.size].inTerrain = false;
             }
 
             if (ntfn && ffu)
             {
-                localCorners[localBlockDict.Key + new Vector3(0, 0, 0.5f) * localBlockDict.Value.size].inTerrain = true;
+                localCorners[blockPair.Key + new Vector3(0, 0, 0.5f) * blockPair.Value.size].inTerrain = true;
             }
             else
             {
-                localCorners[localBlockDict.Key + new Vector3(0, 0, 0.5f) * localBlockDict.Value.size].inTerrain = false;
+                localCorners[blockPair.Key + new Vector3(0, 0, 0.5f) * blockPair.Value.size].inTerrain = false;
             }
 
             if (ntu && fu)
             {
-                localCorners[localBlockDict.Key + new Vector3(0, 0.5f, -0.5f) * localBlockDict.Value.size].inTerrain = true;
+                localCorners[blockPair.Key + new Vector3(0, 0.5f, -0.5f) * blockPair.Value.size].inTerrain = true;
             }
             else
             {
-                localCorners[localBlockDict.Key + new Vector3(0, 0.5f, -0.5f) * localBlockDict.Value.size].inTerrain = false;
+                localCorners[blockPair.Key + new Vector3(0, 0.5f, -0.5f) * blockPair.Value.size].inTerrain = false;
             }
 
             if (ntu && ffu)
             {
-                localCorners[localBlockDict.Key + new Vector3(0, 0.5f, 0) * localBlockDict.Value.size].inTerrain = true;
+                localCorners[blockPair.Key + new Vector3(0, 0.5f, 0) * blockPair.Value.size].inTerrain = true;
             }
             else
             {
-                localCorners[localBlockDict.Key + new Vector3(0, 0.5f, 0) * localBlockDict.Value.size].inTerrain = false;
+                localCorners[blockPair.Key + new Vector3(0, 0.5f, 0) * blockPair.Value.size].inTerrain = false;
             }
 
             if (ntfu && ffu)
             {
-                localCorners[localBlockDict.Key + new Vector3(0, 0.5f, 0.5f) * localBlockDict.Value.size].inTerrain = true;
+                localCorners[blockPair.Key + new Vector3(0, 0.5f, 0.5f) * blockPair.Value.size].inTerrain = true;
             }
             else
             {
-                localCorners[localBlockDict.Key + new Vector3(0, 0.5f, 0.5f) * localBlockDict.Value.size].inTerrain = false;
+                localCorners[blockPair.Key + new Vector3(0, 0.5f, 0.5f) * blockPair.Value.size].inTerrain = false;
             }
 
             if (fn && ffn)
             {
-                localCorners[localBlockDict.Key + new Vector3(0.5f, -0.5f, 0) * localBlockDict.Value.size].inTerrain = true;
+                localCorners[blockPair.Key + new Vector3(0.5f, -0.5f, 0) * blockPair.Value.size].inTerrain = true;
             }
             else
             {
-                localCorners[localBlockDict.Key + new Vector3(0.5f, -0.5f, 0) * localBlockDict.Value.size].inTerrain = false;
+                localCorners[blockPair.Key + new Vector3(0.5f, -0.5f, 0) * blockPair.Value.size].inTerrain = false;
             }
 
             if (fn && fu)
             {
-                localCorners[localBlockDict.Key + new Vector3(0.5f, 0, -0.5f) * localBlockDict.Value.size].inTerrain = true;
+                localCorners[blockPair.Key + new Vector3(0.5f, 0, -0.5f) * blockPair.Value.size].inTerrain = true;
             }
             else
             {
-                localCorners[localBlockDict.Key + new Vector3(0.5f, 0, -0.5f) * localBlockDict.Value.size].inTerrain = false;
+                localCorners[blockPair.Key + new Vector3(0.5f, 0, -0.5f) * blockPair.Value.size].inTerrain = false;
             }
 
             if (fn && ffu)
             {
-                localCorners[localBlockDict.Key + new Vector3(0.5f, 0, 0) * localBlockDict.Value.size].inTerrain = true;
+                localCorners[blockPair.Key + new Vector3(0.5f, 0, 0) * blockPair.Value.size].inTerrain = true;
             }
             else
             {
-                localCorners[localBlockDict.Key + new Vector3(0.5f, 0, 0) * localBlockDict.Value.size].inTerrain = false;
+                localCorners[blockPair.Key + new Vector3(0.5f, 0, 0) * blockPair.Value.size].inTerrain = false;
             }
 
             if (ffn && ffu)
             {
-                localCorners[localBlockDict.Key + new Vector3(0.5f, 0, 0.5f) * localBlockDict.Value.size].inTerrain = true;
+                localCorners[blockPair.Key + new Vector3(0.5f, 0, 0.5f) * blockPair.Value.size].inTerrain = true;
             }
             else
             {
-                localCorners[localBlockDict.Key + new Vector3(0.5f, 0, 0.5f) * localBlockDict.Value.size].inTerrain = false;
+                localCorners[blockPair.Key + new Vector3(0.5f, 0, 0.5f) * blockPair.Value.size].inTerrain = false;
             }
 
             if (fu && ffu)
             {
-                localCorners[localBlockDict.Key + new Vector3(0.5f, 0.5f, 0) * localBlockDict.Value.size].inTerrain = true;
+                localCorners[blockPair.Key + new Vector3(0.5f, 0.5f, 0) * blockPair.Value.size].inTerrain = true;
             }
             else
             {
-                localCorners[localBlockDict.Key + new Vector3(0.5f, 0.5f, 0) * localBlockDict.Value.size].inTerrain = false;
+                localCorners[blockPair.Key + new Vector3(0.5f, 0.5f, 0) * blockPair.Value.size].inTerrain = false;
             }
         }
 
@@ -400,12 +400,12 @@ public class PlanetChunk : MonoBehaviour
         if (temporaryListForDeletingSplitBlocks != null)
         {
             //if this function is called from a split process from previous frame, add block to a temporary list for deletion, list is cleared when process ends
-            temporaryListForDeletingSplitBlocks.Add(localBlockDict.Key);
+            temporaryListForDeletingSplitBlocks.Add(blockPair.Key);
         }
         else
         {
             //delete the block being split from instantiated blocks
-            instantiatedBlocks.Remove(localBlockDict.Key);
+            instantiatedBlocks.Remove(blockPair.Key);
         }
     }
 
@@ -423,13 +423,13 @@ public class PlanetChunk : MonoBehaviour
         // below do nothing.
         if (passCookie.resolutionSize != 0)
         {
-            foreach (KeyValuePair<Vector3, PlanetTerrainGenerator.Block> localBlockDict in instantiatedBlocks)
+            foreach (KeyValuePair<Vector3, PlanetTerrainGenerator.Block> blockPair in instantiatedBlocks)
             {
                 //loop through each block of local resolution to find ones using the same corner
-                if (localBlockDict.Value.size > passCookie.resolutionSize && localBlockDict.Value.localCorners.ContainsValue(localCorners[cornerPositionInChunk]))
+                if (blockPair.Value.size > passCookie.resolutionSize && blockPair.Value.localCorners.ContainsValue(localCorners[cornerPositionInChunk]))
                 {
                     //split the block
-                    SplitBlock(localBlockDict, false, tempInstantiatedBlocks, tempSplitBlocks, temporaryChunkDictionaryForNewCorners);
+                    SplitBlock(blockPair, false, tempInstantiatedBlocks, tempSplitBlocks, temporaryChunkDictionaryForNewCorners);
                 }
             }
         }
@@ -453,79 +453,79 @@ public class PlanetChunk : MonoBehaviour
     /// Rebuilds the block's list of faces that border a different resolution. It probes the corner
     /// at the centre of each of the six faces.
     /// </summary>
-    public void MatchResolutionByNeighbour(KeyValuePair<Vector3, PlanetTerrainGenerator.Block> localBlockDict)
+    public void MatchResolutionByNeighbour(KeyValuePair<Vector3, PlanetTerrainGenerator.Block> blockPair)
     {
         // The list is replaced rather than appended to, so repeated calls do not pile up stale
         // faces.
-        localBlockDict.Value.transitionaryFaces = new List<Vector4>();
+        blockPair.Value.transitionaryFaces = new List<Vector4>();
 
         //if world corners contain key, scale until they dont, then add block's back texture size to correspond to global resolution difference
-        if (myPlanet.instantiatedCorners.ContainsKey(new Vector3(-0.5f, 0, 0) * localBlockDict.Value.size + localBlockDict.Key + transform.localPosition))
+        if (myPlanet.instantiatedCorners.ContainsKey(new Vector3(-0.5f, 0, 0) * blockPair.Value.size + blockPair.Key + transform.localPosition))
         {
             // The probe offset halves on each step while a corner is found: 0.25, then 0.125, then
-            // 0.0625. The stored value is 1 / scaler, so 0.25 gives 4 and 0.125 gives 8.
-            float fifthScaler = 0.25f; //.5f = .25f, .25f = .125f, .125f = .0625f
-            while (myPlanet.instantiatedCorners.ContainsKey(new Vector3(-0.5f, 0, 0) * localBlockDict.Value.size + (new Vector3(0, fifthScaler, fifthScaler)) + localBlockDict.Key + transform.localPosition))
+            // 0.0625. The stored value is 1 / probeOffset, so 0.25 gives 4 and 0.125 gives 8.
+            float probeOffset = 0.25f; //.5f = .25f, .25f = .125f, .125f = .0625f
+            while (myPlanet.instantiatedCorners.ContainsKey(new Vector3(-0.5f, 0, 0) * blockPair.Value.size + (new Vector3(0, probeOffset, probeOffset)) + blockPair.Key + transform.localPosition))
             {
                 //while loop as an easy exit hatch, saving uneccesary calculations
-                fifthScaler /= 2;
+                probeOffset /= 2;
             }
-            localBlockDict.Value.transitionaryFaces.Add(new Vector4(-0.5f, 0, 0) * localBlockDict.Value.size + new Vector4(0,0,0, 1 / fifthScaler));
+            blockPair.Value.transitionaryFaces.Add(new Vector4(-0.5f, 0, 0) * blockPair.Value.size + new Vector4(0,0,0, 1 / probeOffset));
         }
 
-        if (myPlanet.instantiatedCorners.ContainsKey(new Vector3(0.5f, 0, 0) * localBlockDict.Value.size + localBlockDict.Key + transform.localPosition))
+        if (myPlanet.instantiatedCorners.ContainsKey(new Vector3(0.5f, 0, 0) * blockPair.Value.size + blockPair.Key + transform.localPosition))
         {
-            float sixthScaler = 0.25f; //.5f = .25f, .25f = .125f, .125f = .0625f
-            while (myPlanet.instantiatedCorners.ContainsKey(new Vector3(0.5f, 0, 0) * localBlockDict.Value.size + (new Vector3(0, sixthScaler, sixthScaler)) + localBlockDict.Key + transform.localPosition))
+            float probeOffset = 0.25f; //.5f = .25f, .25f = .125f, .125f = .0625f
+            while (myPlanet.instantiatedCorners.ContainsKey(new Vector3(0.5f, 0, 0) * blockPair.Value.size + (new Vector3(0, probeOffset, probeOffset)) + blockPair.Key + transform.localPosition))
             {
                 //while loop as an easy exit hatch, saving uneccesary calculations
-                sixthScaler /= 2;
+                probeOffset /= 2;
             }
-            localBlockDict.Value.transitionaryFaces.Add(new Vector4(0.5f, 0, 0) * localBlockDict.Value.size + new Vector4(0,0,0, 1 / sixthScaler));
+            blockPair.Value.transitionaryFaces.Add(new Vector4(0.5f, 0, 0) * blockPair.Value.size + new Vector4(0,0,0, 1 / probeOffset));
         }
 
-        if (myPlanet.instantiatedCorners.ContainsKey(new Vector3(0, -0.5f, 0) * localBlockDict.Value.size + localBlockDict.Key + transform.localPosition))
+        if (myPlanet.instantiatedCorners.ContainsKey(new Vector3(0, -0.5f, 0) * blockPair.Value.size + blockPair.Key + transform.localPosition))
         {
-            float seventhScaler = 0.25f; //.5f = .25f, .25f = .125f, .125f = .0625f
-            while(myPlanet.instantiatedCorners.ContainsKey(new Vector3(0, -0.5f, 0) * localBlockDict.Value.size + (new Vector3(seventhScaler, 0, seventhScaler)) + localBlockDict.Key + transform.localPosition))
+            float probeOffset = 0.25f; //.5f = .25f, .25f = .125f, .125f = .0625f
+            while(myPlanet.instantiatedCorners.ContainsKey(new Vector3(0, -0.5f, 0) * blockPair.Value.size + (new Vector3(probeOffset, 0, probeOffset)) + blockPair.Key + transform.localPosition))
             {
                 //while loop as an easy exit hatch, saving uneccesary calculations
-                seventhScaler /= 2;
+                probeOffset /= 2;
             }
-            localBlockDict.Value.transitionaryFaces.Add(new Vector4(0, -0.5f, 0) * localBlockDict.Value.size + new Vector4(0, 0, 0, 1 / seventhScaler));
+            blockPair.Value.transitionaryFaces.Add(new Vector4(0, -0.5f, 0) * blockPair.Value.size + new Vector4(0, 0, 0, 1 / probeOffset));
         }
 
-        if (myPlanet.instantiatedCorners.ContainsKey(new Vector3(0, 0.5f, 0) * localBlockDict.Value.size + localBlockDict.Key + transform.localPosition))
+        if (myPlanet.instantiatedCorners.ContainsKey(new Vector3(0, 0.5f, 0) * blockPair.Value.size + blockPair.Key + transform.localPosition))
         {
-            float eighthScaler = 0.25f; //.5f = .25f, .25f = .125f, .125f = .0625f
-            while (myPlanet.instantiatedCorners.ContainsKey(new Vector3(0, 0.5f, 0) * localBlockDict.Value.size + (new Vector3(eighthScaler, 0, eighthScaler)) + localBlockDict.Key + transform.localPosition))
+            float probeOffset = 0.25f; //.5f = .25f, .25f = .125f, .125f = .0625f
+            while (myPlanet.instantiatedCorners.ContainsKey(new Vector3(0, 0.5f, 0) * blockPair.Value.size + (new Vector3(probeOffset, 0, probeOffset)) + blockPair.Key + transform.localPosition))
             {
                 //while loop as an easy exit hatch, saving uneccesary calculations
-                eighthScaler /= 2;
+                probeOffset /= 2;
             }
-            localBlockDict.Value.transitionaryFaces.Add(new Vector4(0, 0.5f, 0) * localBlockDict.Value.size + new Vector4(0, 0, 0, 1 / eighthScaler));
+            blockPair.Value.transitionaryFaces.Add(new Vector4(0, 0.5f, 0) * blockPair.Value.size + new Vector4(0, 0, 0, 1 / probeOffset));
         }
 
-        if (myPlanet.instantiatedCorners.ContainsKey(new Vector3(0, 0, -0.5f) * localBlockDict.Value.size + localBlockDict.Key + transform.localPosition))
+        if (myPlanet.instantiatedCorners.ContainsKey(new Vector3(0, 0, -0.5f) * blockPair.Value.size + blockPair.Key + transform.localPosition))
         {
-            float firstScaler = 0.25f; //.5f = .25f, .25f = .125f, .125f = .0625f
-            while (myPlanet.instantiatedCorners.ContainsKey(new Vector3(0, 0, -0.5f) * localBlockDict.Value.size + (new Vector3(firstScaler, 0, firstScaler)) + localBlockDict.Key + transform.localPosition))
+            float probeOffset = 0.25f; //.5f = .25f, .25f = .125f, .125f = .0625f
+            while (myPlanet.instantiatedCorners.ContainsKey(new Vector3(0, 0, -0.5f) * blockPair.Value.size + (new Vector3(probeOffset, 0, probeOffset)) + blockPair.Key + transform.localPosition))
             {
                 //while loop as an easy exit hatch, saving uneccesary calculations
-                firstScaler /= 2;
+                probeOffset /= 2;
             }
-            localBlockDict.Value.transitionaryFaces.Add(new Vector4(0, 0, -0.5f) * localBlockDict.Value.size + new Vector4(0, 0, 0, 1 / firstScaler));
+            blockPair.Value.transitionaryFaces.Add(new Vector4(0, 0, -0.5f) * blockPair.Value.size + new Vector4(0, 0, 0, 1 / probeOffset));
         }
 
-        if (myPlanet.instantiatedCorners.ContainsKey(new Vector3(0, 0, 0.5f) * localBlockDict.Value.size + localBlockDict.Key + transform.localPosition))
+        if (myPlanet.instantiatedCorners.ContainsKey(new Vector3(0, 0, 0.5f) * blockPair.Value.size + blockPair.Key + transform.localPosition))
         {
-            float secondScaler = 0.25f; //.5f = .25f, .25f = .125f, .125f = .0625f
-            while (myPlanet.instantiatedCorners.ContainsKey(new Vector3(0, 0, 0.5f) * localBlockDict.Value.size + (new Vector3(secondScaler, secondScaler, 0)) + localBlockDict.Key + transform.localPosition))
+            float probeOffset = 0.25f; //.5f = .25f, .25f = .125f, .125f = .0625f
+            while (myPlanet.instantiatedCorners.ContainsKey(new Vector3(0, 0, 0.5f) * blockPair.Value.size + (new Vector3(probeOffset, probeOffset, 0)) + blockPair.Key + transform.localPosition))
             {
                 //while loop as an easy exit hatch, saving uneccesary calculations
-                secondScaler /= 2;
+                probeOffset /= 2;
             }
-            localBlockDict.Value.transitionaryFaces.Add(new Vector4(0, 0, 0.5f) * localBlockDict.Value.size + new Vector4(0, 0, 0, 1 / secondScaler));
+            blockPair.Value.transitionaryFaces.Add(new Vector4(0, 0, 0.5f) * blockPair.Value.size + new Vector4(0, 0, 0, 1 / probeOffset));
         }
     }
 
@@ -545,11 +545,11 @@ public class PlanetChunk : MonoBehaviour
             mineralTriangles.Add(new List<int>());
         }
 
-        foreach (KeyValuePair<Vector3, PlanetTerrainGenerator.Block> localBlockDict in instantiatedBlocks)
+        foreach (KeyValuePair<Vector3, PlanetTerrainGenerator.Block> blockPair in instantiatedBlocks)
         {
             // Each block supplies its own vertices, plus triangle indices that count from zero
             // within that block.
-            PlanetTerrainGenerator.BlockStateDataPackage blockData = localBlockDict.Value.CalculateTrianglesFromBlock();
+            PlanetTerrainGenerator.BlockStateDataPackage blockData = blockPair.Value.CalculateTrianglesFromBlock();
 
             //collider mesh data, positions relative to the chunk
             colliderVertices.AddRange(blockData.vertices.Select(vertex => vertex - transform.localPosition));
@@ -560,7 +560,7 @@ public class PlanetChunk : MonoBehaviour
             renderVertices.AddRange(blockData.vertices.Select(vertex => vertex - transform.localPosition));
             // IndexOf returns -1 for a mineral not in mineralTypes, and indexing with -1 throws,
             // so every block's mineral must come from this list.
-            int blockMineralIndex = myPlanet.mineralTypes.IndexOf(localBlockDict.Value.mineral);
+            int blockMineralIndex = myPlanet.mineralTypes.IndexOf(blockPair.Value.mineral);
             int renderTriCount = 0;
             foreach (List<int> subMeshTriangles in mineralTriangles)
             {

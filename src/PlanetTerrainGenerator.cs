@@ -102,18 +102,18 @@ public class PlanetTerrainGenerator : MonoBehaviour
             public override bool DetectChangesForChunk(Vector3 chunkOrigin, float chunkSize, PlanetTerrainGenerator passPlanet = null, Dictionary<Vector3, HypotheticalChunkData> possibleChunks = null)
             {
                 // These are the minimum and maximum corners of the chunk's bounding cube.
-                Vector3 cornerCoord = chunkOrigin - Vector3.one * chunkSize / 2;
-                Vector3 chunkCoord = chunkOrigin + Vector3.one * chunkSize / 2;
+                Vector3 minCorner = chunkOrigin - Vector3.one * chunkSize / 2;
+                Vector3 maxCorner = chunkOrigin + Vector3.one * chunkSize / 2;
 
                 List<Vector3> cornerList = new List<Vector3>();
-                cornerList.Add(cornerCoord);
-                cornerList.Add(new Vector3(chunkCoord.x, cornerCoord.y, cornerCoord.z));
-                cornerList.Add(new Vector3(cornerCoord.x, chunkCoord.y, cornerCoord.z));
-                cornerList.Add(new Vector3(chunkCoord.x, chunkCoord.y, cornerCoord.z));
-                cornerList.Add(new Vector3(cornerCoord.x, cornerCoord.y, chunkCoord.z));
-                cornerList.Add(new Vector3(chunkCoord.x, cornerCoord.y, chunkCoord.z));
-                cornerList.Add(new Vector3(cornerCoord.x, chunkCoord.y, chunkCoord.z));
-                cornerList.Add(chunkCoord);
+                cornerList.Add(minCorner);
+                cornerList.Add(new Vector3(maxCorner.x, minCorner.y, minCorner.z));
+                cornerList.Add(new Vector3(minCorner.x, maxCorner.y, minCorner.z));
+                cornerList.Add(new Vector3(maxCorner.x, maxCorner.y, minCorner.z));
+                cornerList.Add(new Vector3(minCorner.x, minCorner.y, maxCorner.z));
+                cornerList.Add(new Vector3(maxCorner.x, minCorner.y, maxCorner.z));
+                cornerList.Add(new Vector3(minCorner.x, maxCorner.y, maxCorner.z));
+                cornerList.Add(maxCorner);
                
                 int trueCounter = 0, falseCounter = 0;
                 foreach (Vector3 c in cornerList)
@@ -608,10 +608,10 @@ public class PlanetTerrainGenerator : MonoBehaviour
             {
                 Vector3 dir1 = (line1End - line1Start).normalized;
                 Vector3 dir2 = (line2End - line2Start).normalized;
-                Vector3 cross = line2Start - line1Start;
+                Vector3 startOffset = line2Start - line1Start;
                 Vector3 cross1 = Vector3.Cross(dir1, dir2);
-                Vector3 cross2 = Vector3.Cross(cross, dir2);
-                if (Mathf.Abs(Vector3.Dot(cross, cross1)) < 0.0001f && cross1.sqrMagnitude > 0.0001f)
+                Vector3 cross2 = Vector3.Cross(startOffset, dir2);
+                if (Mathf.Abs(Vector3.Dot(startOffset, cross1)) < 0.0001f && cross1.sqrMagnitude > 0.0001f)
                 {
                     float t = Vector3.Dot(cross2, cross1) / cross1.sqrMagnitude;
                     Vector3 point = line1Start + dir1 * t;
@@ -825,13 +825,13 @@ public class PlanetTerrainGenerator : MonoBehaviour
             // The grid covers half the radius rounded up to whole chunks. With radius 100 and
             // chunkSize 16 it spans -64 to 64. The loops stop at end + chunkSize, which gives 9
             // positions per axis.
-            Vector3 startPositionpre = -(Vector3.one * (Mathf.Ceil(recastCookie.radius / 2 / chunkSize) * chunkSize));
-            Vector3 endPositionpre = Vector3.one * (Mathf.Ceil(recastCookie.radius / 2 / chunkSize) * chunkSize);
-            for (float x = startPositionpre.x; x < endPositionpre.x + chunkSize; x += chunkSize)
+            Vector3 startPosition = -(Vector3.one * (Mathf.Ceil(recastCookie.radius / 2 / chunkSize) * chunkSize));
+            Vector3 endPosition = Vector3.one * (Mathf.Ceil(recastCookie.radius / 2 / chunkSize) * chunkSize);
+            for (float x = startPosition.x; x < endPosition.x + chunkSize; x += chunkSize)
             {
-                for (float y = startPositionpre.y; y < endPositionpre.y + chunkSize; y += chunkSize)
+                for (float y = startPosition.y; y < endPosition.y + chunkSize; y += chunkSize)
                 {
-                    for (float z = startPositionpre.z; z < endPositionpre.z + chunkSize; z += chunkSize)
+                    for (float z = startPosition.z; z < endPosition.z + chunkSize; z += chunkSize)
                     {
                         if (recastCookie.DetectChangesForChunk(new Vector3(x, y, z) + transform.position, chunkSize, this, possibleChunks))
                         {
@@ -944,9 +944,9 @@ public class PlanetTerrainGenerator : MonoBehaviour
     }
     public void TransitionBlocksForChangedChunksNeighbours(PlanetChunk passChunk)
     {
-        foreach(KeyValuePair<Vector3, Block> cornerPair in passChunk.instantiatedBlocks)
+        foreach(KeyValuePair<Vector3, Block> blockPair in passChunk.instantiatedBlocks)
         {
-            passChunk.MatchResolutionByNeighbour(cornerPair);
+            passChunk.MatchResolutionByNeighbour(blockPair);
         }
     }
     /// <summary>
@@ -970,7 +970,7 @@ public class PlanetTerrainGenerator : MonoBehaviour
     /// </summary>
     public bool GenerateCornersAndBlocksWithCookie(PlanetChunk passChunk, Cookie passCookie)
     {
-        bool findTerrain = false;
+        bool terrainChanged = false;
         Dictionary<Vector3, Corner> localCorners = new Dictionary<Vector3, Corner>(passChunk.localCorners);
         Dictionary<Vector3, Corner> unchangedCorners = new Dictionary<Vector3, Corner>();
 
@@ -1001,7 +1001,7 @@ public class PlanetTerrainGenerator : MonoBehaviour
                         {
                             if (passCookie.CollisionPredicate(corner.Key + passChunk.transform.position))
                             {
-                                findTerrain = true;
+                                terrainChanged = true;
                                 corner.Value.inTerrain = passCookie.createsTerrain;
                             }
                         }
@@ -1015,7 +1015,7 @@ public class PlanetTerrainGenerator : MonoBehaviour
                         {
                             if (corner.Value.inTerrain != passCookie.createsTerrain)
                             {
-                                findTerrain = true;
+                                terrainChanged = true;
                             }
                             corner.Value.inTerrain = passCookie.createsTerrain;
                         }
@@ -1023,7 +1023,7 @@ public class PlanetTerrainGenerator : MonoBehaviour
                         {
                             if (corner.Value.inTerrain == passCookie.createsTerrain)
                             {
-                                findTerrain = true;
+                                terrainChanged = true;
                             }
                             corner.Value.inTerrain = !passCookie.createsTerrain;
                         }
@@ -1048,6 +1048,6 @@ public class PlanetTerrainGenerator : MonoBehaviour
         if (smoothPlanet)
             passCookie.MatchCornerPositionsToCookie(passChunk);
 
-        return findTerrain;
+        return terrainChanged;
     }
 }
