@@ -26,7 +26,7 @@ public class Chunk : MonoBehaviour
                 for (int z = 0; z <= size; z++) {
                     Chunk chunk = FindSharingChunk(new Vector3Int(x, y, z), Vector3Int.zero, out Vector3Int direction);
                     if (chunk != null) {
-                        GetExistingCorner2(new Vector3Int(x, y, z), direction, chunk, internalCorners[x][y]);
+                        GetExistingCorner(new Vector3Int(x, y, z), direction, chunk, internalCorners[x][y]);
                     } else {
                         CreateCorner(origin + new Vector3Int(x, y, z), internalCorners[x][y]);
                     }
@@ -42,7 +42,7 @@ public class Chunk : MonoBehaviour
                         if (Mathf.Max(end.x, end.y, end.z) > size) { continue; }
                         Chunk chunk = FindSharingChunk(new Vector3Int(x, y, z), step, out Vector3Int direction);
                         if (chunk != null) {
-                            GetExistingEdge2(internalCorners[x][y][z], internalCorners[end.x][end.y][end.z], direction, chunk, internalEdges);
+                            GetExistingEdge(internalCorners[x][y][z], internalCorners[end.x][end.y][end.z], direction, chunk, internalEdges);
                         } else {
                             CreateEdge(internalCorners[x][y][z], internalCorners[end.x][end.y][end.z], internalEdges);
                         }
@@ -116,7 +116,7 @@ public class Chunk : MonoBehaviour
         }
     }
 
-    public void GetExistingCorner2(Vector3Int position, Vector3Int direction, Chunk chunk, List<OldWorldCorner> inputList) {
+    public void GetExistingCorner(Vector3Int position, Vector3Int direction, Chunk chunk, List<OldWorldCorner> inputList) {
         // Maps a corner on this chunk's face onto the matching face of the neighbour, so a shared
         // corner object is reused and not duplicated. A positive direction means the neighbour's
         // near (0) face, and a negative one means its far (ChunkSize_InBlocks) face.
@@ -150,9 +150,9 @@ public class Chunk : MonoBehaviour
         );
     }
 
-    void GetExistingEdge2(OldWorldCorner startCorner, OldWorldCorner endCorner, Vector3Int direction, Chunk chunk, List<OldWorldEdge> inputList) {
+    void GetExistingEdge(OldWorldCorner startCorner, OldWorldCorner endCorner, Vector3Int direction, Chunk chunk, List<OldWorldEdge> inputList) {
         // This is the corner position relative to the chunk, snapped onto the neighbour's face the
-        // same way as in GetExistingCorner2. The edge direction is the unit step from the start
+        // same way as in GetExistingCorner. The edge direction is the unit step from the start
         // corner to the end corner.
         Vector3 position = startCorner.positionInWorld - transform.localPosition;
         if (direction.x > 0) { position.x = 0; }
@@ -171,38 +171,38 @@ public class Chunk : MonoBehaviour
         inputList.Add(edge);
     }
 
-    public int FindEdgeIndexFromCoord(Vector3 cornerPos, Vector3Int cornerDir) {
-        int scErase = 3;
-        int xErase = 3;
-        if (cornerPos.y == WorldTerrainManager.worldInstance.ChunkSize_InBlocks) { scErase -= 1; }
-        if (cornerPos.x == WorldTerrainManager.worldInstance.ChunkSize_InBlocks) { xErase -= 1; scErase -= 1; }
+    public int FindEdgeIndexFromCoord(Vector3 cornerPos, Vector3Int edgeDir) {
+        int edgesPerZStep = 3;
+        int edgesPerYStep = 3;
+        if (cornerPos.y == WorldTerrainManager.worldInstance.ChunkSize_InBlocks) { edgesPerZStep -= 1; }
+        if (cornerPos.x == WorldTerrainManager.worldInstance.ChunkSize_InBlocks) { edgesPerYStep -= 1; edgesPerZStep -= 1; }
 
         // Edges are stored corner by corner in x, then y, then z order, up to three per corner
         // (+x, +y, +z), but a corner on the top face has no +y edge and a corner on the far x face
-        // has no +x edge. scErase and xErase are the reduced per-corner edge counts used when
+        // has no +x edge. edgesPerZStep and edgesPerYStep are the reduced per-corner edge counts used when
         // offsetting past those corners. Example with ChunkSize_InBlocks 1: corner (0,0,0) has +x
         // at 0, +y at 1 and +z at 2.
-        int firstStage = (int)(3 * cornerPos.x * (int)(Mathf.Pow(WorldTerrainManager.worldInstance.ChunkSize_InBlocks + 1, 2)) -
-            2 * cornerPos.x * (WorldTerrainManager.worldInstance.ChunkSize_InBlocks + 1) + (xErase * cornerPos.y * (WorldTerrainManager.worldInstance.ChunkSize_InBlocks + 1) - cornerPos.y) + scErase * cornerPos.z);
+        int edgeIndex = (int)(3 * cornerPos.x * (int)(Mathf.Pow(WorldTerrainManager.worldInstance.ChunkSize_InBlocks + 1, 2)) -
+            2 * cornerPos.x * (WorldTerrainManager.worldInstance.ChunkSize_InBlocks + 1) + (edgesPerYStep * cornerPos.y * (WorldTerrainManager.worldInstance.ChunkSize_InBlocks + 1) - cornerPos.y) + edgesPerZStep * cornerPos.z);
 
         // The +x, +y, +z slots are taken in that fixed order, and any slot that does not exist is
-        // skipped. CreateBlock and GetExistingEdge2 depend on this order matching the order the
+        // skipped. CreateBlock and GetExistingEdge depend on this order matching the order the
         // edges were added to internalEdges.
         if (cornerPos.x < WorldTerrainManager.worldInstance.ChunkSize_InBlocks) {
-            if (cornerDir == Vector3Int.right) {
-                return (firstStage);
+            if (edgeDir == Vector3Int.right) {
+                return (edgeIndex);
             }
-            firstStage += 1;
+            edgeIndex += 1;
         }
         if (cornerPos.y < WorldTerrainManager.worldInstance.ChunkSize_InBlocks) {
-            if (cornerDir == Vector3Int.up) {
-                return (firstStage);
+            if (edgeDir == Vector3Int.up) {
+                return (edgeIndex);
             }
-            firstStage += 1;
+            edgeIndex += 1;
         }
         if (cornerPos.z < WorldTerrainManager.worldInstance.ChunkSize_InBlocks) {
-            if (cornerDir == Vector3Int.forward) {
-                return (firstStage);
+            if (edgeDir == Vector3Int.forward) {
+                return (edgeIndex);
             }
         }
         // Reached when the direction is not a unit +x, +y or +z step, or when the slot for it is
@@ -255,8 +255,8 @@ public class Chunk : MonoBehaviour
     List<OldWorldEdge> AddEdgesFromList(List<OldWorldCorner[]> cornerPairs, List<OldWorldEdge> inputList) {
         List<OldWorldEdge> returnable = new List<OldWorldEdge>();
 
-        foreach (OldWorldCorner[] temp in cornerPairs) {
-            returnable.Add(new OldWorldEdge { startCorner = temp[0], endCorner = temp[1] } );
+        foreach (OldWorldCorner[] cornerPair in cornerPairs) {
+            returnable.Add(new OldWorldEdge { startCorner = cornerPair[0], endCorner = cornerPair[1] } );
         }
 
         // Pairs that match an existing edge in either direction are swapped for that shared
@@ -322,8 +322,8 @@ public class Chunk : MonoBehaviour
         float currentPercentage = 0;
         // This builds the grid 0, increment, 2·increment, ... up to 1. For example, increment 0.25
         // gives 0, 0.25, 0.5, 0.75, 1.
-        for (int i = 0; i < 1f / (float)increment + 1f; i++) {
-            currentPercentage = (i / (1f / (float)increment));
+        for (int i = 0; i < 1f / increment + 1f; i++) {
+            currentPercentage = (i / (1f / increment));
             percentages.Add(currentPercentage);
         }
         if (percentages.Contains(value)) { return (value); }
@@ -478,7 +478,6 @@ public class Chunk : MonoBehaviour
     }
 
     public Vector3 ManuallyFindNormalOfMeshTriangle(Vector3 corner1, Vector3 corner2, Vector3 corner3) {
-        Vector3 midpoint = Vector3.Lerp(corner1, Vector3.Lerp(corner2, corner3, 0.5f), 0.5f);
         Vector3 normal = Vector3.Cross(corner2 - corner1, corner3 - corner1);
         return (normal.normalized);
     }

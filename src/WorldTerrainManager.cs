@@ -258,22 +258,22 @@ public class WorldTerrainManager : MonoBehaviour
     /// </summary>
     public void DEBUG_ShowCornerStates()
     {
-        float Temp_i2 = 0;
+        float cornersDrawn = 0;
         foreach (OldWorldCorner checkerCorner in FindAllCornersInWorld())
         {
-            Temp_i2+=1;
+            cornersDrawn+=1;
             Color myColor = new Color(0, 1, 1, 1);
             if (checkerCorner.inTerrain)
                 myColor = new Color(1, 0, 0, 1);
             DEBUG_CrossDrawer.Instance.DEBUG_DrawVariablePointCross(Vector3.Scale(transform.localPosition + checkerCorner.positionInWorld, transform.localScale), myColor,true, 0.1f, 0.1f, 10);
         }
 
-        Debug.Log("Successfully drew " + Temp_i2 + " corners.");
+        Debug.Log("Successfully drew " + cornersDrawn + " corners.");
     }
 
     public void DEBUG_ShowEdges()
     {
-        float Temp_e = 0;
+        float edgesDrawn = 0;
 
         List<OldWorldEdge> edgesCollector = new List<OldWorldEdge>();
 
@@ -292,21 +292,21 @@ public class WorldTerrainManager : MonoBehaviour
             }
         }
 
-        // One extra colour because Temp_e is incremented before it is used as an index, so indices
+        // One extra colour because edgesDrawn is incremented before it is used as an index, so indices
         // run from 1 to the edge count. With 3 edges the palette has 4 colours and uses 1, 2 and
         // 3.
-        List<Color> colorPalletOS = DEBUG_CrossDrawer.Instance.RainbowColorPalette(edgesCollector.Count + 1);
+        List<Color> colorPalette = DEBUG_CrossDrawer.Instance.RainbowColorPalette(edgesCollector.Count + 1);
 
         foreach(var edge in edgesCollector)
         {
-            Temp_e++;
+            edgesDrawn++;
             Vector3 cornerPosA = Vector3.Scale(transform.localPosition + edge.startCorner.positionInWorld,transform.localScale);
             Vector3 cornerPosB = Vector3.Scale(transform.localPosition + edge.endCorner.positionInWorld, transform.localScale);
-            Debug.DrawLine(cornerPosA, cornerPosB, colorPalletOS[(int)Temp_e], 15f);
-            DEBUG_CrossDrawer.Instance.DEBUG_DrawVariablePointCross(edge.midpointPositionRandom + transform.localPosition, colorPalletOS[(int)Temp_e], false, 0.1f, 0.1f, 10);
+            Debug.DrawLine(cornerPosA, cornerPosB, colorPalette[(int)edgesDrawn], 15f);
+            DEBUG_CrossDrawer.Instance.DEBUG_DrawVariablePointCross(edge.midpointPositionRandom + transform.localPosition, colorPalette[(int)edgesDrawn], false, 0.1f, 0.1f, 10);
         }
 
-        Debug.Log("Successfully drew " + Temp_e + " edges.");
+        Debug.Log("Successfully drew " + edgesDrawn + " edges.");
     }
 
     public void DEBUG_ShowBlockStates()
@@ -440,12 +440,12 @@ public class WorldTerrainManager : MonoBehaviour
         OldWorldBlock debugBlock = internalChunks[(int)DEBUG_chunkGeometryCoordinate.x][(int)DEBUG_chunkGeometryCoordinate.y][(int)DEBUG_chunkGeometryCoordinate.z].internalBlocks[(int)DEBUG_blockGeometryCoordinate.x][(int)DEBUG_blockGeometryCoordinate.y][(int)DEBUG_blockGeometryCoordinate.z];
 
 
-        List<Color> colorPalletOS = DEBUG_CrossDrawer.Instance.RainbowColorPalette(8);
+        List<Color> colorPalette = DEBUG_CrossDrawer.Instance.RainbowColorPalette(8);
 
         // A block has eight corners, one palette colour each.
         for(int i = 0; i < 8; i++)
         {
-            DEBUG_CrossDrawer.Instance.DEBUG_DrawVariablePointCross(Vector3.Scale(transform.localPosition + debugBlock.corners[i].positionInWorld , transform.localScale), colorPalletOS[i], true, 0.1f, 0.1f, 10);
+            DEBUG_CrossDrawer.Instance.DEBUG_DrawVariablePointCross(Vector3.Scale(transform.localPosition + debugBlock.corners[i].positionInWorld , transform.localScale), colorPalette[i], true, 0.1f, 0.1f, 10);
         }
 
         // Twelve edges reached through edgeIndices into the chunk's internalEdges, shaded from
@@ -456,7 +456,7 @@ public class WorldTerrainManager : MonoBehaviour
             myColor.r = (float)i / 12;
             myColor.g = (float)i / 12;
             myColor.b = (float)i / 12;
-            myColor.a = (float)1;
+            myColor.a = 1;
 
             Vector3 cornerPosA = Vector3.Scale(transform.localPosition + debugBlock.myChunk.internalEdges[debugBlock.edgeIndices[i]].startCorner.positionInWorld, transform.localScale);
             Vector3 cornerPosB = Vector3.Scale(transform.localPosition + debugBlock.myChunk.internalEdges[debugBlock.edgeIndices[i]].endCorner.positionInWorld, transform.localScale);
@@ -467,8 +467,6 @@ public class WorldTerrainManager : MonoBehaviour
 
     public void DEBUG_RegenerateWorld()
     {
-        TerrainSaveData localSaveData = new TerrainSaveData();
-
         foreach (Transform child in transform)
         {
             // Destroy is deferred to the end of the frame, and it reaches only children of this
