@@ -73,13 +73,13 @@ public class GravityHolderManager : MonoBehaviour
                 }
                 else
                 {
-                    Vector3 closestPoint = body.position;
+                    Vector3 pullPoint = body.position;
 
                     // With no gravity colliders the pull aims at the transform origin; otherwise
                     // it aims at the nearest point on the closest collider.
                     if (mass.gravityColliders.Count == 0)
                     {
-                        closestPoint = mass.transform.position;
+                        pullPoint = mass.transform.position;
                     }
                     else
                     {
@@ -92,14 +92,14 @@ public class GravityHolderManager : MonoBehaviour
                             if (distance < closestPointDistance)
                             {
                                 closestPointDistance = distance;
-                                closestPoint = newClosestPoint;
+                                pullPoint = newClosestPoint;
                             }
                         }
                     }
                     
                     
                     
-                    Vector3 calculatedForce = CumulateGravitationalMass(body, closestPoint, Vector3.Normalize(closestPoint - body.position), mass.gravitationalStrength,
+                    Vector3 calculatedForce = CumulateGravitationalMass(body, pullPoint, Vector3.Normalize(pullPoint - body.position), mass.gravitationalStrength,
                         mass.gravitationalCurve, mass.radialLimit);
 
 
@@ -123,9 +123,9 @@ public class GravityHolderManager : MonoBehaviour
                 shortestDistance = Mathf.Infinity;
                 closestPoint = Vector3.negativeInfinity;
                 DEBUG_otherVertices = new List<Vector3>();
-                foreach (var item in Physics.OverlapSphere(body.transform.position, player.chunkFinderRadius, (int)player.magneticMask))
+                foreach (var hitCollider in Physics.OverlapSphere(body.transform.position, player.chunkFinderRadius, (int)player.magneticMask))
                 {
-                    int layer = CalculateGravityFromCollider(item, body, player);
+                    int layer = UpdateClosestPointFromCollider(hitCollider, body, player);
                     // A collider returns its layer when it gives the closest point so far;
                     // otherwise the previous magneticLayer is kept.
                     if (layer != Int32.MinValue)
@@ -173,22 +173,22 @@ public class GravityHolderManager : MonoBehaviour
                 shortestDistance = Mathf.Infinity;
                 closestPoint = Vector3.negativeInfinity;
                 closestDir = Vector3.zero;
-                foreach (var item in Physics.OverlapSphere(body.transform.position, player.chunkFinderRadius,
+                foreach (var hitCollider in Physics.OverlapSphere(body.transform.position, player.chunkFinderRadius,
                     (int)player.deconstructionMask))
                 {
                     // Paused belts are skipped. A belt counts only if a ray from its nearest
                     // spline point, along the spline's up, hits the body or one of its children.
-                    if (item.GetComponentInParent<SplineBuilding>())
+                    if (hitCollider.GetComponentInParent<SplineBuilding>())
                     {
-                        if (!item.GetComponentInParent<SplineBuilding>().itemSpline.paused)
+                        if (!hitCollider.GetComponentInParent<SplineBuilding>().itemSpline.paused)
                         {
-                            var spline = item.GetComponentInParent<SplineBuilding>().itemSpline.splineCurve;
-                            float distanceSpline = spline.GetNearestPointTF(spline.ToLocalPosition(body.transform.position));
-                            Vector3 closestPointOnSpline = spline.Interpolate(distanceSpline, Space.World);
+                            var spline = hitCollider.GetComponentInParent<SplineBuilding>().itemSpline.splineCurve;
+                            float nearestTF = spline.GetNearestPointTF(spline.ToLocalPosition(body.transform.position));
+                            Vector3 closestPointOnSpline = spline.Interpolate(nearestTF, Space.World);
                             float shortestDistanceToSpline = Vector3.Distance(body.transform.position, closestPointOnSpline);
 
                             RaycastHit[] results =
-                                Physics.RaycastAll(closestPointOnSpline, spline.GetOrientationUpFast(distanceSpline, Space.World).normalized, Mathf.Infinity,
+                                Physics.RaycastAll(closestPointOnSpline, spline.GetOrientationUpFast(nearestTF, Space.World).normalized, Mathf.Infinity,
                                     (int)GlobalVariables.Instance.everythingMask);
                             if (results.Length != 0 && shortestDistanceToSpline < shortestDistance)
                             {
@@ -197,7 +197,7 @@ public class GravityHolderManager : MonoBehaviour
                                 {
                                     shortestDistance = shortestDistanceToSpline;
                                     closestPoint = closestPointOnSpline;
-                                    closestDir = spline.GetOrientationUpFast(distanceSpline, Space.World).normalized;
+                                    closestDir = spline.GetOrientationUpFast(nearestTF, Space.World).normalized;
                                 }
                             }
                         }
@@ -237,7 +237,7 @@ public class GravityHolderManager : MonoBehaviour
     /// Updates the shared closest point and distance. It returns the collider's layer when it gives
     /// the closest point so far, and Int32.MinValue otherwise.
     /// </summary>
-    private int CalculateGravityFromCollider(Collider passCollider, Transform body, PlayerManager player)
+    private int UpdateClosestPointFromCollider(Collider passCollider, Transform body, PlayerManager player)
     {
         bool succeeded = false;
         if (passCollider.GetType() == typeof(MeshCollider))
@@ -246,10 +246,10 @@ public class GravityHolderManager : MonoBehaviour
             
             if (collider.convex)
             {
-                float centerDistance = Vector3.Distance(body.transform.position, collider.ClosestPoint(body.transform.position));
-                if (centerDistance < shortestDistance)
+                float closestPointDistance = Vector3.Distance(body.transform.position, collider.ClosestPoint(body.transform.position));
+                if (closestPointDistance < shortestDistance)
                 {
-                    shortestDistance = centerDistance;
+                    shortestDistance = closestPointDistance;
                     // ClosestPoint already returns a world position.
                     closestPoint = collider.ClosestPoint(body.transform.position);
                     succeeded = true;
@@ -258,22 +258,22 @@ public class GravityHolderManager : MonoBehaviour
             else
             {
                 
-                float shortestMeshVertex = Mathf.Infinity;
+                float shortestMeshVertexDistance = Mathf.Infinity;
                 Vector3 shortestMeshVertexPosition = Vector3.negativeInfinity;
                 
                 // Vertices are offset by position only; collider rotation and scale are not
                 // applied.
-                foreach (var vertice in collider.sharedMesh.vertices)
+                foreach (var vertex in collider.sharedMesh.vertices)
                 {
-                    float distance = Vector3.Distance(body.transform.position, vertice + collider.transform.position);
-                    if (distance < shortestMeshVertex)
+                    float distance = Vector3.Distance(body.transform.position, vertex + collider.transform.position);
+                    if (distance < shortestMeshVertexDistance)
                     {
-                        shortestMeshVertex = distance;
-                        shortestMeshVertexPosition = vertice + collider.transform.position;
+                        shortestMeshVertexDistance = distance;
+                        shortestMeshVertexPosition = vertex + collider.transform.position;
                     }
                 }
 
-                if (shortestMeshVertex < shortestDistance)
+                if (shortestMeshVertexDistance < shortestDistance)
                 {
                     float shortestPairDistance = Mathf.Infinity;
                     DEBUG_otherVertices = new List<Vector3>();
@@ -305,7 +305,7 @@ public class GravityHolderManager : MonoBehaviour
                         {
                             shortestPairDistance = finalDistance;
                             
-                            shortestDistance = shortestMeshVertex;
+                            shortestDistance = shortestMeshVertexDistance;
                             
                             //Finally, if our second point we found is closer, we use it as the real target
                             closestPoint = Vector3.Lerp(shortestMeshVertexPosition,
@@ -322,10 +322,10 @@ public class GravityHolderManager : MonoBehaviour
         else if (passCollider.GetType() == typeof(BoxCollider))
         {
             BoxCollider collider = (BoxCollider)passCollider;
-            float centerDistance = Vector3.Distance(body.transform.position, collider.ClosestPoint(body.transform.position));
-            if (centerDistance < shortestDistance)
+            float closestPointDistance = Vector3.Distance(body.transform.position, collider.ClosestPoint(body.transform.position));
+            if (closestPointDistance < shortestDistance)
             {
-                shortestDistance = centerDistance;
+                shortestDistance = closestPointDistance;
                 closestPoint = collider.ClosestPoint(body.transform.position);
                 succeeded = true;
             }
@@ -384,22 +384,22 @@ public class GravityHolderManager : MonoBehaviour
     /// at that radius, and beyond that mass over distance to the power curve. Example: strength
     /// 100, curve 2, distance 5 gives 4. The default limit of 0 disables the middle band.
     /// </summary>
-    private Vector3 CumulateGravitationalMass(Transform body, Vector3 centerOfMass, Vector3 gravitationalAngle,
+    private Vector3 CumulateGravitationalMass(Transform body, Vector3 centerOfMass, Vector3 gravitationalDirection,
         float mass, float curve, float radialLimit = 0f)
     {
         float distance = Vector3.Distance(body.position, centerOfMass);
         Vector3 totalForce = new Vector3();
         if (distance <= 1.0f)
         {
-            totalForce = gravitationalAngle * mass;
+            totalForce = gravitationalDirection * mass;
         }
         else if (distance < radialLimit / 2)
         {
-            totalForce = gravitationalAngle * (mass / Mathf.Pow(radialLimit / 2, curve));
+            totalForce = gravitationalDirection * (mass / Mathf.Pow(radialLimit / 2, curve));
         }
         else
         {
-            totalForce = gravitationalAngle * (mass / Mathf.Pow(distance, curve));
+            totalForce = gravitationalDirection * (mass / Mathf.Pow(distance, curve));
         }
 
         return totalForce;

@@ -34,13 +34,13 @@ public class OrbitalGravity : BaseGravity
             {
                 // The cross product gives a direction perpendicular to both the radius and the
                 // initial velocity.
-                Vector3 normalForce = Vector3.Cross(orbitingMass.transform.position - transform.position, initialOrbitalVelocity.normalized);
+                Vector3 perpendicularDirection = Vector3.Cross(orbitingMass.transform.position - transform.position, initialOrbitalVelocity.normalized);
                 // Steps along that direction by the speed, projects back onto the sphere of radius
                 // orbitingDistance, and uses the offset from the current position as velocity.
-                Vector3 tangentialDirection =
-                    ((initialOrbitalVelocity.magnitude * normalForce.normalized + transform.position - orbitingMass.transform.position).normalized * orbitingDistance) + orbitingMass.transform.position - transform.position;
+                Vector3 orbitVelocity =
+                    ((initialOrbitalVelocity.magnitude * perpendicularDirection.normalized + transform.position - orbitingMass.transform.position).normalized * orbitingDistance) + orbitingMass.transform.position - transform.position;
 
-                GetComponent<CustomRigidbody>().velocity = tangentialDirection;
+                GetComponent<CustomRigidbody>().velocity = orbitVelocity;
             }
         }
     }
