@@ -295,7 +295,7 @@ public class Chunk : MonoBehaviour
         }
         // The ray reaches exactly from one corner to the other, so only hits on the edge count.
         Vector3 edgeRay = Vector3.Scale(corner2.positionInWorld - corner1.positionInWorld, transform.localScale);
-        RaycastHit[] hits = Physics.RaycastAll(Vector3.Scale(corner1.positionInWorld, transform.localScale), edgeRay, edgeRay.magnitude, (int)WorldTerrainManager.worldInstance.cookieMask);
+        RaycastHit[] hits = Physics.RaycastAll(Vector3.Scale(corner1.positionInWorld, transform.localScale), edgeRay, edgeRay.magnitude, WorldTerrainManager.worldInstance.cookieMask);
         for (int i = 0; i < hits.Length; i++) {
             if (hits[i].collider == cookieCollider) {
                 if (WorldTerrainManager.worldInstance.DEBUG_ShowCookieWires) {

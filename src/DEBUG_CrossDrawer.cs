@@ -80,7 +80,7 @@ public class DEBUG_CrossDrawer : MonoBehaviour
         for (int i = 0; i < desiredLength; i++)
         {
             // Hues i/n never reach 1, so red is not repeated at the end.
-            colorPalette.Add(Color.HSVToRGB((float)i/ (float)desiredLength, 1f, 1f));
+            colorPalette.Add(Color.HSVToRGB((float)i / desiredLength, 1f, 1f));
         }
 
         return colorPalette;

@@ -40,16 +40,16 @@ public class DetachableAmmunition : MonoBehaviour
             {
                 // Every material slot is replaced with a fresh dissolve material instance carrying
                 // the old colour, metallic and smoothness, so each copy fades on its own.
-                Material[] m = new Material[mesh.materials.Length];
+                Material[] dissolveMaterials = new Material[mesh.materials.Length];
                 for (int i = 0; i < mesh.materials.Length; i++)
                 {
-                    m[i] = Instantiate(GlobalVariables.Instance.dissolveMaterial);
-                    m[i].SetColor("MainColour", mesh.materials[i].color);
-                    m[i].SetColor("EdgeColour", mesh.materials[i].color);
-                    m[i].SetFloat("Metallic", mesh.materials[i].GetFloat("_Metallic"));
-                    m[i].SetFloat("Smooth", mesh.materials[i].GetFloat("_Smoothness"));
+                    dissolveMaterials[i] = Instantiate(GlobalVariables.Instance.dissolveMaterial);
+                    dissolveMaterials[i].SetColor("MainColour", mesh.materials[i].color);
+                    dissolveMaterials[i].SetColor("EdgeColour", mesh.materials[i].color);
+                    dissolveMaterials[i].SetFloat("Metallic", mesh.materials[i].GetFloat("_Metallic"));
+                    dissolveMaterials[i].SetFloat("Smooth", mesh.materials[i].GetFloat("_Smoothness"));
                 }
-                mesh.materials = m;
+                mesh.materials = dissolveMaterials;
             }
 
             // Added after the materials are swapped so the dissolver sees the dissolve materials.

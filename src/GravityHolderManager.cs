@@ -123,7 +123,7 @@ public class GravityHolderManager : MonoBehaviour
                 shortestDistance = Mathf.Infinity;
                 closestPoint = Vector3.negativeInfinity;
                 DEBUG_otherVertices = new List<Vector3>();
-                foreach (var hitCollider in Physics.OverlapSphere(body.transform.position, player.chunkFinderRadius, (int)player.magneticMask))
+                foreach (var hitCollider in Physics.OverlapSphere(body.transform.position, player.chunkFinderRadius, player.magneticMask))
                 {
                     int layer = UpdateClosestPointFromCollider(hitCollider, body, player);
                     // A collider returns its layer when it gives the closest point so far;
@@ -154,7 +154,7 @@ public class GravityHolderManager : MonoBehaviour
                     // zero vectors.
                     Physics.Raycast(body.transform.position, 
                         closestPoint - body.transform.position, out hit, 
-                        player.chunkFinderRadius, (int)player.groundMask);
+                        player.chunkFinderRadius, player.groundMask);
 
                     // Every entry matching the layer adds its pull, so duplicate entries stack.
                     foreach (var layerInfo in player.magneticLayers)
@@ -174,7 +174,7 @@ public class GravityHolderManager : MonoBehaviour
                 closestPoint = Vector3.negativeInfinity;
                 closestDir = Vector3.zero;
                 foreach (var hitCollider in Physics.OverlapSphere(body.transform.position, player.chunkFinderRadius,
-                    (int)player.deconstructionMask))
+                    player.deconstructionMask))
                 {
                     // Paused belts are skipped. A belt counts only if a ray from its nearest
                     // spline point, along the spline's up, hits the body or one of its children.
@@ -189,7 +189,7 @@ public class GravityHolderManager : MonoBehaviour
 
                             RaycastHit[] results =
                                 Physics.RaycastAll(closestPointOnSpline, spline.GetOrientationUpFast(nearestTF, Space.World).normalized, Mathf.Infinity,
-                                    (int)GlobalVariables.Instance.everythingMask);
+                                    GlobalVariables.Instance.everythingMask);
                             if (results.Length != 0 && shortestDistanceToSpline < shortestDistance)
                             {
                                 if (results.Any(bodyHit =>

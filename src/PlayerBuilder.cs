@@ -51,7 +51,7 @@ public class PlayerBuilder : HotbarTool
         if(Input.GetMouseButtonDown(1))
         {
             RaycastHit hit;
-            Physics.Raycast(pointer.transform.position, pointer.transform.forward, out hit, Mathf.Infinity, (int)GlobalVariables.Instance.gridOriginMask);
+            Physics.Raycast(pointer.transform.position, pointer.transform.forward, out hit, Mathf.Infinity, GlobalVariables.Instance.gridOriginMask);
             // The grid origin is copied from the clicked building's locator, and grid use is
             // enabled for the player.
             if(hit.collider && hit.collider.GetComponentInParent<Building>()) //right clicking siphoning tool at a building
@@ -66,7 +66,7 @@ public class PlayerBuilder : HotbarTool
     private void TryBuilding(GameObject buildingPrefab, PlayerManager player, Transform pointer, bool allowedToBuild = true)
     {   
         // The ray is capped at the global building distance and only hits the foundation layer.
-        Physics.Raycast(pointer.transform.position, pointer.transform.forward, out RaycastHit hit, GlobalVariables.Instance.maxBuildingDistance, (int)GlobalVariables.Instance.foundationMask);
+        Physics.Raycast(pointer.transform.position, pointer.transform.forward, out RaycastHit hit, GlobalVariables.Instance.maxBuildingDistance, GlobalVariables.Instance.foundationMask);
 
         player.constructionHologramObject.SetActive(false);
         // Building is only allowed on the body the player currently orbits. Aiming at another
@@ -105,11 +105,11 @@ public class PlayerBuilder : HotbarTool
                         // submesh when merged into one.
                         for(int k = 0; k < meshes[i].sharedMesh.subMeshCount; k++)
                         {
-                            var temp = new CombineInstance();
-                            temp.mesh = meshes[i].sharedMesh;
-                            temp.subMeshIndex = k;
-                            temp.transform = meshes[i].transform.localToWorldMatrix;
-                            combine.Add(temp);
+                            var combineInstance = new CombineInstance();
+                            combineInstance.mesh = meshes[i].sharedMesh;
+                            combineInstance.subMeshIndex = k;
+                            combineInstance.transform = meshes[i].transform.localToWorldMatrix;
+                            combine.Add(combineInstance);
                         }
                     }
                     player.constructionHologramObject.GetComponent<MeshFilter>().mesh = new Mesh();
@@ -124,7 +124,7 @@ public class PlayerBuilder : HotbarTool
             // A second ray, from just above the hit along the reversed normal, finds the surface
             // directly below. Its normal orients the hologram, so a hit on an existing building's
             // side lines the new one up with it.
-            Physics.Raycast(hit.point + 0.1f*hit.normal, -hit.normal, out RaycastHit hit2, 10f, (int)GlobalVariables.Instance.foundationMask); //checks down at the spot of the hit point to snap to adjacent building
+            Physics.Raycast(hit.point + 0.1f*hit.normal, -hit.normal, out RaycastHit hit2, 10f, GlobalVariables.Instance.foundationMask); //checks down at the spot of the hit point to snap to adjacent building
             // A zero point is taken to mean the second ray hit nothing.
             if(hit2.point != Vector3.zero)
             {
@@ -226,7 +226,7 @@ public class PlayerBuilder : HotbarTool
 
         // RaycastAll returns every anchor along the ray, so a free anchor behind an occupied one
         // can still be chosen.
-        RaycastHit[] hits = Physics.RaycastAll(pointer.transform.position, pointer.transform.forward, GlobalVariables.Instance.maxBuildingDistance, (int)GlobalVariables.Instance.splineAnchorMask);
+        RaycastHit[] hits = Physics.RaycastAll(pointer.transform.position, pointer.transform.forward, GlobalVariables.Instance.maxBuildingDistance, GlobalVariables.Instance.splineAnchorMask);
 
         if (startSplinePort == null) //if nothing selected, take any potential starter
         {
@@ -347,22 +347,22 @@ public class PlayerBuilder : HotbarTool
                 for(int i = 0; i < constructionPrefab.GetComponent<Structure>().buildingIngredients.Count; i++) //adds ingredients of spline
                 {
                     
-                    InventoryItem tempItem = new InventoryItem();
-                    tempItem.rawItemData = constructionPrefab.GetComponent<Structure>().buildingIngredients[i].rawItemData;
+                    InventoryItem splineIngredient = new InventoryItem();
+                    splineIngredient.rawItemData = constructionPrefab.GetComponent<Structure>().buildingIngredients[i].rawItemData;
                     // Each spline ingredient's stack size is a per-unit cost multiplied by the
                     // hologram curve's length and rounded up, so a cost of 2 over a 3.4-long curve
                     // needs ceil(6.8) = 7 items, and any non-zero length costs at least one.
-                    tempItem.stackSize = Mathf.CeilToInt(constructionPrefab.GetComponent<Structure>().buildingIngredients[i].stackSize * player.splineHologramObject.GetComponent<SplineBuilding>().itemSpline.splineCurve.Length);
+                    splineIngredient.stackSize = Mathf.CeilToInt(constructionPrefab.GetComponent<Structure>().buildingIngredients[i].stackSize * player.splineHologramObject.GetComponent<SplineBuilding>().itemSpline.splineCurve.Length);
                     // Pole and spline ingredients of the same item type are merged into one entry
                     // so the inventory check sees the combined total. A pole needing 3 of an item
                     // plus a spline needing 7 of it gives one entry of 10, not two entries each
                     // checked alone.
-                    if (requiredSplineIngredients.Any(item => item.rawItemData == tempItem.rawItemData)) //if theres already an ingredient of the same type in the group, simply increase stack size
+                    if (requiredSplineIngredients.Any(item => item.rawItemData == splineIngredient.rawItemData)) //if theres already an ingredient of the same type in the group, simply increase stack size
                     {
-                        requiredSplineIngredients.First(slot => slot.rawItemData == tempItem.rawItemData).stackSize += tempItem.stackSize;
+                        requiredSplineIngredients.First(item => item.rawItemData == splineIngredient.rawItemData).stackSize += splineIngredient.stackSize;
                     } else //otherwise add new ingredient to counting
                     {
-                        requiredSplineIngredients.Add(tempItem);
+                        requiredSplineIngredients.Add(splineIngredient);
                     }   
                 }
 

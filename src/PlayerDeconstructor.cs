@@ -26,40 +26,39 @@ public class PlayerDeconstructor : HotbarTool
             // A collider that has no Structure adds no belts.
             if (hit.collider.GetComponentInParent<Structure>())
             {
-                foreach (SplineAnchor spl in hit.collider.GetComponentInParent<Structure>().GetComponentsInChildren<SplineAnchor>())
+                foreach (SplineAnchor anchor in hit.collider.GetComponentInParent<Structure>().GetComponentsInChildren<SplineAnchor>())
                 {
-                    if (spl.attachment != null && !player.deconstructingBuildings.Contains(spl.attachment.building))
+                    if (anchor.attachment != null && !player.deconstructingBuildings.Contains(anchor.attachment.building))
                     {
-                        player.deconstructingBuildings.Add(spl.attachment.building);
+                        player.deconstructingBuildings.Add(anchor.attachment.building);
                     }
                 }
             }
 
             // Spline buildings pass their prefab along with the material, and other structures
             // recolour with the material alone.
-            foreach (Structure str in player.deconstructingBuildings)
+            foreach (Structure structure in player.deconstructingBuildings)
             {
-                if (str.GetComponent<SplineBuilding>())
+                if (structure.GetComponent<SplineBuilding>())
                 {
                     Debug.Log("gurunyuh");
-                    GlobalVariables.ChangeMaterialsInModel(str.transform, GlobalVariables.Instance.invalidHologramMaterial, str.structurePrefab);
+                    GlobalVariables.ChangeMaterialsInModel(structure.transform, GlobalVariables.Instance.invalidHologramMaterial, structure.structurePrefab);
                 }
                 else
                 {
                     Debug.Log("gurunyuh2");
-                    GlobalVariables.ChangeMaterialsInModel(str.transform, GlobalVariables.Instance.invalidHologramMaterial);
+                    GlobalVariables.ChangeMaterialsInModel(structure.transform, GlobalVariables.Instance.invalidHologramMaterial);
                 }
             }
 
             if (Input.GetMouseButtonDown(0) && !player.inputsLocked)
             {
-                foreach (Structure str in player.deconstructingBuildings)
+                foreach (Structure structure in player.deconstructingBuildings)
                 {
-                    Component com = str;
                     // The last damage source is set before Destroy so the health stat can credit
                     // the player when it is torn down.
-                    com.GetComponent<BaseHealthStat>().lastDamageSource = (player.gameObject);
-                    Destroy(com.gameObject);
+                    structure.GetComponent<BaseHealthStat>().lastDamageSource = (player.gameObject);
+                    Destroy(structure.gameObject);
 
                 }
             }

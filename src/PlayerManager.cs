@@ -168,10 +168,10 @@ public class PlayerManager : BaseEntity
         if (deconstructingBuildings.Count > 0)
         {
             //Build Opacity
-            List<Structure> buildingsToRemove = new List<Structure>();
+            List<Structure> buildingsToKeep = new List<Structure>();
             // Start from a copy of the list so entries can be removed from it while the original
             // list is being iterated.
-            buildingsToRemove.AddRange(deconstructingBuildings);
+            buildingsToKeep.AddRange(deconstructingBuildings);
 
             RaycastHit thisCollision;
             Physics.Raycast(cameraController.transform.position, cameraController.transform.forward, out thisCollision, Mathf.Infinity, deconstructionMask); //Mask: Ground + Default (1 + 5)
@@ -202,7 +202,7 @@ public class PlayerManager : BaseEntity
                 if (!Input.GetKey("x") || inputsLocked) opacityskip = true;
                 if (opacityskip)
                 {
-                    buildingsToRemove.Remove(building);
+                    buildingsToKeep.Remove(building);
                     if (building != null)
                     {
                         Debug.Log(building.name + " " + building.structurePrefab.name);
@@ -212,7 +212,7 @@ public class PlayerManager : BaseEntity
                     }
                 }
             }
-            deconstructingBuildings = buildingsToRemove;
+            deconstructingBuildings = buildingsToKeep;
         }
 
 
@@ -488,10 +488,10 @@ public class PlayerManager : BaseEntity
                 {
                     // An item that is not a tool leaves currentTool null, so nothing is used until
                     // the next switch.
-                    var item = thisSlot.item.rawItemData as RawToolData;
-                    if (item != null)
+                    var toolData = thisSlot.item.rawItemData as RawToolData;
+                    if (toolData != null)
                     {
-                        GameObject tool = Instantiate(item.toolPrefab.gameObject);
+                        GameObject tool = Instantiate(toolData.toolPrefab.gameObject);
                         // Tools are parented to the camera at zero offset so they follow where the
                         // player looks.
                         tool.transform.SetParent(cameraController.transform);
@@ -624,30 +624,30 @@ public class PlayerManager : BaseEntity
     {
         // Keep the previous target so the panel layout is rebuilt only when the inventory being
         // looked at changes.
-        BaseInventory tempInventory = otherStructuralInventory;
+        BaseInventory previousInventory = otherStructuralInventory;
         RaycastHit[] collisions = Physics.RaycastAll(cameraController.transform.position, cameraController.transform.forward, Mathf.Infinity, GlobalVariables.Instance.potentialInventoryMask);
-        bool pickinginventory = false;
+        bool foundInventory = false;
         float distance = Mathf.Infinity;
 
-        foreach (RaycastHit ray in collisions)
+        foreach (RaycastHit hit in collisions)
         {
             // RaycastAll returns hits in no fixed order, so the nearest inventory is chosen by
             // distance.
-            if (ray.collider.GetComponentInParent<BaseInventory>() && Vector3.Distance(ray.point, cameraController.transform.position) < distance)
+            if (hit.collider.GetComponentInParent<BaseInventory>() && Vector3.Distance(hit.point, cameraController.transform.position) < distance)
             {
-                distance = Vector3.Distance(ray.point, cameraController.transform.position);
-                otherStructuralInventory = ray.collider.GetComponentInParent<BaseInventory>();
-                pickinginventory = true;
+                distance = Vector3.Distance(hit.point, cameraController.transform.position);
+                otherStructuralInventory = hit.collider.GetComponentInParent<BaseInventory>();
+                foundInventory = true;
             }
         }
 
-        if (!pickinginventory)
+        if (!foundInventory)
         {
             otherStructuralInventory = null;
         }
 
         //if we're changing the state of the UI
-        if (otherStructuralInventory != tempInventory)
+        if (otherStructuralInventory != previousInventory)
         {
             if (otherStructuralInventory == null)
             {

@@ -33,13 +33,13 @@ public class PlayerMiner : HotbarTool
     /// Each triangle index picks three entries in the vertex-holder list. The vertices of the hit
     /// triangle are the seed set.
     /// </summary>
-    void MineTerrain(Chunk miningChunk, int terrainTriangle, PlayerManager player)
+    void MineTerrain(Chunk miningChunk, int triangleIndex, PlayerManager player)
     {
         List<OldWorldEdge> initialEdges = new List<OldWorldEdge>()
         {
-            miningChunk.referentialMeshVertexHolders[miningChunk.referentialMeshTriangles[(3 * terrainTriangle)]],
-            miningChunk.referentialMeshVertexHolders[miningChunk.referentialMeshTriangles[(3 * terrainTriangle) + 1]],
-            miningChunk.referentialMeshVertexHolders[miningChunk.referentialMeshTriangles[(3 * terrainTriangle) + 2]]
+            miningChunk.referentialMeshVertexHolders[miningChunk.referentialMeshTriangles[(3 * triangleIndex)]],
+            miningChunk.referentialMeshVertexHolders[miningChunk.referentialMeshTriangles[(3 * triangleIndex) + 1]],
+            miningChunk.referentialMeshVertexHolders[miningChunk.referentialMeshTriangles[(3 * triangleIndex) + 2]]
         };
         // Grows with the third vertex of every neighbouring triangle that shares two seed
         // vertices. The seed list itself stays fixed so the neighbour tests always compare against
@@ -198,21 +198,21 @@ public class PlayerMiner : HotbarTool
             {
                 for(int k = -1; k < 2; k++)
                 {
-                    Vector3Int t = new Vector3Int(i, j, k);
-                    Chunk checkChunk = miningChunk.CheckForNearbyChunk(t);
+                    Vector3Int chunkOffset = new Vector3Int(i, j, k);
+                    Chunk checkChunk = miningChunk.CheckForNearbyChunk(chunkOffset);
 
                     if (checkChunk != null)
                     {
                         checkChunk.TerrainChanged(false);
                     }
-                    else if (t != Vector3.zero)
+                    else if (chunkOffset != Vector3.zero)
                     {
                         // Chunk coordinates are truncated to integers. The second CreateChunk
                         // argument is the chunk index, meaning the offset plus the position
                         // divided by the chunk size.
                         Vector3Int targetPos = new Vector3Int((int)miningChunk.transform.localPosition.x, (int)miningChunk.transform.localPosition.y, (int)miningChunk.transform.localPosition.z);
 
-                        WorldTerrainManager.worldInstance.CreateChunk(t * WorldTerrainManager.worldInstance.ChunkSize_InBlocks + targetPos, (t + targetPos / WorldTerrainManager.worldInstance.ChunkSize_InBlocks), null, null);
+                        WorldTerrainManager.worldInstance.CreateChunk(chunkOffset * WorldTerrainManager.worldInstance.ChunkSize_InBlocks + targetPos, (chunkOffset + targetPos / WorldTerrainManager.worldInstance.ChunkSize_InBlocks), null, null);
                     }
                 }
             }

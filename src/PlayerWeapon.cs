@@ -190,12 +190,12 @@ public class PlayerWeapon : HotbarTool
             // zoom multiplier. For example, with 4 degrees of deviation, 0.5 for each multiplier
             // and full scope, the result is 1 degree.
             float deviationValue = Random.Range(0, itemSlot.angleDeviation * (1 - ((1 - itemData.scopeDeviationMultiplier) * player.scopePercentage)) * (1 - ((1 - itemData.scopeZoomMultiplier) * player.scopePercentage)));
-            float rotatedValue = Random.Range(0f, 360f);
+            float rollAngle = Random.Range(0f, 360f);
 
             // Tilts forward by the deviation, then spins around forward by a random roll, giving a
             // random direction inside the cone. Last, it moves into the weapon's space.
             fireDir = Quaternion.AngleAxis(deviationValue, Vector3.up) * fireDir;
-            fireDir = Quaternion.AngleAxis(rotatedValue, Vector3.forward) * fireDir;
+            fireDir = Quaternion.AngleAxis(rollAngle, Vector3.forward) * fireDir;
             fireDir = transform.rotation * fireDir;
 
             if (itemData.projectilePrefab == null)

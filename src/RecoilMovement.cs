@@ -28,12 +28,12 @@ public class RecoilMovement : MonoBehaviour
         // Only reset to base speed once recoil is fully recovered, so the next kick starts slow.
         recoverySpeed = baseRecoverySpeed;
     }
-    public void SetRecoil(float max)
+    public void SetRecoil(float amount)
     {
         // In zero gravity the kick is skipped entirely, not scaled.
         if(!GetComponentInParent<PlayerManager>().zeroGMode)
         {
-            recoil += max;
+            recoil += amount;
         }
     }
 }

@@ -17,7 +17,7 @@ public class Structure : MonoBehaviour
     {
         returnIngredients(this);
     }
-    public void returnIngredients(Structure structureType)
+    public void returnIngredients(Structure structure)
     {
         if (!gameObject.scene.isLoaded)
         {
@@ -25,7 +25,7 @@ public class Structure : MonoBehaviour
         }
         List<InventoryItem> droppedItems = new List<InventoryItem>();
         //sometimes multiply attached things need to return food proportionally based on their attachment
-        if (structureType is SplineBuilding)
+        if (structure is SplineBuilding)
         {
             // The list copy still holds the same InventoryItem objects, so the scaled stackSize is
             // also written into buildingIngredients.
