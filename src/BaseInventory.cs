@@ -39,9 +39,9 @@ public class BaseInventory : MonoBehaviour
                 }
                 else if (inventorySlots.Any(slot => slot.item.rawItemData == null && (slot.specificItemData == passItem.rawItemData || slot.specificItemData == null)))
                 {
-                    InventorySlot temp_newSlot = inventorySlots.First(slot => slot.item.rawItemData == null && (slot.specificItemData == passItem.rawItemData || slot.specificItemData == null));
-                    temp_newSlot.item = GlobalVariables.DuplicateItemData(passItem);
-                    temp_newSlot.item.stackSize = 1;
+                    InventorySlot emptySlot = inventorySlots.First(slot => slot.item.rawItemData == null && (slot.specificItemData == passItem.rawItemData || slot.specificItemData == null));
+                    emptySlot.item = GlobalVariables.DuplicateItemData(passItem);
+                    emptySlot.item.stackSize = 1;
                     temp_addCountRemaining--;
                 }
                 else
@@ -67,9 +67,9 @@ public class BaseInventory : MonoBehaviour
                 {
                     if (inventorySlots.Any(slot => slot.item.rawItemData == null))
                     {
-                        InventorySlot temp_newSlot = inventorySlots.First(slot => slot.item.rawItemData == null);
-                        temp_newSlot.item = GlobalVariables.DuplicateItemData(passItem);
-                        temp_newSlot.item.stackSize = 1;
+                        InventorySlot emptySlot = inventorySlots.First(slot => slot.item.rawItemData == null);
+                        emptySlot.item = GlobalVariables.DuplicateItemData(passItem);
+                        emptySlot.item.stackSize = 1;
                         temp_addCountRemaining--;
                     }
                     else
@@ -91,9 +91,9 @@ public class BaseInventory : MonoBehaviour
     {
         //returns remaining removal count, if it can't remove everything
         int temp_subtractCountRemaining = passItem.stackSize;
-        List<InventorySlot> temp_list = inventorySlots.Where(slot => GlobalVariables.CompareItems(slot.item, passItem)).ToList();
-        temp_list.Reverse();//when removing, take from later slots first
-        foreach (InventorySlot slot in temp_list)
+        List<InventorySlot> matchingSlots = inventorySlots.Where(slot => GlobalVariables.CompareItems(slot.item, passItem)).ToList();
+        matchingSlots.Reverse();//when removing, take from later slots first
+        foreach (InventorySlot slot in matchingSlots)
         {
             // The current slot covers what is left, so only that much is taken from it.
             if (slot.item.stackSize >= temp_subtractCountRemaining)
@@ -134,10 +134,10 @@ public class BaseInventory : MonoBehaviour
     /// When removeFromList is true, each item's stackSize is overwritten with its leftover count,
     /// and only the items with a leftover come back in the list.
     /// </summary>
-    public virtual List<InventoryItem> AddItemsViaList(List<InventoryItem> ingredientSlots, bool removeFromList = true)
+    public virtual List<InventoryItem> AddItemsViaList(List<InventoryItem> items, bool removeFromList = true)
     {
         List<InventoryItem> temp_leftOverItems = new List<InventoryItem>();
-        foreach (InventoryItem item in ingredientSlots)
+        foreach (InventoryItem item in items)
         {
             if (removeFromList)
             {
@@ -154,9 +154,9 @@ public class BaseInventory : MonoBehaviour
         UpdateUIs();
         return temp_leftOverItems;
     }
-    public virtual void RemoveItemsViaList(List<InventoryItem> ingredientSlots)
+    public virtual void RemoveItemsViaList(List<InventoryItem> items)
     {
-        foreach (InventoryItem item in ingredientSlots)
+        foreach (InventoryItem item in items)
         {
             if (RemoveItem(item) != 0)
             { Debug.LogError("RemoveItemsViaList() should not be called if the sufficient items were not in there, this check should be externally performed."); }

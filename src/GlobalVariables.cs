@@ -246,7 +246,6 @@ public class GlobalVariables : MonoBehaviour
             if (tool != null)
             {
                 if (item == null) { item = new InventoryTool(); }
-                InventoryTool thisTool = (InventoryTool)item;
             }
 
             if (item == null) { item = new InventoryItem(); }
@@ -352,9 +351,9 @@ public class GlobalVariables : MonoBehaviour
         // the alreadyCountedForWeb flags are cleared here so that later counts over the web start
         // fresh.
         List<SplineJunction> web = junction.ReturnJunctionWeb(new List<SplineJunction>());
-        foreach (SplineJunction thisWeb in web)
+        foreach (SplineJunction webJunction in web)
         {
-            thisWeb.alreadyCountedForWeb = false;
+            webJunction.alreadyCountedForWeb = false;
         }
 
         int emptyNodeN;
@@ -362,43 +361,43 @@ public class GlobalVariables : MonoBehaviour
         //Get all the anchors that have been filled and have an actual attachment
 
         emptyNodeN = 0;
-        foreach (SplineJunction thisWeb in web)
+        foreach (SplineJunction webJunction in web)
         {
-            foreach (SplineAnchor node in thisWeb.splineAnchors)
+            foreach (SplineAnchor node in webJunction.splineAnchors)
             {
-                // Anchors with a spline attached start as 0, meaning not yet decided, and
-                // unattached ones as 5. Only the attached ones count toward emptyNodeN.
+                // Anchors with a spline attached start as OffCap, meaning not yet decided, and
+                // unattached ones as EndOfLine. Only the attached ones count toward emptyNodeN.
                 if (node.attachment != null)
                 {
-                    node.interactionType = 0;
+                    node.interactionType = SplineAnchorMode.OffCap;
                     emptyNodeN++;
                 }
                 else
                 {
-                    node.interactionType = 5;
+                    node.interactionType = SplineAnchorMode.EndOfLine;
                 }
             }
         }
 
         int iterations;
-        int emptyNodeNLastFrame;
+        int emptyNodeNLastPass;
 
         iterations = 0;
-        emptyNodeNLastFrame = int.MaxValue;
+        emptyNodeNLastPass = int.MaxValue;
         // Each pass settles an empty anchor from the anchor at the other end of its spline, and
         // stops once a pass leaves no fewer empty anchors than the one before, or after 99 passes.
-        while (emptyNodeN < emptyNodeNLastFrame && iterations < 99)
+        while (emptyNodeN < emptyNodeNLastPass && iterations < 99)
         {
             // Changes are gathered and applied only after the whole web is scanned, so every
             // anchor in one pass reads the states left by the previous pass, whatever the order of
             // the web.
             List<SplineAnchorSetter> anchorSetters = new List<SplineAnchorSetter>();
-            foreach (SplineJunction thisWeb in web)
+            foreach (SplineJunction webJunction in web)
             {
-                foreach (SplineAnchor node in thisWeb.splineAnchors)
+                foreach (SplineAnchor node in webJunction.splineAnchors)
                 {
                     //If its an empty node that IS NOT a dead end, see if it should be something different based on the connection on the other end
-                    if (node.interactionType == 0 && node.attachment != null)
+                    if (node.interactionType == SplineAnchorMode.OffCap && node.attachment != null)
                     {
                         SplineAnchor otherNode = null;
 
@@ -410,17 +409,17 @@ public class GlobalVariables : MonoBehaviour
                         {
                             otherNode = node.attachment.startPoint;
                         }
-                        Vector4 thisCounter = thisWeb.CountConnectionTypes(Vector4.zero, null);
-                        // The other end is already 1 or 3, so this end becomes 4; an end at 2 or 4
-                        // makes this end 3, so the two ends of one spline always take opposite
-                        // roles.
-                        if (otherNode.interactionType == 1 || otherNode.interactionType == 3)
+                        Vector4 thisCounter = webJunction.CountConnectionTypes(Vector4.zero, null);
+                        // The other end is already Input or InputOut, so this end becomes OutputIn;
+                        // an end at Output or OutputIn makes this end InputOut, so the two ends of
+                        // one spline always take opposite roles.
+                        if (otherNode.interactionType == SplineAnchorMode.Input || otherNode.interactionType == SplineAnchorMode.InputOut)
                         {
-                            anchorSetters.Add(new SplineAnchorSetter() { splineAnchor = node, interactionType = 4 });
+                            anchorSetters.Add(new SplineAnchorSetter() { splineAnchor = node, interactionType = SplineAnchorMode.OutputIn });
                         }
-                        else if (otherNode.interactionType == 2 || otherNode.interactionType == 4)
+                        else if (otherNode.interactionType == SplineAnchorMode.Output || otherNode.interactionType == SplineAnchorMode.OutputIn)
                         {
-                            anchorSetters.Add(new SplineAnchorSetter() { splineAnchor = node, interactionType = 3 });
+                            anchorSetters.Add(new SplineAnchorSetter() { splineAnchor = node, interactionType = SplineAnchorMode.InputOut });
                         }
                         else
                         {
@@ -434,14 +433,14 @@ public class GlobalVariables : MonoBehaviour
                                 if (thisCounter.y > 0 && thisCounter.x == 0 && otherCounter.y == 0)
                                 {
                                     //this is all input, make the other one output
-                                    anchorSetters.Add(new SplineAnchorSetter() { splineAnchor = node, interactionType = 3 });
-                                    anchorSetters.Add(new SplineAnchorSetter() { splineAnchor = otherNode, interactionType = 4 });
+                                    anchorSetters.Add(new SplineAnchorSetter() { splineAnchor = node, interactionType = SplineAnchorMode.InputOut });
+                                    anchorSetters.Add(new SplineAnchorSetter() { splineAnchor = otherNode, interactionType = SplineAnchorMode.OutputIn });
                                 }
                                 else if (thisCounter.x > 0 && thisCounter.y == 0 && otherCounter.x == 0)
                                 {
                                     //this is all output, make the other one input
-                                    anchorSetters.Add(new SplineAnchorSetter() { splineAnchor = node, interactionType = 4 });
-                                    anchorSetters.Add(new SplineAnchorSetter() { splineAnchor = otherNode, interactionType = 3 });
+                                    anchorSetters.Add(new SplineAnchorSetter() { splineAnchor = node, interactionType = SplineAnchorMode.OutputIn });
+                                    anchorSetters.Add(new SplineAnchorSetter() { splineAnchor = otherNode, interactionType = SplineAnchorMode.InputOut });
                                 }
                             }
                         }
@@ -454,13 +453,13 @@ public class GlobalVariables : MonoBehaviour
             }
 
             iterations++;
-            emptyNodeNLastFrame = emptyNodeN;
+            emptyNodeNLastPass = emptyNodeN;
             emptyNodeN = 0;
-            foreach (SplineJunction thisWeb in web)
+            foreach (SplineJunction webJunction in web)
             {
-                foreach (SplineAnchor node in thisWeb.splineAnchors)
+                foreach (SplineAnchor node in webJunction.splineAnchors)
                 {
-                    if (node.interactionType == 0)
+                    if (node.interactionType == SplineAnchorMode.OffCap)
                     {
                         emptyNodeN++;
                     }
@@ -469,18 +468,18 @@ public class GlobalVariables : MonoBehaviour
         }
 
         iterations = 0;
-        emptyNodeNLastFrame = int.MaxValue;
-        // Second pass for anchors still at 0: when only the other junction has x connections, this
-        // end takes 3 and the other 4, and the y case mirrors it. Same stop rule as the first
-        // pass.
-        while (emptyNodeN < emptyNodeNLastFrame && iterations < 99)
+        emptyNodeNLastPass = int.MaxValue;
+        // Second pass for anchors still at OffCap: when only the other junction has x connections,
+        // this end takes InputOut and the other OutputIn, and the y case mirrors it. Same stop rule
+        // as the first pass.
+        while (emptyNodeN < emptyNodeNLastPass && iterations < 99)
         {
             List<SplineAnchorSetter> anchorSetters = new List<SplineAnchorSetter>();
-            foreach (SplineJunction thisWeb in web)
+            foreach (SplineJunction webJunction in web)
             {
-                foreach (SplineAnchor node in thisWeb.splineAnchors)
+                foreach (SplineAnchor node in webJunction.splineAnchors)
                 {
-                    if (node.interactionType == 0 && node.attachment != null)
+                    if (node.interactionType == SplineAnchorMode.OffCap && node.attachment != null)
                     {
                         SplineAnchor otherNode = null;
                         if (node.attachment.startPoint == node)
@@ -491,7 +490,7 @@ public class GlobalVariables : MonoBehaviour
                         {
                             otherNode = node.attachment.startPoint;
                         }
-                        Vector4 thisCounter = thisWeb.CountConnectionTypes(Vector4.zero, null);
+                        Vector4 thisCounter = webJunction.CountConnectionTypes(Vector4.zero, null);
 
                         SplineJunction otherJunction = otherNode.GetComponentInParent<SplineJunction>();
                         if (otherJunction != null)
@@ -501,13 +500,13 @@ public class GlobalVariables : MonoBehaviour
 
                             if (otherCounter.x > 0 && thisCounter.x == 0)
                             {
-                                anchorSetters.Add(new SplineAnchorSetter() { splineAnchor = node, interactionType = 3 });
-                                anchorSetters.Add(new SplineAnchorSetter() { splineAnchor = otherNode, interactionType = 4 });
+                                anchorSetters.Add(new SplineAnchorSetter() { splineAnchor = node, interactionType = SplineAnchorMode.InputOut });
+                                anchorSetters.Add(new SplineAnchorSetter() { splineAnchor = otherNode, interactionType = SplineAnchorMode.OutputIn });
                             }
                             else if (otherCounter.y > 0 && thisCounter.y == 0)
                             {
-                                anchorSetters.Add(new SplineAnchorSetter() { splineAnchor = node, interactionType = 4 });
-                                anchorSetters.Add(new SplineAnchorSetter() { splineAnchor = otherNode, interactionType = 3 });
+                                anchorSetters.Add(new SplineAnchorSetter() { splineAnchor = node, interactionType = SplineAnchorMode.OutputIn });
+                                anchorSetters.Add(new SplineAnchorSetter() { splineAnchor = otherNode, interactionType = SplineAnchorMode.InputOut });
                             }
                         }
                     }
@@ -519,13 +518,13 @@ public class GlobalVariables : MonoBehaviour
             }
 
             iterations++;
-            emptyNodeNLastFrame = emptyNodeN;
+            emptyNodeNLastPass = emptyNodeN;
             emptyNodeN = 0;
-            foreach (SplineJunction thisWeb in web)
+            foreach (SplineJunction webJunction in web)
             {
-                foreach (SplineAnchor node in thisWeb.splineAnchors)
+                foreach (SplineAnchor node in webJunction.splineAnchors)
                 {
-                    if (node.interactionType == 0)
+                    if (node.interactionType == SplineAnchorMode.OffCap)
                     {
                         emptyNodeN++;
                     }
@@ -534,24 +533,24 @@ public class GlobalVariables : MonoBehaviour
         }
 
         int nodeCounter;
-        int changedLastFrame;
+        int changedLastPass;
         iterations = 0;
         nodeCounter = -1;
-        changedLastFrame = 0;
-        // changedLastFrame starts at 0 and nodeCounter at -1, so the loop always runs once; after
+        changedLastPass = 0;
+        // changedLastPass starts at 0 and nodeCounter at -1, so the loop always runs once; after
         // that nodeCounter is 1, so it repeats only while a pass queued two or more changes, up to
         // 99 passes.
-        while (changedLastFrame > nodeCounter && iterations < 99)
+        while (changedLastPass > nodeCounter && iterations < 99)
         {
             iterations++;
             nodeCounter = 1; //aka true because if we've initialised it with 1, then we should go again
-            changedLastFrame = 0;
+            changedLastPass = 0;
             List<SplineAnchorSetter> anchorSetters = new List<SplineAnchorSetter>();
-            foreach (SplineJunction thisWeb in web)
+            foreach (SplineJunction webJunction in web)
             {
-                foreach (SplineAnchor node in thisWeb.splineAnchors)
+                foreach (SplineAnchor node in webJunction.splineAnchors)
                 {
-                    if (node.interactionType != 0 && node.interactionType != 5 && node.attachment != null)
+                    if (node.interactionType != SplineAnchorMode.OffCap && node.interactionType != SplineAnchorMode.EndOfLine && node.attachment != null)
                     {
                         SplineAnchor otherNode = null;
 
@@ -563,17 +562,17 @@ public class GlobalVariables : MonoBehaviour
                         {
                             otherNode = node.attachment.startPoint;
                         }
-                        Vector4 thisCounter = thisWeb.CountConnectionTypes(Vector4.zero, null);
-                        Vector4 thisCounterIgnoreNode = thisWeb.CountConnectionTypes(Vector4.zero, node);
-                        // A set anchor goes back to 5 when its junction has no x or no y
+                        Vector4 thisCounter = webJunction.CountConnectionTypes(Vector4.zero, null);
+                        Vector4 thisCounterIgnoreNode = webJunction.CountConnectionTypes(Vector4.zero, node);
+                        // A set anchor goes back to EndOfLine when its junction has no x or no y
                         // connections, or has none of either once this anchor is left out. The far
                         // end is reset too, but only when it belongs to a junction.
                         if ((thisCounterIgnoreNode.x == 0 && thisCounterIgnoreNode.y == 0) || (thisCounter.x == 0 || thisCounter.y == 0))
                         {
-                            anchorSetters.Add(new SplineAnchorSetter() { splineAnchor = node, interactionType = 5 });
+                            anchorSetters.Add(new SplineAnchorSetter() { splineAnchor = node, interactionType = SplineAnchorMode.EndOfLine });
                             if (otherNode.GetComponentInParent<SplineJunction>() != null)
                             {
-                                anchorSetters.Add(new SplineAnchorSetter() { splineAnchor = otherNode, interactionType = 5 });
+                                anchorSetters.Add(new SplineAnchorSetter() { splineAnchor = otherNode, interactionType = SplineAnchorMode.EndOfLine });
                             }
                         }
                     }
@@ -582,22 +581,22 @@ public class GlobalVariables : MonoBehaviour
             foreach (SplineAnchorSetter anchorSetter in anchorSetters)
             {
                 anchorSetter.splineAnchor.interactionType = anchorSetter.interactionType;
-                // This counts queued setters rather than real changes, so an anchor already at 5
-                // that gets queued again still keeps the loop going.
-                changedLastFrame++;
+                // This counts queued setters rather than real changes, so an anchor already at
+                // EndOfLine that gets queued again still keeps the loop going.
+                changedLastPass++;
             }
         }
 
         //If there are still unset anchors, then there's no elligible anchors, and thats dumb, so set them to none
         if (emptyNodeN > 0)
         {
-            foreach (SplineJunction thisWeb in web)
+            foreach (SplineJunction webJunction in web)
             {
-                foreach (SplineAnchor node in thisWeb.splineAnchors)
+                foreach (SplineAnchor node in webJunction.splineAnchors)
                 {
-                    if (node.interactionType == 0)
+                    if (node.interactionType == SplineAnchorMode.OffCap)
                     {
-                        node.interactionType = 5;
+                        node.interactionType = SplineAnchorMode.EndOfLine;
                     }
                 }
             }
@@ -605,11 +604,11 @@ public class GlobalVariables : MonoBehaviour
 
         // Junction visuals and spline modes are rebuilt only after every anchor in the web has its
         // final role.
-        foreach (SplineJunction thisWeb in web)
+        foreach (SplineJunction webJunction in web)
         {
-            thisWeb.VisualiseJunction();
+            webJunction.VisualiseJunction();
 
-            foreach (SplineAnchor node in thisWeb.splineAnchors)
+            foreach (SplineAnchor node in webJunction.splineAnchors)
             {
                 if (node.attachment != null)
                 {
@@ -756,9 +755,9 @@ public class GlobalVariables : MonoBehaviour
 
             if (!addedIntoBag)
             {
-                GameObject droppedItem = Instantiate(Instance.droppedBagPrefab);
-                droppedItem.transform.position = transform.position;
-                droppedItem.GetComponent<DroppedInventory>().AddItem(passItem);
+                GameObject droppedBag = Instantiate(Instance.droppedBagPrefab);
+                droppedBag.transform.position = transform.position;
+                droppedBag.GetComponent<DroppedInventory>().AddItem(passItem);
             }
         }
     }

@@ -119,8 +119,8 @@ public class RealItemObject : BaseEntity
                     int originalStackSize = internalSlot.item.stackSize;
                     // AddItem returns the amount left over: 0 means everything fit, and an
                     // unchanged count means nothing fit.
-                    int stackSize = travellingSpline.endPoint.attachedInventory.AddItem(internalSlot.item);
-                    if (stackSize == 0)
+                    int leftoverCount = travellingSpline.endPoint.attachedInventory.AddItem(internalSlot.item);
+                    if (leftoverCount == 0)
                     {
                         // the inventory took whole stack! delete this one
                         travellingSpline.travellingItems.Remove(gameObject);
@@ -131,11 +131,11 @@ public class RealItemObject : BaseEntity
                     } else
                     {
                         // wasn't empty, check if it's some on spillover
-                        if (originalStackSize != stackSize)
+                        if (originalStackSize != leftoverCount)
                         {
                             // Only the leftover stays on the belt; if the stack ends up with no
                             // item data, the object is removed as spent.
-                            internalSlot.item.SubtractFromStack(originalStackSize - stackSize);
+                            internalSlot.item.SubtractFromStack(originalStackSize - leftoverCount);
 
                             // we added to another inventory but not all, so we need to deal with the spillover
                             if (internalSlot.item.rawItemData == null)
