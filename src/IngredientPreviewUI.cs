@@ -35,9 +35,8 @@ public class IngredientPreviewUI : MonoBehaviour
 
         //create new blank aray
         instantiatedSlots = new List<InventorySlotUI>();
-        // Column within the current row and current row index respectively.
-        int slotsToNextColumn = 0;
-        int slotsToNextRowColumn = 0;
+        int columnIndex = 0;
+        int rowIndex = 0;
         int slotsLeftInTotal = ingredientList.Count;
         int slotsInCurrentRow = 0;
 
@@ -61,7 +60,7 @@ public class IngredientPreviewUI : MonoBehaviour
             newSlot.transform.SetParent(transform);
             // rowTotalSlotOffset.x is scaled by one less than the row's slot count, so each row is
             // shifted according to its length.
-            newSlot.GetComponent<RectTransform>().anchoredPosition = constantSlotOffset + (slotsToNextColumn * cumulativeSlotOffset) + new Vector2((slotsInCurrentRow - 1) * rowTotalSlotOffset.x, rowTotalSlotOffset.y) + (slotsToNextRowColumn * rowOffset); //position is calculated by cumulative sum
+            newSlot.GetComponent<RectTransform>().anchoredPosition = constantSlotOffset + (columnIndex * cumulativeSlotOffset) + new Vector2((slotsInCurrentRow - 1) * rowTotalSlotOffset.x, rowTotalSlotOffset.y) + (rowIndex * rowOffset); //position is calculated by cumulative sum
 
             //cache the slot, then cast it down
             InventorySlotUI trueCastedSlot = newSlot.GetComponent<InventorySlotUI>();
@@ -89,14 +88,14 @@ public class IngredientPreviewUI : MonoBehaviour
 
 
             //prepare values for next instatiation
-            slotsToNextColumn++;
+            columnIndex++;
             // maxColumns must be above 0; otherwise every slot starts a new row and the first-row
             // count is 0.
-            if (slotsToNextColumn >= maxColumns) //check if total amount of rows is too many
+            if (columnIndex >= maxColumns) //check if total amount of rows is too many
             {
                 //reset these, and start new row
-                slotsToNextColumn = 0;
-                slotsToNextRowColumn++;
+                columnIndex = 0;
+                rowIndex++;
 
                 // Remaining count drops a full row; the next row gets min(remaining, maxColumns).
                 slotsLeftInTotal -= maxColumns;

@@ -87,7 +87,7 @@ public class InventorySlotUI : MonoBehaviour
                 stackCounter.text = slot.item.stackSize.ToString();
                 // The badge grows with the digit count, for example 3 digits gives
                 // constantStackSize + 3 * cumulativeStackSize.
-                stackBG.sizeDelta = inventory.constantStackSize + (float)slot.item.stackSize.ToString().Length * inventory.cumulativeStackSize;
+                stackBG.sizeDelta = inventory.constantStackSize + slot.item.stackSize.ToString().Length * inventory.cumulativeStackSize;
             }
             else
             {
@@ -183,7 +183,7 @@ public class InventorySlotUI : MonoBehaviour
                         heldSlot.item = slot.item;
                         slot.item = swap;
                     }
-                    else if (slot.item.rawItemData == null && !inventory.linkedInventory.inventorySlots.Any(slot => GlobalVariables.CompareItems(slot.item, heldSlot.item)))
+                    else if (slot.item.rawItemData == null && !inventory.linkedInventory.inventorySlots.Any(otherSlot => GlobalVariables.CompareItems(otherSlot.item, heldSlot.item)))
                     {
                         slot.item = GlobalVariables.DuplicateItemData(heldSlot.item);
                         slot.item.stackSize = 1;
@@ -192,7 +192,7 @@ public class InventorySlotUI : MonoBehaviour
                         {
                             // A flexible inventory always keeps one empty slot free by adding a
                             // new one once every slot is filled.
-                            if (!inventory.linkedInventory.inventorySlots.Any(slot => slot.item.rawItemData == null))
+                            if (!inventory.linkedInventory.inventorySlots.Any(otherSlot => otherSlot.item.rawItemData == null))
                             {
                                 InventorySlot newSlot = new InventorySlot();
                                 newSlot.item = new InventoryItem();

@@ -110,9 +110,9 @@ public class InventoryUI : MonoBehaviour
         //this visualises crafting if it is currently assigned as our working inventory
         if ( mechanicalCursor != null && linkedInventory.GetComponent<CraftingManager>())
         {
-            MechanicalSlotMovement temp = linkedInventory.GetComponent<CraftingManager>().mechanicalSlotMovement;
+            MechanicalSlotMovement mechanicalSlotMovement = linkedInventory.GetComponent<CraftingManager>().mechanicalSlotMovement;
             
-            if (temp && temp.currentJob != null)
+            if (mechanicalSlotMovement && mechanicalSlotMovement.currentJob != null)
             {
                 //we can continue if theres a currentJob
                     
@@ -121,19 +121,19 @@ public class InventoryUI : MonoBehaviour
                 
                 // Finds which of the three crafting grids holds the job's target slot, then takes
                 // the slot object at the same index.
-                if (linkedInventory.GetComponent<CraftingManager>().dumpInventory.inventorySlots.Contains(temp.currentJob.targetSlot))
+                if (linkedInventory.GetComponent<CraftingManager>().dumpInventory.inventorySlots.Contains(mechanicalSlotMovement.currentJob.targetSlot))
                 {
-                    targetSlotUI = instantiatedInventorySlots[linkedInventory.GetComponent<CraftingManager>().dumpInventory.inventorySlots.IndexOf(temp.currentJob.targetSlot)];
+                    targetSlotUI = instantiatedInventorySlots[linkedInventory.GetComponent<CraftingManager>().dumpInventory.inventorySlots.IndexOf(mechanicalSlotMovement.currentJob.targetSlot)];
                 }
                 //ingredient
-                else if (linkedInventory.GetComponent<CraftingManager>().ingredientInventory.inventorySlots.Contains(temp.currentJob.targetSlot))
+                else if (linkedInventory.GetComponent<CraftingManager>().ingredientInventory.inventorySlots.Contains(mechanicalSlotMovement.currentJob.targetSlot))
                 {
-                    targetSlotUI = craftingIngredientUI.instantiatedInventorySlots[linkedInventory.GetComponent<CraftingManager>().ingredientInventory.inventorySlots.IndexOf(temp.currentJob.targetSlot)];
+                    targetSlotUI = craftingIngredientUI.instantiatedInventorySlots[linkedInventory.GetComponent<CraftingManager>().ingredientInventory.inventorySlots.IndexOf(mechanicalSlotMovement.currentJob.targetSlot)];
                 }
                 //product
-                else if (linkedInventory.GetComponent<CraftingManager>().productInventory.inventorySlots.Contains(temp.currentJob.targetSlot))
+                else if (linkedInventory.GetComponent<CraftingManager>().productInventory.inventorySlots.Contains(mechanicalSlotMovement.currentJob.targetSlot))
                 {
-                    targetSlotUI = craftingProductUI.instantiatedInventorySlots[linkedInventory.GetComponent<CraftingManager>().productInventory.inventorySlots.IndexOf(temp.currentJob.targetSlot)];
+                    targetSlotUI = craftingProductUI.instantiatedInventorySlots[linkedInventory.GetComponent<CraftingManager>().productInventory.inventorySlots.IndexOf(mechanicalSlotMovement.currentJob.targetSlot)];
                 }
                 else
                 {
@@ -142,7 +142,7 @@ public class InventoryUI : MonoBehaviour
                     
                 // Eases the cursor toward the target by operationProgress each frame. targetSlotUI
                 // stays null if the slot was not found.
-                mechanicalCursor.transform.position = Vector3.Lerp(mechanicalCursor.transform.position, targetSlotUI.transform.position, temp.operationProgress);
+                mechanicalCursor.transform.position = Vector3.Lerp(mechanicalCursor.transform.position, targetSlotUI.transform.position, mechanicalSlotMovement.operationProgress);
                 
             }
         }
@@ -306,8 +306,7 @@ public class InventoryUI : MonoBehaviour
                 inversionButton.transform.SetParent(backgroundAttachment.transform);
                 // The position and double scale are fixed values, not taken from the slot offsets.
                 inversionButton.GetComponent<RectTransform>().anchoredPosition = new Vector2(5.1f,-12);
-                RectTransform temp = inversionButton.GetComponent<RectTransform>();
-                temp.localScale *= 2;
+                inversionButton.GetComponent<RectTransform>().localScale *= 2;
                 inversionButton.GetComponent<InventoryButtonUI>().inventory = this;
                 
             }
@@ -339,9 +338,7 @@ public class InventoryUI : MonoBehaviour
             {
                 mechanicalCursor.transform.SetAsLastSibling();
                 
-                MechanicalSlotMovement temp = linkedInventory.GetComponent<CraftingManager>().mechanicalSlotMovement;
-                
-                mechanicalCursor.UpdateGivenVisuals(temp.mechanicalSlot.item);
+                mechanicalCursor.UpdateGivenVisuals(linkedInventory.GetComponent<CraftingManager>().mechanicalSlotMovement.mechanicalSlot.item);
             }
             
         }
@@ -389,14 +386,14 @@ public class InventoryUI : MonoBehaviour
         {
             // Sub UIs are refreshed after this grid, so they draw the crafting inventories linked
             // above.
-            if (craftingIngredientUI.linkedInventory && craftingIngredientUI.linkedInventory is CraftingIngredientInventory ingredientInventory1)
+            if (craftingIngredientUI.linkedInventory && craftingIngredientUI.linkedInventory is CraftingIngredientInventory)
             {
                 craftingIngredientUI.UpdateVisuals();
             }
         }
         if (craftingProductUI)
         {
-            if (craftingProductUI.linkedInventory && craftingProductUI.linkedInventory is CraftingProductInventory productInventory)
+            if (craftingProductUI.linkedInventory && craftingProductUI.linkedInventory is CraftingProductInventory)
             {
                 craftingProductUI.UpdateVisuals();    
             }

@@ -23,22 +23,22 @@ public class MechanicalSlotMovement : MonoBehaviour
     private void Update()
     {
         //PICKUP
-        foreach (InventorySlot dumpSlot in craftingManager.productInventory.inventorySlots)
+        foreach (InventorySlot productSlot in craftingManager.productInventory.inventorySlots)
         {
             //pickup: item exists, no wrong item, job doesnt already exist, loooow priority
-            if (dumpSlot.item.rawItemData != null && mechanicalSlot.item.rawItemData != dumpSlot.item.rawItemData)
+            if (productSlot.item.rawItemData != null && mechanicalSlot.item.rawItemData != productSlot.item.rawItemData)
             {
                 bool preExistingJob = false;
                 foreach (MechanicalSlotJob job in avaliableJobs)
                 {
-                    if (job.targetSlot == dumpSlot) preExistingJob = true;
+                    if (job.targetSlot == productSlot) preExistingJob = true;
                 }
                 if (!preExistingJob)
                 {
-                    MechanicalSlotJob pickupJob = new MechanicalSlotJob { targetSlot = dumpSlot, operation = 0, validData = { null, dumpSlot.item.rawItemData }, priority = 0 };
+                    MechanicalSlotJob pickupJob = new MechanicalSlotJob { targetSlot = productSlot, operation = 0, validData = { null, productSlot.item.rawItemData }, priority = 0 };
                     // A product is picked up at priority 3 when the dump holds fewer of that item
                     // than the product stack has, otherwise at 0.
-                    if (craftingManager.dumpInventory.CountTypeOfItem(dumpSlot.item) < dumpSlot.item.stackSize) pickupJob.priority = 3;
+                    if (craftingManager.dumpInventory.CountTypeOfItem(productSlot.item) < productSlot.item.stackSize) pickupJob.priority = 3;
                     avaliableJobs.Add(pickupJob);
                 }
             }
@@ -84,9 +84,9 @@ public class MechanicalSlotMovement : MonoBehaviour
                     if (job.validData.Any(data => data != null) && dumpMatchingResultSlot != null)
                     {
                         bool preExistingJob = false;
-                        foreach (MechanicalSlotJob ojob in avaliableJobs)
+                        foreach (MechanicalSlotJob otherJob in avaliableJobs)
                         {
-                            if (ojob.targetSlot == dumpMatchingResultSlot) preExistingJob = true;
+                            if (otherJob.targetSlot == dumpMatchingResultSlot) preExistingJob = true;
                         }
                         if (!preExistingJob)
                         {
@@ -133,8 +133,8 @@ public class MechanicalSlotMovement : MonoBehaviour
             }
             if (emergencyDumpSlot != null)
             {
-                MechanicalSlotJob pickupJob = new MechanicalSlotJob { targetSlot = emergencyDumpSlot, operation = 1, validData = { mechanicalSlot.item.rawItemData }, priority = 1 };
-                currentJob = pickupJob;
+                MechanicalSlotJob dumpJob = new MechanicalSlotJob { targetSlot = emergencyDumpSlot, operation = 1, validData = { mechanicalSlot.item.rawItemData }, priority = 1 };
+                currentJob = dumpJob;
             }
         }
 

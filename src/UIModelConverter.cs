@@ -143,7 +143,7 @@ public class UIModelConverter : MonoBehaviour
             // The camera frames half the surface's world width and sits one unit behind it along
             // its forward axis.
             GlobalVariables.Instance.UIcamera3D.orthographicSize = display3D.transform.lossyScale.x * 0.5f;
-            GlobalVariables.Instance.UIcamera3D.transform.position = new Vector3(display3D.transform.position.x, display3D.transform.position.y, display3D.transform.position.z) - display3D.transform.forward;
+            GlobalVariables.Instance.UIcamera3D.transform.position = display3D.transform.position - display3D.transform.forward;
             GlobalVariables.Instance.UIcamera3D.transform.forward = display3D.transform.forward;
             GlobalVariables.Instance.UIcamera3D.transform.rotation = display3D.transform.rotation;
             // The extra -90 degrees about z turns the image to match the surface's orientation.
@@ -239,7 +239,7 @@ public class UIModelConverter : MonoBehaviour
 
             // The world position is set first, then the offset is added in the new parent's local
             // space.
-            instantiatedModel.transform.position = new Vector3(transform.position.x, transform.position.y, transform.position.z);
+            instantiatedModel.transform.position = transform.position;
             instantiatedModel.transform.localPosition += offset;
             instantiatedModel.transform.localEulerAngles = passItem.rawItemData.itemPrefab.transform.localEulerAngles;
             instantiatedModel.transform.localScale = itemModelScale * Vector3.one;

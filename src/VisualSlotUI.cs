@@ -46,7 +46,7 @@ public class VisualSlotUI : InventorySlotUI
             {
                 stackCounter.text = passItem.stackSize.ToString();
                 GetComponent<RectTransform>().sizeDelta = fullBackgroundSize;
-                stackBG.GetComponent<RectTransform>().sizeDelta = constantStackSize + (float)stackCounter.text.Length * cumulativeStackSize;
+                stackBG.GetComponent<RectTransform>().sizeDelta = constantStackSize + stackCounter.text.Length * cumulativeStackSize;
             }
             else
             {
