@@ -71,22 +71,22 @@ public class BuildingMenu : ScrollingUI
         float curHeightOffset = 0;
 
         Vector3 maxSizes = Vector3.zero;
-        List<BlueprintSelectionUI> curSelectionUIColumn = new List<BlueprintSelectionUI>();
+        List<BlueprintSelectionUI> curSelectionUIRow = new List<BlueprintSelectionUI>();
 
         foreach (GameObject blueprint in blueprintArray)
         {
-            GameObject temp = Instantiate(blueprintSelectionPrefab);
-            temp.transform.SetParent(scrollBackgroundAttachment.transform);
-            instantiatedBlueprintSelections.Add(temp);
+            GameObject selectionObject = Instantiate(blueprintSelectionPrefab);
+            selectionObject.transform.SetParent(scrollBackgroundAttachment.transform);
+            instantiatedBlueprintSelections.Add(selectionObject);
 
             // Each cell is shifted down by the summed height of the rows above it plus the fixed
             // per-row offset.
-            temp.GetComponent<RectTransform>().anchoredPosition = new Vector2((cumulativeSlotOffset.x * curColumnNum) + constantSlotOffset.x,
+            selectionObject.GetComponent<RectTransform>().anchoredPosition = new Vector2((cumulativeSlotOffset.x * curColumnNum) + constantSlotOffset.x,
                 -curHeightOffset + (cumulativeSlotOffset.y * curRowNum) + constantSlotOffset.y);
-            temp.GetComponent<BlueprintSelectionUI>().buildingMenu = this;
-            temp.GetComponent<BlueprintSelectionUI>().builderPrefab = blueprint;
-            maxSizes = temp.GetComponent<BlueprintSelectionUI>().UpdateVisuals(maxSizes);
-            curSelectionUIColumn.Add(temp.GetComponent<BlueprintSelectionUI>());
+            selectionObject.GetComponent<BlueprintSelectionUI>().buildingMenu = this;
+            selectionObject.GetComponent<BlueprintSelectionUI>().builderPrefab = blueprint;
+            maxSizes = selectionObject.GetComponent<BlueprintSelectionUI>().UpdateVisuals(maxSizes);
+            curSelectionUIRow.Add(selectionObject.GetComponent<BlueprintSelectionUI>());
 
             curColumnNum++;
             // At the end of a row every cell in it takes the row's tallest title, model and
@@ -95,7 +95,7 @@ public class BuildingMenu : ScrollingUI
             {
                 curColumnNum = 0;
                 curRowNum++;
-                foreach (BlueprintSelectionUI UIElement in curSelectionUIColumn)
+                foreach (BlueprintSelectionUI UIElement in curSelectionUIRow)
                 {
                     UIElement.titleBG.sizeDelta = new Vector2(UIElement.titleBG.sizeDelta.x, maxSizes.x);
                     UIElement.itemBG.sizeDelta = new Vector2(UIElement.itemBG.sizeDelta.x, maxSizes.y);
@@ -107,8 +107,8 @@ public class BuildingMenu : ScrollingUI
                 }
                 // All cells in a row now share one height, so the first cell's height is added to
                 // move the next row down.
-                curHeightOffset += curSelectionUIColumn[0].GetComponent<RectTransform>().sizeDelta.y;
-                curSelectionUIColumn = new List<BlueprintSelectionUI>();
+                curHeightOffset += curSelectionUIRow[0].GetComponent<RectTransform>().sizeDelta.y;
+                curSelectionUIRow = new List<BlueprintSelectionUI>();
                 // Maxima are reset so each row sizes only to its own contents.
                 maxSizes = Vector3.zero;
             }

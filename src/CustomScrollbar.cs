@@ -39,11 +39,11 @@ public class CustomScrollbar : MonoBehaviour
 
     if (followMouse)
     {
-      float temp = GetComponent<RectTransform>().localPosition.x;
+      float originalX = GetComponent<RectTransform>().localPosition.x;
       // Follows the mouse in world space, then restores the original x and sets z to 200 so only
       // the vertical position moves.
       GetComponent<RectTransform>().position = GlobalVariables.Instance.UIcamera2D.ScreenToWorldPoint(Input.mousePosition);
-      GetComponent<RectTransform>().localPosition = new Vector3(temp, GetComponent<RectTransform>().localPosition.y, 200);
+      GetComponent<RectTransform>().localPosition = new Vector3(originalX, GetComponent<RectTransform>().localPosition.y, 200);
 
       // InverseLerp clamps, so dragging past either end still gives a percent between 0 and 1.
       linkedBuildingMenu.scrollPercent = Mathf.InverseLerp(topValue, bottomValue, GetComponent<RectTransform>().localPosition.y);

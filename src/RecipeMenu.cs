@@ -72,34 +72,34 @@ public class RecipeMenu : ScrollingUI
         float curHeightOffset = 0;
 
         Vector3 maxSizes = Vector3.zero;
-        float maxProductWidth = 0;
-        List<RecipeSelectionUI> curSelectionUIColumn = new List<RecipeSelectionUI>();
+        float maxCellWidth = 0;
+        List<RecipeSelectionUI> curSelectionUIRow = new List<RecipeSelectionUI>();
 
         foreach (CraftingRecipe recipe in recipeArray)
         {
-            GameObject temp = Instantiate(recipeSelectionPrefab);
-            temp.transform.SetParent(scrollBackgroundAttachment.transform);
-            instantiatedRecipeSelections.Add(temp);
+            GameObject selectionObject = Instantiate(recipeSelectionPrefab);
+            selectionObject.transform.SetParent(scrollBackgroundAttachment.transform);
+            instantiatedRecipeSelections.Add(selectionObject);
 
             // Rows go down from the top border by the summed height of earlier rows.
-            temp.GetComponent<RectTransform>().anchoredPosition = new Vector2((slotOffsetPerSlot.x * curColumnNum) + slotOffsetAtBase.x,
+            selectionObject.GetComponent<RectTransform>().anchoredPosition = new Vector2((slotOffsetPerSlot.x * curColumnNum) + slotOffsetAtBase.x,
                 (slotOffsetPerSlot.y * curRowNum) - radialBackgroundBorderOffset.y - curHeightOffset);
-            temp.GetComponent<RecipeSelectionUI>().recipeMenu = this;
-            temp.GetComponent<RecipeSelectionUI>().currentRecipe = recipe;
-            maxSizes = temp.GetComponent<RecipeSelectionUI>().UpdateVisuals(maxSizes);
-            curSelectionUIColumn.Add(temp.GetComponent<RecipeSelectionUI>());
+            selectionObject.GetComponent<RecipeSelectionUI>().recipeMenu = this;
+            selectionObject.GetComponent<RecipeSelectionUI>().currentRecipe = recipe;
+            maxSizes = selectionObject.GetComponent<RecipeSelectionUI>().UpdateVisuals(maxSizes);
+            curSelectionUIRow.Add(selectionObject.GetComponent<RecipeSelectionUI>());
 
             // Tracks the widest cell so the background can be sized to fit it.
-            if (temp.GetComponent<RectTransform>().sizeDelta.x > maxProductWidth)
+            if (selectionObject.GetComponent<RectTransform>().sizeDelta.x > maxCellWidth)
             {
-                maxProductWidth = temp.GetComponent<RectTransform>().sizeDelta.x;
+                maxCellWidth = selectionObject.GetComponent<RectTransform>().sizeDelta.x;
             }
             curColumnNum++;
             if (curColumnNum > columns - 1)
             {
                 curColumnNum = 0;
                 curRowNum++;
-                foreach (RecipeSelectionUI UIElement in curSelectionUIColumn)
+                foreach (RecipeSelectionUI UIElement in curSelectionUIRow)
                 {
                     UIElement.titleBG.sizeDelta = new Vector2(UIElement.titleBG.sizeDelta.x, maxSizes.x);
                     UIElement.ingredientDisplay.sizeDelta = new Vector2(UIElement.ingredientDisplay.sizeDelta.x, maxSizes.z);
@@ -111,17 +111,17 @@ public class RecipeMenu : ScrollingUI
                 }
                 // curRowNum is already incremented here, so the tallest cell's height in the row
                 // is always added.
-                curHeightOffset += curRowNum > 0 ? curSelectionUIColumn.Max(UIElement => UIElement.GetComponent<RectTransform>().sizeDelta.y) : 0;
-                curSelectionUIColumn = new List<RecipeSelectionUI>();
+                curHeightOffset += curRowNum > 0 ? curSelectionUIRow.Max(UIElement => UIElement.GetComponent<RectTransform>().sizeDelta.y) : 0;
+                curSelectionUIRow = new List<RecipeSelectionUI>();
                 maxSizes = Vector3.zero;
             }
         }
 
         //3. Resize the background accordingly
         {
-            backgroundAttachment.GetComponent<RectTransform>().sizeDelta = new Vector2(maxProductWidth + (2 * radialBackgroundBorderOffset.x), backgroundAttachment.GetComponent<RectTransform>().sizeDelta.y);
+            backgroundAttachment.GetComponent<RectTransform>().sizeDelta = new Vector2(maxCellWidth + (2 * radialBackgroundBorderOffset.x), backgroundAttachment.GetComponent<RectTransform>().sizeDelta.y);
             // Scroll content height covers the span from the first to the last cell plus borders.
-            scrollBackgroundAttachment.GetComponent<RectTransform>().sizeDelta = new Vector2(maxProductWidth + (2 * radialBackgroundBorderOffset.x), ((2 * radialBackgroundBorderOffset.y) + CalculateSize().y));
+            scrollBackgroundAttachment.GetComponent<RectTransform>().sizeDelta = new Vector2(maxCellWidth + (2 * radialBackgroundBorderOffset.x), ((2 * radialBackgroundBorderOffset.y) + CalculateSize().y));
 
             // Limits come from the panel heights, negated to match the downward layout.
             topValue = -scrollBackgroundAttachment.GetComponent<RectTransform>().sizeDelta.y;

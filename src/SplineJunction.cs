@@ -53,9 +53,9 @@ public class SplineJunction : MonoBehaviour
         // The counters are built only once, in Start. FindOutputSpline looks them up by
         // SequenceEqual, so the combinations must keep the anchors in the same order as
         // splineAnchors.
-        foreach (var item in GlobalVariables.ReturnUniqueCombinations(splineAnchors))
+        foreach (var combination in GlobalVariables.ReturnUniqueCombinations(splineAnchors))
         {
-            outputIndexCounters.Add(new OutputIndexCounter { connections = item.ToList() });
+            outputIndexCounters.Add(new OutputIndexCounter { connections = combination.ToList() });
         }
     }
     /// <summary>
@@ -102,23 +102,23 @@ public class SplineJunction : MonoBehaviour
     /// <returns></returns>
     public Vector4 CountConnectionTypes(Vector4 returnVector, SplineAnchor exclusion = null, bool countWeb = false)
     {
-        foreach (var item in splineAnchors)
+        foreach (var anchor in splineAnchors)
         {
-            if (item != exclusion)
+            if (anchor != exclusion)
             {
-                if (item.interactionType == SplineAnchorMode.Input || item.interactionType == SplineAnchorMode.InputOut)
+                if (anchor.interactionType == SplineAnchorMode.Input || anchor.interactionType == SplineAnchorMode.InputOut)
                 {
                     returnVector.x++;
                 }
-                else if (item.interactionType == SplineAnchorMode.Output || item.interactionType == SplineAnchorMode.OutputIn)
+                else if (anchor.interactionType == SplineAnchorMode.Output || anchor.interactionType == SplineAnchorMode.OutputIn)
                 {
                     returnVector.y++;
                 }
-                else if (item.interactionType == SplineAnchorMode.EndOfLine)
+                else if (anchor.interactionType == SplineAnchorMode.EndOfLine)
                 {
                     returnVector.z++;
                 }
-                else if (item.interactionType == SplineAnchorMode.OffCap)
+                else if (anchor.interactionType == SplineAnchorMode.OffCap)
                 {
                     returnVector.w++;
                 }
@@ -166,16 +166,16 @@ public class SplineJunction : MonoBehaviour
             {
                 // Takes the first counter whose anchors match the available list exactly. If no
                 // combination matches, [0] throws.
-                var packageIndex = outputIndexCounters.Where(combination => Enumerable.SequenceEqual(combination.connections, avaliableAnchors)).ToList()[0];//good for picking the right of the presults
+                var indexCounter = outputIndexCounters.Where(combination => Enumerable.SequenceEqual(combination.connections, avaliableAnchors)).ToList()[0];//good for picking the right of the presults
                 // The index moves forward before it is used. With 3 available anchors and
                 // lastIndex 2, it becomes 3 and wraps to 0, so a new counter starts with the
                 // second anchor.
-                packageIndex.lastIndex++;
-                if (packageIndex.lastIndex > avaliableAnchors.Count - 1)
+                indexCounter.lastIndex++;
+                if (indexCounter.lastIndex > avaliableAnchors.Count - 1)
                 {
-                    packageIndex.lastIndex = 0;
+                    indexCounter.lastIndex = 0;
                 }
-                SplineAnchor targetAnchor = avaliableAnchors[packageIndex.lastIndex];
+                SplineAnchor targetAnchor = avaliableAnchors[indexCounter.lastIndex];
 
                 foreach (var spline in splineConnections)
                 {
