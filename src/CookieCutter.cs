@@ -179,9 +179,9 @@ public class Chunk : MonoBehaviour
 
         // Edges are stored corner by corner in x, then y, then z order, up to three per corner
         // (+x, +y, +z), but a corner on the top face has no +y edge and a corner on the far x face
-        // has no +x edge. edgesPerZStep and edgesPerYStep are the reduced per-corner edge counts used when
-        // offsetting past those corners. Example with ChunkSize_InBlocks 1: corner (0,0,0) has +x
-        // at 0, +y at 1 and +z at 2.
+        // has no +x edge. edgesPerZStep and edgesPerYStep are the reduced per-corner edge counts
+        // used when offsetting past those corners. Example with ChunkSize_InBlocks 1: corner
+        // (0,0,0) has +x at 0, +y at 1 and +z at 2.
         int edgeIndex = (int)(3 * cornerPos.x * (int)(Mathf.Pow(WorldTerrainManager.worldInstance.ChunkSize_InBlocks + 1, 2)) -
             2 * cornerPos.x * (WorldTerrainManager.worldInstance.ChunkSize_InBlocks + 1) + (edgesPerYStep * cornerPos.y * (WorldTerrainManager.worldInstance.ChunkSize_InBlocks + 1) - cornerPos.y) + edgesPerZStep * cornerPos.z);
 
